@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CampaignLevelSelectInteractive : GridInteractive
+{
+	public int campaignIndex = 0;
+}
