@@ -4,7 +4,7 @@ using UnityEngine;
 using Microsoft.Xna.Framework;
 using FarseerPhysics.Dynamics;
 using Terrain;
-using Navigation;
+using static Navigation;
 
 public class AISimple : AIBase
 {

@@ -1,6 +1,7 @@
 using System;
 using EB;
 using UnityEngine;
+using Time = UnityEngine.Time;
 
 public class BigArrow : MonoBehaviour 
 {

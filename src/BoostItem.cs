@@ -15,7 +15,8 @@ public class BoostItem : InventoryItem
 		kSpeed, // Become super fast
 		kMultipleShots, // Shoot lots more bullets at once
 
-		kNum
+		kNum,
+		kMore
 	};
 
 	public enum SubType

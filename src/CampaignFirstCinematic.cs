@@ -1,4 +1,5 @@
 using UnityEngine;
+using Time = UnityEngine.Time;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -6,7 +7,7 @@ using EB;
 
 public class CampaignFirstCinematic : MonoBehaviour {
 	
-	[Serializable]
+	[System.Serializable]
 	public class CinematicParams {
 		public GameObject   Panel;
 		public string       AssetName;

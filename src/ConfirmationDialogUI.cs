@@ -1,5 +1,6 @@
 using UnityEngine;
 using EB;
+using Sequence = EB.Sequence;
 
 public class ConfirmationDialogUI : PopupScript {
 	public enum ButtonIds

@@ -373,14 +373,14 @@ public class Crate : UnityEngine.MonoBehaviour
         if ( stream.isWriting && _done )
             return;
 
-        FVector2 p = Misc.Vector3ToFVector2(transform.position);
+        FVector2 p = FSHelper.Vector3ToFVector2(transform.position);
         FVector2 v = _body.LinearVelocity;
         stream.SerializeFixed16(ref p.X, 8);
         stream.SerializeFixed16(ref p.Y, 8);
         stream.SerializeFixed16(ref v.X, 8);
         stream.SerializeFixed16(ref v.Y, 8);
         if (stream.isReading) {
-            transform.position = Misc.FVector2ToVector3(p);
+            transform.position = FSHelper.FVector2ToVector3(p);
             _body.LinearVelocity = v;
         }
     }

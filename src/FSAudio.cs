@@ -3,7 +3,6 @@ using UnityEngine;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
 using Microsoft.Xna.Framework;
-using EB.UI;
 
 public class FSAudio : MonoBehaviour
 {
@@ -70,15 +69,15 @@ public class FSAudio : MonoBehaviour
 	{
 		if (_impactEmitter != null && !_impactEmitter.GetIsPlaying())
 		{
-			FarseerPhysics.Common.FixedArray2<Microsoft.Xna.Framework.Vector2> points;
-			Microsoft.Xna.Framework.Vector2 normal;
+			FarseerPhysics.Common.FixedArray2<Microsoft.Xna.Framework.FVector2> points;
+			Microsoft.Xna.Framework.FVector2 normal;
 
 			contact.GetWorldManifold(out normal, out points);
 
 			// Projecting velocity on the contact normal to determine impact velocity
-			Microsoft.Xna.Framework.Vector2 currVelocity = _body.LinearVelocity;
-			float projection = Mathf.Max(0.0f, -((Microsoft.Xna.Framework.Vector2.Dot(currVelocity, normal)) / (Microsoft.Xna.Framework.Vector2.Dot(normal, normal))));
-			Microsoft.Xna.Framework.Vector2 impactVelocity = projection * normal;
+			Microsoft.Xna.Framework.FVector2 currVelocity = _body.LinearVelocity;
+			float projection = Mathf.Max(0.0f, -((Microsoft.Xna.Framework.FVector2.Dot(currVelocity, normal)) / (Microsoft.Xna.Framework.FVector2.Dot(normal, normal))));
+			Microsoft.Xna.Framework.FVector2 impactVelocity = projection * normal;
 			float impactVelocityMagnitude = impactVelocity.Length();
 
 			if (impactVelocityMagnitude > _impactAudioMinVel)

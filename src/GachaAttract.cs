@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using EB.Collections;
 using EB;
 using UnityEngine;
+using Time = UnityEngine.Time;
 
 public class GachaAttract : MonoBehaviour
 {

@@ -1,7 +1,9 @@
 using UnityEngine;
+using Time = UnityEngine.Time;
 using System.Collections;
 using System.Collections.Generic;
 using EB;
+using Replication = EB.Replication;
 using EB.Sparx;
 using EB.Sequence;
 
@@ -394,7 +396,7 @@ public class GameHUD : MonoBehaviour
 		if (!Visible)
 			return;
 
-		if ((subscreen == HUDSubscreenManager.Subscreen.BoostInventory) || (subscreen == HUDSubscreenManager.Subscreen.NONE))
+		if ((subscreen == HUDSubscreenManager.Subscreen.BoostInventory) || (subscreen == HUDSubscreenManager.Subscreen.None))
 		{
 			_chatUI.TransitionScreen(false);
 		}
@@ -1465,7 +1467,7 @@ public class GameHUD : MonoBehaviour
 	// Chat sub-screen functions below this point
 	void OnHudChatAvailable(bool show)
 	{
-		_hudChat.ShowInputButton(show);
+		_hudChat.ToggleVisibility(show);
 	}
 
 	//Buttons
@@ -1495,6 +1497,7 @@ public class GameHUD : MonoBehaviour
         [System.FlagsAttribute]
         public enum Visibility : int
         {
+			None = 0,
 			kChat = (1 << 0),
 			kBoosts = (1 << 2),
         }

@@ -2,7 +2,7 @@ using UnityEngine;
 
 using System.Collections;
 
-using Misc;
+using static Misc;
 
 public class Healthbar : MonoBehaviour
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Time = UnityEngine.Time;
 using System.Collections;
 using EB;
 using EB.Sequence;

@@ -7,6 +7,8 @@ public class InventoryItem : MonoBehaviour
 	{
 		Weapon,
 		Boost,
+		kWeapon = Weapon,
+		kBoost = Boost,
 
 		Count,
 	}

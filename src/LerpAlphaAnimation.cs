@@ -78,6 +78,12 @@ public class LerpAlphaAnimation : MonoBehaviour
     return (progress / animationDuration);
   }
 
+  // Puts the value at fraction t of the way; the other lerp animations override this.
+  protected virtual void Apply(float t)
+  {
+    widget.alpha = Mathf.Lerp(startPoint, endPoint, t);
+  }
+
   void Awake()
   {
     widget = Util.FindComponent<UIWidget>(gameObject);
@@ -114,15 +120,14 @@ public class LerpAlphaAnimation : MonoBehaviour
 	  progress = 0.0f;
           
           curAlpha = endPoint;
-	  widget.alpha = curAlpha;
+	  Apply(1f);
           
 	  if (animationComplete != null)
 	    animationComplete();
 	}
 	else 
 	{
-	  curAlpha = Mathf.Lerp(startPoint, endPoint, progress / animationDuration);
-	  widget.alpha = curAlpha;
+	  Apply(progress / animationDuration);
 	}
 	break;
     }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Collections;
 
 using UnityEngine;
+using Transform = UnityEngine.Transform;
 using EB.Sparx;
 
 using FarseerPhysics.Dynamics;
@@ -21,6 +22,8 @@ using Microsoft.Xna.Framework;  // We make extensive use of Microsoft.Xna.Framew
 /// </summary>
 public static class Misc
 {
+	public const float _fDEG_TO_RAD = Mathf.Deg2Rad;
+	public const float _fRAD_TO_DEG = Mathf.Rad2Deg;
 
 	public delegate void FixtureRangeQueryCallback(Fixture f);
 

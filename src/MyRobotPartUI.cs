@@ -222,7 +222,7 @@ public class MyRobotPartUI : PopupScript
 
   private void OnConfirmationDialogUIClosed(ConfirmationDialogUI.ButtonIds buttonID)
   {
-    if (buttonID == ConfirmationDialogUI.ButtonIds.Cancel)
+    if (buttonID == ConfirmationDialogUI.ButtonIds.Back)
     {
       ClosePopup();
     }

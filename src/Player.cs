@@ -9,6 +9,7 @@ using FarseerPhysics.Dynamics.Contacts;
 using Microsoft.Xna.Framework;
 using SmoothMoves;
 using UnityEngine;
+using Transform = UnityEngine.Transform;
 using EB.Sparx;
 using FSBody = FarseerPhysics.Dynamics.Body;
 using FSFixture = FarseerPhysics.Dynamics.Fixture;

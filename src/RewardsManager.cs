@@ -61,7 +61,7 @@ public class RewardsManager : MonoBehaviour
         RewardXP = 0;
 
 	    // Each games mode has its own reward bonus per rank
-        List<Player> endGamePlayerList = Scoring.Instance.GetEndGamePlayers();		    
+        List<EB.Sparx.Player> endGamePlayerList = Scoring.Instance.GetEndGamePlayers();		    
         Game game = Hub.Instance.GameManager.Game;
 	    GameAttributes.GameModeType gameMode = GameAttributes.GetGameMode(GameAttributes.GetValue(GameAttributes.AttributeType.GameMode));
 
@@ -70,7 +70,7 @@ public class RewardsManager : MonoBehaviour
         {
             for (int i = 0; i < endGamePlayerList.Count; ++i)
             {
-                Player p = endGamePlayerList[i];
+                EB.Sparx.Player p = endGamePlayerList[i];
 
                 if (p.PlayerId == game.LocalPlayer.PlayerId)
                 {

@@ -106,7 +106,7 @@ public class Scoring : UnityEngine.MonoBehaviour
         Score teamScore = new Score();
         _scores.TryGetValue(teamId, out teamScore);
 
-        Player player = game.GetPlayer(game.LocalPlayer.UserId);
+        EB.Sparx.Player player = game.GetPlayer(game.LocalPlayer.UserId);
         CharacterDB.Recipe recipe = new CharacterDB.Recipe(player.Attributes["recipe"]);
         int headPart = recipe.GetPart(CharacterDB.Category.kHead);
 

@@ -183,7 +183,7 @@ public class ScreenManager : MonoBehaviour
 		foregroundBg.FadeIn(fb);
 	}
 	
-	public void FadeOut(Foreground.fadeOutCallback fb)
+	public void FadeOut(Foreground.fadeOutCallback fb = null)
 	{
 		EnableTransitionBlocker(true);
 		EnableNibbles(false);

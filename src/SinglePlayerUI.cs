@@ -4,11 +4,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Time = UnityEngine.Time;
 using Debug = UnityEngine.Debug;
 
 public class SinglePlayerUI : MonoBehaviour
 {
-	[Serializable]
+	[System.Serializable]
 	public class Settings
 	{
 		public bool AlphaFadeBothEnds;

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using EB;
-using Messages;
+using Sequence = EB.Sequence;
 
 public class StorePurchaseWeaponUI : PopupScript
 {

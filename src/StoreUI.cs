@@ -1,6 +1,6 @@
 using UnityEngine;
 using EB;
-using Messages;
+using Sequence = EB.Sequence;
 
 public class StoreUI : MonoBehaviour 
 {

@@ -1,7 +1,9 @@
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using System.Collections;
 using System.Collections.Generic;
 using EB;
+using Sparx = EB.Sparx;
 
 public class StoryPopupUI : MonoBehaviour
 {	

@@ -1,5 +1,7 @@
 using UnityEngine;
-using SOLTALIX;
+using EB;
+using Sparx = EB.Sparx;
+using Sequence = EB.Sequence;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -93,7 +95,7 @@ public class VaultRewardsUI : MonoBehaviour
 		cacToEquip = CharacterDB.GetMetaData (hash);
 		if (cacToEquip == null)
 		{
-			SOLTALIX.Debug.LogError("FAILED TO GET METADATA FOR CAC PART " + cacPrefab.name);
+			EB.Debug.LogError("FAILED TO GET METADATA FOR CAC PART " + cacPrefab.name);
 		}
 		reward.SetData (0, cacToEquip, quantity);
 		vaultRewards.Add (reward);
@@ -262,7 +264,7 @@ public class VaultRewardsUI : MonoBehaviour
 
 		if (autoClose && autoCloseStartTime != 0 && _enableInput)
 		{
-			int diff = SOLTALIX.Time.Now - autoCloseStartTime;
+			int diff = EB.Time.Now - autoCloseStartTime;
 			if (diff >= autoCloseSeconds)
 			{
 				autoCloseStartTime = 0;
@@ -311,7 +313,7 @@ public class VaultRewardsUI : MonoBehaviour
 					break;
 				default:
 				{
-					SOLTALIX.Debug.LogError("Missing type implementation.");
+					EB.Debug.LogError("Missing type implementation.");
 				}
 					break;
 			}
@@ -365,7 +367,7 @@ public class VaultRewardsUI : MonoBehaviour
 				}
 				default:
 				{
-					SOLTALIX.Debug.LogError("Missing type implementation.");
+					EB.Debug.LogError("Missing type implementation.");
 					break;
 				}
 			}
@@ -501,7 +503,7 @@ public class VaultRewardsUI : MonoBehaviour
 
 		if (autoClose)
 		{
-			autoCloseStartTime = SOLTALIX.Time.Now;
+			autoCloseStartTime = EB.Time.Now;
 		}
 
 		if (_isCAC)

@@ -1,5 +1,5 @@
 using UnityEngine;
-using SOLTALIX;
+using EB;
 
 public class WeaponInventoryGameplayUI : MonoBehaviour
 {

@@ -1,5 +1,6 @@
 using UnityEngine;
-using SOLTALIX;
+using EB;
+using Sparx = EB.Sparx;
 
 public class WeaponUiItem : MonoBehaviour
 {
@@ -54,7 +55,7 @@ public class WeaponUiItem : MonoBehaviour
 	public void SetMetaData(InventoryDB.MetaData m)
 	{
 		metaData = m;
-		inventoryItemPrefab = SOLTALIX.Assets.Load(metaData.assetPrefabPath) as GameObject;
+		inventoryItemPrefab = EB.Assets.Load(metaData.assetPrefabPath) as GameObject;
 		Refresh();
 	}
 	

@@ -1,0 +1,7 @@
+public enum Leaderboard
+{
+	Points,
+	Kills,
+	Championship,
+	HallOfFame,
+}

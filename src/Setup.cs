@@ -1,0 +1,105 @@
+using System.Collections;
+using System.Collections.Generic;
+using EB.Sparx;
+using UnityEngine;
+
+// The start-up object: loads the game data, starts the managers that live beside it, logs in and
+// opens the front end.
+public class Setup : MonoBehaviour
+{
+	public string[] Levels = { "junkyard", "moonbase", "volcano", "factory", "iceworld", "jungle" };
+	public string[] ExcludedLevels = new string[0];
+
+	// The screens to open, in order, the next time the front end is shown.
+	public List<string> nextScreenStack;
+
+	public static Setup Instance { get; private set; }
+
+	public static EB.Language Locale { get { return SplashUI.Locale; } }
+
+	public bool IsLoggedIn { get { return Hub.Instance.State == HubState.LoggedIn; } }
+
+	public bool IsExcluded(string level)
+	{
+		return System.Array.IndexOf(ExcludedLevels, level) >= 0;
+	}
+
+	void Awake()
+	{
+		Instance = this;
+		SplashUI.Locale = EB.Language.English;
+
+		gameObject.AddComponent<HUD>();
+		gameObject.AddComponent<Tuning>();
+		gameObject.AddComponent<PartManager>();
+
+		InventoryDB.LoadMetaData();
+		DailyOffersDB.LoadMetaData();
+		CharacterDB.LoadMetaData();
+		Arsenal.Load();
+
+		gameObject.AddComponent<CharacterManager>();
+		gameObject.AddComponent<Profile>();
+		gameObject.AddComponent<WalletListener>();
+		gameObject.AddComponent<InventoryListener>();
+		gameObject.AddComponent<UnlocksManager>();
+		gameObject.AddComponent<VaultTimer>();
+		gameObject.AddComponent<StatManager>();
+		gameObject.AddComponent<AttributesManager>();
+		gameObject.AddComponent<GachaManager>();
+		gameObject.AddComponent<TutorialManager>();
+		gameObject.AddComponent<RewardsManager>();
+
+		Hub.Instance.GameManager.GameLeft += delegate(Game game) { ReturnToFrontendScreen(); };
+	}
+
+	void Start()
+	{
+		CheckForFirstLogin();
+	}
+
+	public void CheckForFirstLogin()
+	{
+		if (IsLoggedIn)
+		{
+			ReturnToFrontendScreen();
+		}
+		else
+		{
+			Login(true);
+		}
+	}
+
+	public void Login(bool openFrontend)
+	{
+		EB.Debug.Log("Logging in");
+		Hub.Instance.LoginManager.Login();
+		Tuning.Instance.LoadTuningData();
+		InventoryDB.LoadTuningData();
+		if (Hub.Instance.InventoryManager.IsEmpty())
+		{
+			foreach (DictionaryEntry item in InventoryDB.GetStartingInventory())
+			{
+				Hub.Instance.InventoryManager.AddItem((string)item.Key, (int)item.Value);
+			}
+		}
+		EB.Debug.Log("Logged in as user " + Hub.Instance.LoginManager.LocalUser.Id);
+
+		if (openFrontend)
+		{
+			ReturnToFrontendScreen();
+		}
+	}
+
+	public void ReturnToFrontendScreen()
+	{
+		List<string> screens = nextScreenStack ?? new List<string> { "HomeUI" };
+		nextScreenStack = null;
+
+		ScreenManager.Instance.CloseAllPopups();
+		foreach (string screen in screens)
+		{
+			ScreenManager.Instance.OpenPopup(screen);
+		}
+	}
+}

@@ -1,0 +1,19 @@
+// Stand-in for EB's EBUI_Transition: how one screen part moves in or out (slide from an offset, or scale from zero).
+using System;
+using UnityEngine;
+
+[Serializable]
+public class EBUI_Transition
+{
+	public enum TransitionTypes
+	{
+		None,
+		Slide,
+		Scale,
+	}
+
+	public TransitionTypes transitionType = TransitionTypes.Slide;
+	public float duration = 0.3f;
+	public float delay;
+	public Vector3 offset = new Vector3(0f, -800f, 0f);
+}

@@ -1,0 +1,27 @@
+// Stand-in for the Farseer Unity bridge's FSWorldComponent: owns the physics world and steps it each fixed update.
+using FarseerPhysics.Dynamics;
+using Microsoft.Xna.Framework;
+using UnityEngine;
+
+public class FSWorldComponent : MonoBehaviour
+{
+	public static World PhysicsWorld;
+	public bool Paused;
+
+	public static bool IsValid { get { return PhysicsWorld != null; } }
+
+	void Awake()
+	{
+		PhysicsWorld = new World(new FVector2(0f, -9.82f));
+	}
+
+	void FixedUpdate()
+	{
+		if (!Paused && IsValid) PhysicsWorld.Step(Time.fixedDeltaTime);
+	}
+
+	public static void Destroy()
+	{
+		PhysicsWorld = null;
+	}
+}

@@ -1,0 +1,18 @@
+// Stand-in for NGUI's UISlider: keeps its value (0 to 1) and fills the filled sprite below it to match.
+using UnityEngine;
+
+public class UISlider : MonoBehaviour
+{
+	float mValue = 1f;
+
+	public float sliderValue
+	{
+		get { return mValue; }
+		set
+		{
+			mValue = Mathf.Clamp01(value);
+			UIFilledSprite fg = GetComponentInChildren<UIFilledSprite>();
+			if (fg != null) fg.fillAmount = mValue;
+		}
+	}
+}

@@ -1,0 +1,180 @@
+// Stand-in for UnityEngine.GameObject: components, activation, messages, lookup by name and tag.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public sealed class GameObject : Object
+	{
+		internal List<Component> components = new List<Component>();
+		internal bool prefab, inScene;
+		bool _active = true;
+		public string tag = "Untagged";
+		public int layer;
+		public Transform transform;
+		public GameObject gameObject { get { return this; } }
+
+		internal GameObject(string name, bool asset)
+		{
+			this.name = name;
+			prefab = asset;
+			transform = new Transform();
+			Attach(transform);
+		}
+		public GameObject() : this("New Game Object") { }
+		public GameObject(string name) : this(name, true) { Enter(); }
+		public GameObject(string name, params Type[] types) : this(name)
+		{
+			foreach (Type t in types) AddComponent(t);
+		}
+
+		// A prefab made here joins the scene (a clone or a new object).
+		internal void Enter()
+		{
+			prefab = false;
+			Engine.Refresh(this);
+		}
+		internal bool InScene { get { return !transform.root.gameObject.prefab; } }
+
+		public bool activeSelf { get { return _active; } internal set { _active = value; } }
+		public bool activeInHierarchy { get { return _active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
+		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
+		public void SetActive(bool v)
+		{
+			if (_active == v) return;
+			_active = v;
+			Engine.Refresh(this);
+		}
+
+		internal void Attach(Component c)
+		{
+			c.gameObject = this;
+			components.Add(c);
+		}
+		public Component AddComponent(Type t)
+		{
+			Component c = (Component)Activator.CreateInstance(t, true);
+			Attach(c);
+			Engine.Refresh(this, c);
+			return c;
+		}
+		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+
+		public Component GetComponent(Type t)
+		{
+			foreach (Component c in components) if (!c.dead && t.IsInstanceOfType(c)) return c;
+			return null;
+		}
+		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
+		public Component GetComponent(string type)
+		{
+			foreach (Component c in components) if (!c.dead && c.GetType().Name == type) return c;
+			return null;
+		}
+		public Component[] GetComponents(Type t)
+		{
+			List<Component> l = new List<Component>();
+			foreach (Component c in components) if (!c.dead && t.IsInstanceOfType(c)) l.Add(c);
+			return l.ToArray();
+		}
+		public T[] GetComponents<T>() { return Cast<T>(GetComponents(typeof(T))); }
+
+		internal void Collect(Type t, bool inactive, List<Component> l, bool first)
+		{
+			if (!inactive && !activeInHierarchy) return;
+			foreach (Component c in components)
+				if (!c.dead && t.IsInstanceOfType(c))
+				{
+					l.Add(c);
+					if (first) return;
+				}
+			foreach (Transform ch in transform.children)
+			{
+				ch.gameObject.Collect(t, inactive, l, first);
+				if (first && l.Count > 0) return;
+			}
+		}
+		public Component GetComponentInChildren(Type t)
+		{
+			List<Component> l = new List<Component>();
+			Collect(t, false, l, true);
+			return l.Count > 0 ? l[0] : null;
+		}
+		public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T)); }
+		public Component[] GetComponentsInChildren(Type t, bool includeInactive = false)
+		{
+			List<Component> l = new List<Component>();
+			Collect(t, includeInactive, l, false);
+			return l.ToArray();
+		}
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return Cast<T>(GetComponentsInChildren(typeof(T), includeInactive)); }
+		internal static T[] Cast<T>(Component[] a)
+		{
+			T[] r = new T[a.Length];
+			for (int i = 0; i < a.Length; i++) r[i] = (T)(object)a[i];
+			return r;
+		}
+
+		public Renderer renderer { get { return GetComponent<Renderer>(); } }
+		public Collider collider { get { return GetComponent<Collider>(); } }
+		public Camera camera { get { return GetComponent<Camera>(); } }
+		public Animation animation { get { return GetComponent<Animation>(); } }
+		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
+
+		public void SendMessage(string m, object arg = null, SendMessageOptions o = SendMessageOptions.RequireReceiver)
+		{
+			if (!Engine.Send(this, m, arg) && o == SendMessageOptions.RequireReceiver)
+				Debug.LogError("SendMessage " + m + " has no receiver!");
+		}
+		public void SendMessage(string m, SendMessageOptions o) { SendMessage(m, null, o); }
+		public void BroadcastMessage(string m, object arg = null, SendMessageOptions o = SendMessageOptions.RequireReceiver)
+		{
+			if (!Broadcast(m, arg) && o == SendMessageOptions.RequireReceiver)
+				Debug.LogError("BroadcastMessage " + m + " has no receiver!");
+		}
+		public void BroadcastMessage(string m, SendMessageOptions o) { BroadcastMessage(m, null, o); }
+		bool Broadcast(string m, object arg)
+		{
+			if (!activeInHierarchy) return false;
+			bool r = Engine.Send(this, m, arg);
+			foreach (Transform c in transform.children.ToArray()) r |= c.gameObject.Broadcast(m, arg);
+			return r;
+		}
+		public void SendMessageUpwards(string m, object arg = null, SendMessageOptions o = SendMessageOptions.RequireReceiver)
+		{
+			bool r = false;
+			for (Transform p = transform; p != null; p = p.parent) r |= Engine.Send(p.gameObject, m, arg);
+			if (!r && o == SendMessageOptions.RequireReceiver)
+				Debug.LogError("SendMessageUpwards " + m + " has no receiver!");
+		}
+		public void SendMessageUpwards(string m, SendMessageOptions o) { SendMessageUpwards(m, null, o); }
+
+		public static GameObject Find(string name)
+		{
+			if (name.Contains("/"))
+			{
+				string[] p = name.TrimStart('/').Split(new char[] { '/' }, 2);
+				foreach (GameObject g in Engine.scene)
+					if (g.transform.parent == null && g.name == p[0] && g.activeInHierarchy)
+					{
+						if (p.Length == 1) return g;
+						Transform t = g.transform.Find(p[1]);
+						if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+					}
+				return null;
+			}
+			foreach (GameObject g in Engine.scene) if (g.name == name && g.activeInHierarchy) return g;
+			return null;
+		}
+
+		internal override void Kill()
+		{
+			if (dead) return;
+			foreach (Transform c in transform.children.ToArray()) c.gameObject.Kill();
+			foreach (Component c in components.ToArray()) if (c != transform) c.Kill();
+			dead = transform.dead = true;
+			if (transform.parent != null) transform.parent.children.Remove(transform);
+			Engine.scene.Remove(this);
+		}
+	}
+}

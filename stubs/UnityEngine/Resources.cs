@@ -1,0 +1,52 @@
+// Stand-in for UnityEngine.Resources: text assets from Resources/ beside the program; blank placeholders for the rest.
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine
+{
+	public static class Resources
+	{
+		internal static Dictionary<string, Object> cache = new Dictionary<string, Object>();
+		public static Object Load(string path) { return Load(path, typeof(Object)); }
+		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+		public static Object Load(string path, Type type)
+		{
+			string name = path.Substring(path.LastIndexOf('/') + 1);
+			if (type.IsAssignableFrom(typeof(TextAsset)))
+			{
+				string f = Path.Combine(AppContext.BaseDirectory, "Resources", path);
+				foreach (string ext in new string[] { ".txt", ".json", ".bytes", ".xml", "" })
+					if (File.Exists(f + ext)) return new TextAsset { name = name, data = File.ReadAllBytes(f + ext) };
+				if (type == typeof(TextAsset)) return null;
+			}
+			Object o;
+			string key = (type.IsAssignableFrom(typeof(GameObject)) ? "" : type.FullName) + ":" + path;
+			if (cache.TryGetValue(key, out o) && o != null) return o;
+			if (type.IsAssignableFrom(typeof(GameObject))) o = new GameObject(name, true);
+			else if (type.IsAssignableFrom(typeof(Texture2D))) o = new Texture2D(0, 0);
+			else if (type.IsAssignableFrom(typeof(Material))) o = new Material((Shader)null);
+			else if (typeof(Component).IsAssignableFrom(type)) o = new GameObject(name, true).AddComponent(type);
+			else o = (Object)Activator.CreateInstance(type, true);
+			o.name = name;
+			return cache[key] = o;
+		}
+		public static Object[] LoadAll(string path, Type type)
+		{
+			List<Object> l = new List<Object>();
+			string d = Path.Combine(AppContext.BaseDirectory, "Resources", path);
+			if (type.IsAssignableFrom(typeof(TextAsset)) && Directory.Exists(d))
+				foreach (string f in Directory.GetFiles(d, "*", SearchOption.AllDirectories))
+					l.Add(new TextAsset { name = Path.GetFileNameWithoutExtension(f), data = File.ReadAllBytes(f) });
+			return l.ToArray();
+		}
+		public static void UnloadAsset(Object o) { }
+		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
+	}
+
+	public class AsyncOperation : YieldInstruction
+	{
+		public bool isDone { get { return true; } }
+		public float progress { get { return 1f; } }
+	}
+}
