@@ -11,7 +11,7 @@ public class Setup : MonoBehaviour
 	public string[] ExcludedLevels = new string[0];
 
 	// The screens to open, in order, the next time the front end is shown.
-	public List<string> nextScreenStack;
+	public List<string> nextScreenStack = new List<string>();
 
 	public static Setup Instance { get; private set; }
 
@@ -93,10 +93,9 @@ public class Setup : MonoBehaviour
 
 	public void ReturnToFrontendScreen()
 	{
-		List<string> screens = nextScreenStack ?? new List<string> { "HomeUI" };
-		nextScreenStack = null;
+		List<string> screens = nextScreenStack.Count > 0 ? nextScreenStack : new List<string> { "HomeUI" };
+		nextScreenStack = new List<string>();
 
-		ScreenManager.Instance.CloseAllPopups();
 		foreach (string screen in screens)
 		{
 			ScreenManager.Instance.OpenPopup(screen);

@@ -54,10 +54,35 @@ namespace UnityEngine
 		public Component AddComponent(Type t)
 		{
 			Component c = (Component)Activator.CreateInstance(t, true);
+			FillSerialized(c, 0);
 			Attach(c);
 			Engine.Refresh(this, c);
 			return c;
 		}
+		// As Unity's serializer does: a serialized field (or array element) of a [Serializable] class is never null.
+		static void FillSerialized(object o, int depth)
+		{
+			if (depth > 6) return;
+			foreach (System.Reflection.FieldInfo f in o.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance))
+			{
+				if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
+				Type t = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
+				if (!t.IsClass || !t.IsDefined(typeof(SerializableAttribute), false) || t.GetConstructor(Type.EmptyTypes) == null) continue;
+				object v = f.GetValue(o);
+				if (f.FieldType.IsArray)
+				{
+					Array a = (Array)v ?? Array.CreateInstance(t, 0);
+					for (int i = 0; i < a.Length; i++) if (a.GetValue(i) == null) { a.SetValue(Activator.CreateInstance(t), i); FillSerialized(a.GetValue(i), depth + 1); }
+					f.SetValue(o, a);
+				}
+				else if (v == null)
+				{
+					f.SetValue(o, v = Activator.CreateInstance(t));
+					FillSerialized(v, depth + 1);
+				}
+			}
+		}
+
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
 		public Component GetComponent(Type t)
