@@ -23,7 +23,7 @@ public class AudioEmitter : MonoBehaviour
 
 	void Start()
 	{
-		if (m_PlayAtStart || m_PlayMode == PlayMode.PlayOnStart)
+		if (m_PlayAtStart)
 		{
 			Play();
 		}

@@ -56,7 +56,7 @@ public static class CharacterDB
 		public MetaData nextTierItem;
 
 		public int hash { get { return EB.Hash.StringHash(name); } }
-		public string LocPrefix { get { return "ID_CAC_" + EB.StringUtil.SafeKey(name).ToUpper(); } }
+		string LocPrefix { get { return "ID_CAC_" + EB.StringUtil.SafeKey(name).ToUpper(); } }
 		public string friendlyName { get { return LocPrefix + "_NAME"; } }
 		public string description { get { return LocPrefix + "_DESC"; } }
 		public bool IsFree { get { return coins == 0 && bucks == 0; } }

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 // A large menu button with a glare highlight over it.
 public class MenuButtonScript : ButtonScript
 {

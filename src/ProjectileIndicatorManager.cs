@@ -16,20 +16,20 @@ public class ProjectileIndicatorManager
 		}
 	}
 
-	public List<RangeWeapon> Projectiles = new List<RangeWeapon>();
+	private List<RangeWeapon> _projectiles = new List<RangeWeapon>();
 
 	public void RegisterProjectile(RangeWeapon projectile)
 	{
-		Projectiles.Add(projectile);
+		_projectiles.Add(projectile);
 	}
 
 	public void UnregisterProjectile(RangeWeapon projectile)
 	{
-		Projectiles.Remove(projectile);
+		_projectiles.Remove(projectile);
 	}
 
 	public void CleanUp()
 	{
-		Projectiles.Clear();
+		_projectiles.Clear();
 	}
 }

@@ -8,14 +8,12 @@ public class TournamentManager
 		public GameAttributes.GameModeType tournamentType;
 		public int ends;
 		public int rank;
-		public int score;
 	}
 
 	public TournamentInfo Active;
 
 	public void Report(Hashtable values, Hashtable matchAttributes, Hashtable playerAttributes)
 	{
-		Active.score += EB.Dot.Integer("points", values, 0);
 		EB.Debug.Log("Tournament report: " + EB.JSON.Stringify(values));
 	}
 }

@@ -1,6 +1,5 @@
-using System.Collections.Generic;
-
 // Named numbers shared between the game and its sequences (e.g. "game_timer", the fraction of the match left).
+// Only sequences set them, and none sets one in this build: each reads as the caller's default.
 public class VariableManager
 {
 	private static VariableManager _instance;
@@ -16,16 +15,8 @@ public class VariableManager
 		}
 	}
 
-	private Dictionary<string, double> _numbers = new Dictionary<string, double>();
-
 	public double GetNumber(string name, double defaultValue)
 	{
-		double value;
-		return _numbers.TryGetValue(name, out value) ? value : defaultValue;
-	}
-
-	public void SetNumber(string name, double value)
-	{
-		_numbers[name] = value;
+		return defaultValue;
 	}
 }

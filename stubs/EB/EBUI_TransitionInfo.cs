@@ -7,5 +7,5 @@ public class EBUI_TransitionInfo : MonoBehaviour
 	public EBUI_Transition transition_outro = new EBUI_Transition();
 
 	internal bool hasRest;
-	internal Vector3 restPosition, restScale;
+	internal Vector3 restPosition;
 }

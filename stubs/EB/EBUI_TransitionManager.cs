@@ -71,7 +71,6 @@ public class EBUI_TransitionManager : MonoBehaviour
 			{
 				info.hasRest = true;
 				info.restPosition = info.transform.localPosition;
-				info.restScale = info.transform.localScale;
 			}
 			Move m = new Move { info = info, tr = intro ? info.transition_intro : info.transition_outro, intro = intro, start = Time.time };
 			run.moves.Add(m);
@@ -84,16 +83,7 @@ public class EBUI_TransitionManager : MonoBehaviour
 	static void Apply(Move m, float t)
 	{
 		float away = m.intro ? 1f - t : t;
-		Transform x = m.info.transform;
-		switch (m.tr.transitionType)
-		{
-			case EBUI_Transition.TransitionTypes.Slide:
-				x.localPosition = m.info.restPosition + m.tr.offset * away;
-				break;
-			case EBUI_Transition.TransitionTypes.Scale:
-				x.localScale = m.info.restScale * (1f - away);
-				break;
-		}
+		m.info.transform.localPosition = m.info.restPosition + m.tr.offset * away;
 	}
 
 	void Update()

@@ -1,20 +1,14 @@
-// Stand-in for EB's Memory: marks objects as locked (read-only data) and unlocks them for edits.
-using System.Collections.Generic;
-
+// Stand-in for EB's Memory: marks objects as locked (read-only data) and unlocks them for edits. Nothing asks whether an object is locked, so no mark is kept.
 namespace EB
 {
 	public static class Memory
 	{
-		static readonly HashSet<object> _locked = new HashSet<object>();
-
 		public static void Lock(object o, bool deep = false)
 		{
-			_locked.Add(o);
 		}
 
 		public static void Unlock(object o)
 		{
-			_locked.Remove(o);
 		}
 	}
 }

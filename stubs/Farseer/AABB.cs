@@ -1,5 +1,4 @@
 // Stand-in for Farseer's AABB, RayCastInput and RayCastOutput: an axis-aligned box and ray records.
-using System;
 using Microsoft.Xna.Framework;
 
 namespace FarseerPhysics.Collision

@@ -29,11 +29,9 @@ namespace Microsoft.Xna.Framework
 		public static FVector2 operator -(FVector2 a) { return new FVector2(-a.X, -a.Y); }
 		public static FVector2 operator *(FVector2 a, float s) { return new FVector2(a.X * s, a.Y * s); }
 		public static FVector2 operator *(float s, FVector2 a) { return new FVector2(a.X * s, a.Y * s); }
-		public static FVector2 operator /(FVector2 a, float s) { return new FVector2(a.X / s, a.Y / s); }
 		public static bool operator ==(FVector2 a, FVector2 b) { return a.X == b.X && a.Y == b.Y; }
 		public static bool operator !=(FVector2 a, FVector2 b) { return !(a == b); }
 		public override bool Equals(object o) { return o is FVector2 && this == (FVector2)o; }
 		public override int GetHashCode() { return X.GetHashCode() ^ (Y.GetHashCode() << 2); }
-		public override string ToString() { return "{X:" + X + " Y:" + Y + "}"; }
 	}
 }

@@ -46,7 +46,6 @@ public class UIDraggablePanel : MonoBehaviour
 
 	public virtual void Press(bool pressed)
 	{
-		currentMomentum = Vector3.zero;
 		if (pressed)
 		{
 			StopSpring();

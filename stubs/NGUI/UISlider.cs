@@ -1,4 +1,4 @@
-// Stand-in for NGUI's UISlider: keeps its value (0 to 1) and fills the filled sprite below it to match.
+// Stand-in for NGUI's UISlider: keeps its value (0 to 1).
 using UnityEngine;
 
 public class UISlider : MonoBehaviour
@@ -8,11 +8,6 @@ public class UISlider : MonoBehaviour
 	public float sliderValue
 	{
 		get { return mValue; }
-		set
-		{
-			mValue = Mathf.Clamp01(value);
-			UIFilledSprite fg = GetComponentInChildren<UIFilledSprite>();
-			if (fg != null) fg.fillAmount = mValue;
-		}
+		set { mValue = Mathf.Clamp01(value); }
 	}
 }

@@ -1,5 +1,4 @@
-// Stand-in for the EB gamepad plugin: no pad is connected, so it reports no input unless a test sets some.
-using System.Collections.Generic;
+// Stand-in for the EB gamepad plugin: no pad is connected, so it reports no input.
 using UnityEngine;
 
 public class EBGamepad : MonoBehaviour
@@ -9,15 +8,13 @@ public class EBGamepad : MonoBehaviour
 
 	public static EBGamepad Instance;
 	public EB_GAMEPAD_TYPE GamepadType;
-	public Vector2 leftStick;
-	public HashSet<EB_GAMEPAD_BUTTON> pressed = new HashSet<EB_GAMEPAD_BUTTON>(), released = new HashSet<EB_GAMEPAD_BUTTON>();
 
 	void Awake()
 	{
 		Instance = this;
 	}
 
-	public Vector2 LeftStick() { return leftStick; }
-	public bool ButtonPressed(EB_GAMEPAD_BUTTON button) { return pressed.Contains(button); }
-	public bool ButtonReleased(EB_GAMEPAD_BUTTON button) { return released.Contains(button); }
+	public Vector2 LeftStick() { return Vector2.zero; }
+	public bool ButtonPressed(EB_GAMEPAD_BUTTON button) { return false; }
+	public bool ButtonReleased(EB_GAMEPAD_BUTTON button) { return false; }
 }

@@ -1,7 +1,6 @@
 // Stand-in for SmoothMoves' BoneAnimation: plays its clips through the object's Animation (added when missing, as
-// SmoothMoves bakes its clips into one), keeps its bones as child transforms and remembers texture, material,
-// colour and visibility swaps. Nothing is drawn.
-using System.Collections.Generic;
+// SmoothMoves bakes its clips into one), keeps its bones as child transforms and swaps its materials. Nothing is
+// drawn, so texture, atlas, colour and visibility changes have nothing to change.
 using UnityEngine;
 
 namespace SmoothMoves
@@ -10,11 +9,6 @@ namespace SmoothMoves
 	{
 		public Material[] mMaterials = new Material[0];
 		public bool updateColors;
-		public Color meshColor = Color.white;
-		List<TextureAtlas> _atlases = new List<TextureAtlas>();
-		Dictionary<string, string[]> _boneTextures = new Dictionary<string, string[]>();
-		Dictionary<string, string> _textureSwaps = new Dictionary<string, string>();
-		HashSet<string> _hidden = new HashSet<string>();
 
 		void Awake()
 		{
@@ -56,49 +50,19 @@ namespace SmoothMoves
 			return null;
 		}
 
-		public void HideBone(string boneName, bool hide)
-		{
-			if (hide) _hidden.Add(boneName);
-			else _hidden.Remove(boneName);
-		}
-
-		public void SwapBoneTexture(string boneName, string originalAtlasName, string originalTextureName, string newAtlasName, string newTextureName)
-		{
-			_boneTextures[boneName] = new string[] { newAtlasName, newTextureName };
-		}
-
-		public void RestoreBoneTexture(string boneName)
-		{
-			_boneTextures.Remove(boneName);
-		}
-
-		public void SwapTexture(TextureAtlas originalAtlas, string originalGUID, TextureAtlas newAtlas, string newGUID, bool cycle)
-		{
-			_textureSwaps[originalGUID] = newGUID;
-		}
+		public void HideBone(string boneName, bool hide) { }
+		public void SwapBoneTexture(string boneName, string originalAtlasName, string originalTextureName, string newAtlasName, string newTextureName) { }
+		public void RestoreBoneTexture(string boneName) { }
+		public void SwapTexture(TextureAtlas originalAtlas, string originalGUID, TextureAtlas newAtlas, string newGUID, bool cycle) { }
 
 		public void SwapMaterial(Material oldMaterial, Material newMaterial)
 		{
 			for (int i = 0; i < mMaterials.Length; i++) if (mMaterials[i] == oldMaterial) mMaterials[i] = newMaterial;
 		}
 
-		public void AddAtlas(TextureAtlas atlas)
-		{
-			_atlases.Add(atlas);
-		}
-
-		public void ClearAddedAtlases()
-		{
-			_atlases.Clear();
-		}
-
-		public void GenerateMesh()
-		{
-		}
-
-		public void SetMeshColor(Color color)
-		{
-			meshColor = color;
-		}
+		public void AddAtlas(TextureAtlas atlas) { }
+		public void ClearAddedAtlases() { }
+		public void GenerateMesh() { }
+		public void SetMeshColor(Color color) { }
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Camera: keeps its settings; projects with a plain orthographic or perspective view of the screen.
+// Stand-in for UnityEngine.Camera: keeps its settings; projects with a plain 60-degree perspective view of the whole screen.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -16,39 +16,34 @@ namespace UnityEngine
 			}
 		}
 		public static Camera mainCamera { get { return main; } }
-		public static Camera current { get { return main; } }
 		public static Camera[] allCameras { get { return all.FindAll(c => !c.dead && c.gameObject.inScene && c.gameObject.activeInHierarchy && c.enabled).ToArray(); } }
 
-		public bool orthographic;
-		public float orthographicSize = 5f, fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f, depth, aspect = 1.5f;
+		public float orthographicSize = 5f, nearClipPlane = 0.3f, farClipPlane = 1000f, aspect = 1.5f;
 		public int cullingMask = -1;
 		public Color backgroundColor;
 		public CameraClearFlags clearFlags;
-		public Rect rect = new Rect(0f, 0f, 1f, 1f);
-		public RenderTexture targetTexture;
 
-		public Rect pixelRect { get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); } }
-		public float pixelWidth { get { return pixelRect.width; } }
-		public float pixelHeight { get { return pixelRect.height; } }
-
-		// Half the world height seen at distance d in front of the camera.
-		float Half(float d) { return orthographic ? orthographicSize : d * (float)System.Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad); }
+		// Half the world height and width seen at distance d in front of the camera.
+		static Vector2 Half(float d)
+		{
+			float h = d * (float)System.Math.Tan(30f * Mathf.Deg2Rad);
+			return new Vector2(h * Screen.width / Screen.height, h);
+		}
 
 		public Vector3 WorldToViewportPoint(Vector3 p)
 		{
 			Vector3 l = transform.InverseTransformPoint(p);
-			float h = Half(l.z), w = h * pixelWidth / Mathf.Max(pixelHeight, 1f);
-			return new Vector3(0.5f + l.x / (2f * w), 0.5f + l.y / (2f * h), l.z);
+			Vector2 h = Half(l.z);
+			return new Vector3(0.5f + l.x / (2f * h.x), 0.5f + l.y / (2f * h.y), l.z);
 		}
 		public Vector3 ViewportToWorldPoint(Vector3 v)
 		{
-			float h = Half(v.z), w = h * pixelWidth / Mathf.Max(pixelHeight, 1f);
-			return transform.TransformPoint(new Vector3((v.x - 0.5f) * 2f * w, (v.y - 0.5f) * 2f * h, v.z));
+			Vector2 h = Half(v.z);
+			return transform.TransformPoint(new Vector3((v.x - 0.5f) * 2f * h.x, (v.y - 0.5f) * 2f * h.y, v.z));
 		}
 		public Vector3 WorldToScreenPoint(Vector3 p) { return ViewportToScreenPoint(WorldToViewportPoint(p)); }
-		public Vector3 ScreenToWorldPoint(Vector3 p) { return ViewportToWorldPoint(ScreenToViewportPoint(p)); }
-		public Vector3 ViewportToScreenPoint(Vector3 v) { Rect r = pixelRect; return new Vector3(r.x + v.x * r.width, r.y + v.y * r.height, v.z); }
-		public Vector3 ScreenToViewportPoint(Vector3 p) { Rect r = pixelRect; return new Vector3((p.x - r.x) / r.width, (p.y - r.y) / r.height, p.z); }
+		public Vector3 ScreenToWorldPoint(Vector3 p) { return ViewportToWorldPoint(new Vector3(p.x / Screen.width, p.y / Screen.height, p.z)); }
+		public Vector3 ViewportToScreenPoint(Vector3 v) { return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z); }
 		public Ray ScreenPointToRay(Vector3 p)
 		{
 			Vector3 a = ScreenToWorldPoint(new Vector3(p.x, p.y, nearClipPlane));
@@ -57,5 +52,5 @@ namespace UnityEngine
 		}
 	}
 
-	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+	public enum CameraClearFlags { Color = 2, SolidColor = 2 }
 }

@@ -1,6 +1,4 @@
 // Stand-in for UnityEngine.Component and Behaviour: shortcuts to the GameObject, enabled flag.
-using System;
-
 namespace UnityEngine
 {
 	public class Component : Object
@@ -18,7 +16,7 @@ namespace UnityEngine
 		public void BroadcastMessage(string m, object arg = null, SendMessageOptions o = SendMessageOptions.RequireReceiver) { gameObject.BroadcastMessage(m, arg, o); }
 		public void BroadcastMessage(string m, SendMessageOptions o) { gameObject.BroadcastMessage(m, o); }
 		public void SendMessageUpwards(string m, object arg = null, SendMessageOptions o = SendMessageOptions.RequireReceiver) { gameObject.SendMessageUpwards(m, arg, o); }
-		public void SendMessageUpwards(string m, SendMessageOptions o) { gameObject.SendMessageUpwards(m, o); }
+		public void SendMessageUpwards(string m, SendMessageOptions o) { gameObject.SendMessageUpwards(m, null, o); }
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }
 		public Camera camera { get { return GetComponent<Camera>(); } }

@@ -55,8 +55,6 @@ namespace UnityEngine
 			if (phase != 0 || frame >= Time.frameCount && !(wait is Coroutine)) return false;
 			if (wait is WaitForSeconds) return Time.time >= until;
 			if (wait is Coroutine) return ((Coroutine)wait).done;
-			if (wait is WWW) return ((WWW)wait).isDone;
-			if (wait is AsyncOperation) return ((AsyncOperation)wait).isDone;
 			return true;
 		}
 

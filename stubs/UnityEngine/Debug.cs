@@ -11,15 +11,9 @@ namespace UnityEngine
 			Engine.Log.Add(s);
 		}
 		public static void Log(object m) { Write(m == null ? "Null" : m.ToString()); }
-		public static void Log(object m, Object context) { Log(m); }
 		public static void LogWarning(object m) { Write("Warning: " + m); }
-		public static void LogWarning(object m, Object context) { LogWarning(m); }
 		public static void LogError(object m) { Write("Error: " + m); }
-		public static void LogError(object m, Object context) { LogError(m); }
 		public static void LogException(Exception e) { Write("Exception: " + e); }
-		public static void LogException(Exception e, Object context) { LogException(e); }
-		public static void DrawLine(Vector3 a, Vector3 b) { }
 		public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
-		public static void DrawLine(Vector3 a, Vector3 b, Color c, float duration) { }
 	}
 }

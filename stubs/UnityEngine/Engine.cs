@@ -41,7 +41,6 @@ namespace UnityEngine
 			Resume(0);
 			Each("LateUpdate");
 			Resume(2);
-			Input.EndFrame();
 			foreach (KeyValuePair<Object, float> d in destroys.ToArray())
 				if (d.Value <= Time.time)
 				{
@@ -55,7 +54,7 @@ namespace UnityEngine
 			for (int i = 0; i < frames; i++) Frame();
 		}
 
-		// Destroys every scene object, clears PlayerPrefs and the log, sets the time back to zero.
+		// Destroys every scene object, clears the log, sets the time and the random numbers back to the start.
 		public static void Reset()
 		{
 			foreach (GameObject g in scene.ToArray()) if (g.transform.parent == null) Object.DestroyImmediate(g);
@@ -64,11 +63,9 @@ namespace UnityEngine
 			routines.Clear();
 			destroys.Clear();
 			invokes.Clear();
-			PlayerPrefs.DeleteAll();
 			Log.Clear();
 			Time.Reset();
-			Input.Reset();
-			Random.seed = 0;
+			Random.rng = new System.Random(0);
 			Camera.all.Clear();
 			Resources.cache.Clear();
 		}

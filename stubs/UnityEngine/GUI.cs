@@ -3,11 +3,10 @@ namespace UnityEngine
 {
 	public static class GUI
 	{
-		public static Color color = Color.white;
-		public static bool enabled = true;
+		public static Color color;
+		public static bool enabled;
 		public static void Label(Rect r, string text) { }
 		public static void Box(Rect r, string text) { }
-		public static bool Button(Rect r, string text) { return false; }
 		public static void BeginGroup(Rect r) { }
 		public static void EndGroup() { }
 	}
@@ -21,7 +20,6 @@ namespace UnityEngine
 		public static void EndArea() { }
 		public static void BeginHorizontal(params GUILayoutOption[] o) { }
 		public static void EndHorizontal() { }
-		public static void BeginVertical(params GUILayoutOption[] o) { }
 		public static void BeginVertical(string style, params GUILayoutOption[] o) { }
 		public static void EndVertical() { }
 		public static GUILayoutOption Width(float w) { return new GUILayoutOption(); }

@@ -21,7 +21,6 @@ namespace UnityEngine
 			transform = new Transform();
 			Attach(transform);
 		}
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, true) { Enter(); }
 		public GameObject(string name, params Type[] types) : this(name)
 		{
@@ -85,65 +84,48 @@ namespace UnityEngine
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
-		public Component GetComponent(Type t)
+		public T GetComponent<T>()
 		{
-			foreach (Component c in components) if (!c.dead && t.IsInstanceOfType(c)) return c;
-			return null;
+			foreach (Component c in components) if (!c.dead && c is T) return (T)(object)c;
+			return default(T);
 		}
-		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 		public Component GetComponent(string type)
 		{
 			foreach (Component c in components) if (!c.dead && c.GetType().Name == type) return c;
 			return null;
 		}
-		public Component[] GetComponents(Type t)
-		{
-			List<Component> l = new List<Component>();
-			foreach (Component c in components) if (!c.dead && t.IsInstanceOfType(c)) l.Add(c);
-			return l.ToArray();
-		}
-		public T[] GetComponents<T>() { return Cast<T>(GetComponents(typeof(T))); }
+		public T[] GetComponents<T>() { return components.FindAll(c => !c.dead && c is T).ConvertAll(c => (T)(object)c).ToArray(); }
 
-		internal void Collect(Type t, bool inactive, List<Component> l, bool first)
+		void Collect<T>(bool inactive, List<T> l, bool first)
 		{
 			if (!inactive && !activeInHierarchy) return;
 			foreach (Component c in components)
-				if (!c.dead && t.IsInstanceOfType(c))
+				if (!c.dead && c is T)
 				{
-					l.Add(c);
+					l.Add((T)(object)c);
 					if (first) return;
 				}
 			foreach (Transform ch in transform.children)
 			{
-				ch.gameObject.Collect(t, inactive, l, first);
+				ch.gameObject.Collect(inactive, l, first);
 				if (first && l.Count > 0) return;
 			}
 		}
-		public Component GetComponentInChildren(Type t)
+		public T GetComponentInChildren<T>()
 		{
-			List<Component> l = new List<Component>();
-			Collect(t, false, l, true);
-			return l.Count > 0 ? l[0] : null;
+			List<T> l = new List<T>();
+			Collect(false, l, true);
+			return l.Count > 0 ? l[0] : default(T);
 		}
-		public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T)); }
-		public Component[] GetComponentsInChildren(Type t, bool includeInactive = false)
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
 		{
-			List<Component> l = new List<Component>();
-			Collect(t, includeInactive, l, false);
+			List<T> l = new List<T>();
+			Collect(includeInactive, l, false);
 			return l.ToArray();
-		}
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return Cast<T>(GetComponentsInChildren(typeof(T), includeInactive)); }
-		internal static T[] Cast<T>(Component[] a)
-		{
-			T[] r = new T[a.Length];
-			for (int i = 0; i < a.Length; i++) r[i] = (T)(object)a[i];
-			return r;
 		}
 
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }
-		public Camera camera { get { return GetComponent<Camera>(); } }
-		public Animation animation { get { return GetComponent<Animation>(); } }
 		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
 
 		public void SendMessage(string m, object arg = null, SendMessageOptions o = SendMessageOptions.RequireReceiver)
@@ -172,7 +154,6 @@ namespace UnityEngine
 			if (!r && o == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessageUpwards " + m + " has no receiver!");
 		}
-		public void SendMessageUpwards(string m, SendMessageOptions o) { SendMessageUpwards(m, null, o); }
 
 		public static GameObject Find(string name)
 		{

@@ -4,7 +4,7 @@ namespace UnityEngine
 	public static class Gizmos
 	{
 		public static Color color = Color.white;
-		public static Matrix4x4 matrix = Matrix4x4.identity;
+		public static Matrix4x4 matrix;
 		public static void DrawLine(Vector3 a, Vector3 b) { }
 		public static void DrawCube(Vector3 c, Vector3 s) { }
 		public static void DrawWireCube(Vector3 c, Vector3 s) { }

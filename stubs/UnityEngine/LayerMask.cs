@@ -6,7 +6,6 @@ namespace UnityEngine
 	public struct LayerMask
 	{
 		static List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "" };
-		public int value;
 		public static int NameToLayer(string name)
 		{
 			int i = names.IndexOf(name);
@@ -14,7 +13,5 @@ namespace UnityEngine
 			names.Add(name);
 			return names.Count - 1;
 		}
-		public static implicit operator int(LayerMask m) { return m.value; }
-		public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
 	}
 }

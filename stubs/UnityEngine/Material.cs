@@ -1,33 +1,30 @@
-// Stand-in for UnityEngine.Material and Shader: keep the colour, textures and values set on them.
+// Stand-in for UnityEngine.Material and Shader: keep the shader, colours and texture set on them (nothing is drawn).
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public class Material : Object
 	{
-		Dictionary<string, object> props = new Dictionary<string, object>();
+		Dictionary<string, Color> colors = new Dictionary<string, Color>();
 		public Shader shader;
+		public Texture mainTexture;
+		public Vector2 mainTextureOffset, mainTextureScale;
+		public int renderQueue;
 		public Material(Shader shader) { this.shader = shader; name = shader == null ? "" : shader.name; }
 		public Material(Material source)
 		{
 			shader = source.shader;
 			name = source.name;
-			props = new Dictionary<string, object>(source.props);
+			mainTexture = source.mainTexture;
+			colors = new Dictionary<string, Color>(source.colors);
 		}
 		internal override Object Copy() { return new Material(this); }
-		T Get<T>(string n) { object v; return props.TryGetValue(n, out v) ? (T)v : default(T); }
-		public Color color { get { return HasProperty("_Color") ? GetColor("_Color") : Color.white; } set { SetColor("_Color", value); } }
-		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-		public bool HasProperty(string n) { return props.ContainsKey(n); }
-		public void SetColor(string n, Color c) { props[n] = c; }
-		public Color GetColor(string n) { return Get<Color>(n); }
-		public void SetTexture(string n, Texture t) { props[n] = t; }
-		public Texture GetTexture(string n) { return Get<Texture>(n); }
-		public Vector2 mainTextureOffset { get { return Get<Vector2>("_MainTex_ST_Offset"); } set { props["_MainTex_ST_Offset"] = value; } }
-		public Vector2 mainTextureScale { get { return HasProperty("_MainTex_ST_Scale") ? Get<Vector2>("_MainTex_ST_Scale") : Vector2.one; } set { props["_MainTex_ST_Scale"] = value; } }
-		public int renderQueue = 2000;
-		public void SetVector(string n, Vector4 v) { props[n] = v; }
-		public void SetFloat(string n, float f) { props[n] = f; }
+		public Color color { get { Color c; return colors.TryGetValue("_Color", out c) ? c : Color.white; } set { colors["_Color"] = value; } }
+		public void SetColor(string n, Color c) { colors[n] = c; }
+		public Color GetColor(string n) { Color c; colors.TryGetValue(n, out c); return c; }
+		// Nothing reads these values back.
+		public void SetVector(string n, Vector4 v) { }
+		public void SetFloat(string n, float f) { }
 	}
 
 	public class Shader : Object

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.MonoBehaviour: coroutines and delayed invokes run by Engine.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 

@@ -14,7 +14,7 @@ namespace UnityEngine
 		internal bool dead;
 		string _name;
 		public virtual string name { get { return _name; } set { _name = value; } }
-		public HideFlags hideFlags { get; set; }
+		public HideFlags hideFlags;
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
 		public static bool operator ==(Object a, Object b)
@@ -171,5 +171,5 @@ namespace UnityEngine
 		}
 	}
 
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 4, NotEditable = 8, HideAndDontSave = 13 }
+	public enum HideFlags { HideAndDontSave = 13 }
 }

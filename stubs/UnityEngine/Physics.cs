@@ -23,19 +23,9 @@ namespace UnityEngine
 		}
 	}
 
+
 	public class SphereCollider : Collider
 	{
-		public Vector3 center;
-		public float radius = 0.5f;
-		public override Bounds bounds
-		{
-			get
-			{
-				Vector3 s = transform.lossyScale;
-				float d = 2f * radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)));
-				return new Bounds(transform.TransformPoint(center), new Vector3(d, d, d));
-			}
-		}
 	}
 
 	public class CapsuleCollider : Collider
@@ -57,21 +47,15 @@ namespace UnityEngine
 	public class Rigidbody : Component
 	{
 		public bool isKinematic;
-		public Vector3 velocity;
 	}
 
 	public struct Bounds
 	{
 		public Vector3 center, extents;
 		public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
-		public Vector3 size { get { return extents * 2f; } set { extents = value * 0.5f; } }
+		public Vector3 size { get { return extents * 2f; } }
 		public Vector3 min { get { return center - extents; } }
 		public Vector3 max { get { return center + extents; } }
-		public bool Contains(Vector3 p)
-		{
-			Vector3 d = p - center;
-			return Mathf.Abs(d.x) <= extents.x && Mathf.Abs(d.y) <= extents.y && Mathf.Abs(d.z) <= extents.z;
-		}
 		public void Encapsulate(Vector3 p)
 		{
 			Vector3 a = Vector3.Min(min, p), b = Vector3.Max(max, p);
@@ -103,24 +87,17 @@ namespace UnityEngine
 
 	public struct Ray
 	{
-		Vector3 dir;
-		public Vector3 origin;
-		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; dir = direction.normalized; }
-		public Vector3 direction { get { return dir; } set { dir = value.normalized; } }
-		public Vector3 GetPoint(float d) { return origin + dir * d; }
+		public Vector3 origin, direction;
+		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
 	}
 
 	public class Collision
 	{
-		public Collider collider;
 	}
 
 	public struct RaycastHit
 	{
 		public Collider collider;
-		public Vector3 point;
-		public float distance;
-		public Transform transform { get { return collider == null ? null : collider.transform; } }
 	}
 
 	public static class Physics
@@ -134,25 +111,24 @@ namespace UnityEngine
 						if (c is Collider && ((Collider)c).enabled && !c.dead) l.Add((Collider)c);
 			return l;
 		}
-		public static bool Raycast(Ray ray, out RaycastHit hit, float distance = float.PositiveInfinity, int layerMask = -1)
+		public static bool Raycast(Ray ray, out RaycastHit hit, float distance, int layerMask = -1)
 		{
 			hit = new RaycastHit();
-			bool found = false;
 			foreach (Collider c in Live(layerMask))
 			{
 				float d;
-				if (c.bounds.IntersectRay(ray, out d) && d <= distance && (!found || d < hit.distance))
+				if (c.bounds.IntersectRay(ray, out d) && d <= distance && (hit.collider == null || d < distance))
 				{
-					found = true;
-					hit = new RaycastHit { collider = c, distance = d, point = ray.GetPoint(d) };
+					distance = d;
+					hit.collider = c;
 				}
 			}
-			return found;
+			return hit.collider != null;
 		}
-		public static Collider[] OverlapSphere(Vector3 p, float r, int layerMask = -1)
+		public static Collider[] OverlapSphere(Vector3 p, float r)
 		{
 			List<Collider> l = new List<Collider>();
-			foreach (Collider c in Live(layerMask))
+			foreach (Collider c in Live(-1))
 			{
 				Bounds b = c.bounds;
 				Vector3 q = Vector3.Max(b.min, Vector3.Min(b.max, p));

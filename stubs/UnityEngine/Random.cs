@@ -3,9 +3,7 @@ namespace UnityEngine
 {
 	public static class Random
 	{
-		static System.Random rng = new System.Random(0);
-		static int _seed;
-		public static int seed { get { return _seed; } set { _seed = value; rng = new System.Random(value); } }
+		internal static System.Random rng = new System.Random(0);
 		public static float value { get { return (float)rng.NextDouble(); } }
 		public static float Range(float min, float max) { return min + (float)rng.NextDouble() * (max - min); }
 		public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }

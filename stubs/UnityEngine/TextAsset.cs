@@ -1,10 +1,9 @@
-// Stand-in for UnityEngine.TextAsset: the text and bytes of a data file.
+// Stand-in for UnityEngine.TextAsset: the text of a data file.
 namespace UnityEngine
 {
 	public class TextAsset : Object
 	{
 		internal byte[] data;
 		public string text { get { return System.Text.Encoding.UTF8.GetString(data); } }
-		public byte[] bytes { get { return data; } }
 	}
 }

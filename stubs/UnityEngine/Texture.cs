@@ -3,9 +3,8 @@ namespace UnityEngine
 {
 	public class Texture : Object
 	{
-		public virtual int width { get; set; }
-		public virtual int height { get; set; }
-		public TextureWrapMode wrapMode { get; set; }
+		public int width, height;
+		public TextureWrapMode wrapMode;
 		public Vector2 texelSize { get { return new Vector2(width == 0 ? 0f : 1f / width, height == 0 ? 0f : 1f / height); } }
 	}
 
@@ -30,5 +29,5 @@ namespace UnityEngine
 		public void Apply() { }
 	}
 
-	public enum TextureWrapMode { Repeat, Clamp }
+	public enum TextureWrapMode { Clamp = 1 }
 }

@@ -7,7 +7,7 @@ namespace UnityEngine
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; }
 		public static float smoothDeltaTime { get { return deltaTime; } }
-		public static float fixedDeltaTime { get; set; }
+		public static float fixedDeltaTime { get { return Step; } }
 		public static float realtimeSinceStartup { get; private set; }
 		public static float timeSinceLevelLoad { get { return time; } }
 		public static float timeScale { get; set; }
@@ -19,7 +19,6 @@ namespace UnityEngine
 			time = deltaTime = realtimeSinceStartup = 0f;
 			frameCount = 0;
 			timeScale = 1f;
-			fixedDeltaTime = Step;
 		}
 		internal static void Advance()
 		{

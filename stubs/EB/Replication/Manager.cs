@@ -31,7 +31,7 @@ namespace EB.Replication
 
 		public static void RPC(string method, RPCMode mode, params object[] args)
 		{
-			if (mode == RPCMode.Others || mode == RPCMode.OthersBuffered) return;
+			if (mode == RPCMode.Others) return;
 			_rpcTargets.RemoveAll(t => t is Object && (Object)t == null);
 			foreach (object t in _rpcTargets.ToArray()) Call(t, method, args);
 		}

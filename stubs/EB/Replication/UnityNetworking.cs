@@ -6,7 +6,7 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Method)]
 	public sealed class RPC : Attribute { }
 
-	public enum RPCMode { Server, Others, OthersBuffered, All, AllBuffered }
+	public enum RPCMode { Server, Others, All, AllBuffered }
 
 	public enum NetworkStateSynchronization { Off, ReliableDeltaCompressed, Unreliable }
 

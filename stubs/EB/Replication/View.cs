@@ -22,7 +22,7 @@ namespace EB.Replication
 
 		public void RPC(string method, RPCMode mode, params object[] args)
 		{
-			if (mode == RPCMode.Others || mode == RPCMode.OthersBuffered) return;
+			if (mode == RPCMode.Others) return;
 			foreach (MonoBehaviour b in GetComponents<MonoBehaviour>()) Manager.Call(b, method, args);
 		}
 	}

@@ -19,7 +19,5 @@ namespace EB.Sparx
 		public void RebuildSets(EB.Action<string> cb) { cb(null); }
 
 		public void GetServerTimestamp(EB.Action<string, string> cb) { cb(null, string.Empty); }
-
-		public override string ToString() { return "GachaManager (no sets)"; }
 	}
 }

@@ -12,7 +12,6 @@ namespace EB.Sparx
 		}
 
 		readonly GameManager _manager;
-		bool _ended;
 		public readonly Hashtable Attributes;
 		public readonly List<Player> Players = new List<Player>();
 		public readonly NetworkInfo Network = new NetworkInfo();
@@ -42,14 +41,9 @@ namespace EB.Sparx
 			foreach (DictionaryEntry e in attributes) Attributes[e.Key] = e.Value;
 		}
 
-		public void Start() { _manager.Started(this); }
-
-		public void End()
-		{
-			if (_ended) return;
-			_ended = true;
-			_manager.Ended(this);
-		}
+		// Nothing on this machine waits for a game to start or end.
+		public void Start() { }
+		public void End() { }
 
 		public void LeaveGame(string reason)
 		{

@@ -25,9 +25,8 @@ namespace EB.Sparx
 		}
 
 		public Game Game { get; private set; }
-		// Raised when the current game starts, ends, or is left, and when a search finds no game.
-		public event System.Action<Game> GameStarted, GameEnded, GameLeft;
-		public event System.Action<string> JoinFailed;
+		// Raised when the current game is left.
+		public event System.Action<Game> GameLeft;
 
 		public Game CreateLocalGame(LocalCreateGameParams p)
 		{
@@ -38,17 +37,14 @@ namespace EB.Sparx
 			return Game;
 		}
 
-		public void FindGame(FindGameParams p)
-		{
-			if (JoinFailed != null) JoinFailed("no game found");
-		}
+		// No other players exist, so no game is found.
+		public void FindGame(FindGameParams p) { }
 
-		// No game to join, so one is created with the local player as its host and started.
+		// No game to join, so one is created with the local player as its host.
 		public void FindOrCreateGame(FindOrCreateGameParams p)
 		{
 			Game = new Game(this, p.ResetAttributes, false, p.SearchAttributes != null && p.SearchAttributes.ContainsKey("private"));
 			Game.AddPlayer(p.PlayerAttributes, Hub.Instance.LoginManager.LocalUser.Id);
-			Game.Start();
 		}
 
 		public void LeaveGame()
@@ -58,8 +54,5 @@ namespace EB.Sparx
 			Game = null;
 			if (GameLeft != null) GameLeft(g);
 		}
-
-		internal void Started(Game g) { if (GameStarted != null) GameStarted(g); }
-		internal void Ended(Game g) { if (GameEnded != null) GameEnded(g); }
 	}
 }

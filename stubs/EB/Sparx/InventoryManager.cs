@@ -13,8 +13,8 @@ namespace EB.Sparx
 		readonly List<string> _overrideKeys = new List<string>();
 
 		public bool IsOverriden { get; private set; }
-		public bool ForceOverride { get; set; }
-		public bool EverythingFree { get; set; }
+		public bool ForceOverride;
+		public bool EverythingFree { get { return false; } }
 		public int OverrideCount { get { return _overrideKeys.Count; } }
 
 		public string SafeName(string name) { return StringUtil.SafeKey(name); }

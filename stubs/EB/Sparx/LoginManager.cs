@@ -7,9 +7,6 @@ namespace EB.Sparx
 	{
 		public readonly User LocalUser = new User(new Id(1), string.Empty);
 		public LoginState LoginState { get; private set; }
-		// Raised when the game asks for a name (ChangeName) and when one is chosen (SelectName).
-		public event System.Action NameRequested;
-		public event System.Action<string> NameSelected;
 
 		public void Login()
 		{
@@ -18,16 +15,10 @@ namespace EB.Sparx
 			Hub.Instance.SaveLoadManager.Load();
 		}
 
-		public void ChangeName()
-		{
-			if (NameRequested != null) NameRequested();
-		}
+		// Offline the server never asks for a name.
+		public void ChangeName() { }
 
-		public void SelectName(string name)
-		{
-			LocalUser.Name = name;
-			if (NameSelected != null) NameSelected(name);
-		}
+		public void SelectName(string name) { LocalUser.Name = name; }
 
 		// Facebook sign-in is not available: the user stays not signed in.
 		public void LoginFacebook() { }

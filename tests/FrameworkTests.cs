@@ -1,0 +1,195 @@
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class FrameworkTests
+{
+	public class SequenceSpy : MonoBehaviour
+	{
+		public List<object> got = new List<object>();
+		void OnSequence(object info) { got.Add(info); }
+	}
+
+	static T Make<T>(GameObject root, string path) where T : Component
+	{
+		return MenuTests.Make<T>(root, path);
+	}
+
+	[Fact]
+	public void EmotesPanelLaysItsFactoryItemsOutInTheGrid()
+	{
+		World.Reset();
+		GameObject panel = new GameObject("EmotesPanel");
+		UIGrid grid = Make<UIGrid>(panel, "Scroll/Grid");
+		Make<UIDraggablePanel>(panel, "Scroll");
+		GameObject prefab = (GameObject)Resources.Load("UI/EmoteItem");
+		prefab.AddComponent<GridItem>();
+		prefab.AddComponent<EmoteUiItem>();
+		Make<UISprite>(prefab, "base");
+		Make<UISprite>(prefab, "expression");
+		EmoteItemFactory factory = Make<EmoteItemFactory>(panel, "Factory");
+		factory.targetGrid = grid.gameObject;
+		factory.itemPrefab = prefab;
+		EmotesPanel emotes = panel.AddComponent<EmotesPanel>();
+
+		Engine.Run(1);
+		Assert.False(grid.gameObject.activeSelf);
+		emotes.ToggleVisibility(null);
+		Engine.Run(1);
+		string[] names = EmoteManager.Instance.Emotes;
+		Assert.True(grid.gameObject.activeSelf);
+		Assert.Equal(names.Length, grid.transform.childCount);
+		for (int i = 0; i < names.Length; i++)
+		{
+			Transform item = grid.transform.GetChild(i);
+			Assert.Equal(string.Format("[{0}]EmoteItem {1}", i, names[i]), item.name);
+			Assert.Equal(new Vector3(200f * i, 0f, 0f), item.localPosition);
+		}
+	}
+
+	[Fact]
+	public void StartScreenClickBlocksThenClearsToTheFrontEndNextFrame()
+	{
+		MenuTests.Boot();
+		GameObject blocking = (GameObject)Resources.Load("UI/BlockingUI");
+		blocking.AddComponent<BlockingUI>();
+		Make<UILabel>(blocking, "LabelTitle");
+		ScreenManager sm = ScreenManager.Instance;
+		GameObject start = new GameObject("StartUI");
+		start.AddComponent<StartUI>();
+		Engine.Run(1);
+		Assert.NotNull(sm.GetPersistentScreen("SplashUI"));
+
+		start.SendMessage("OnClick");
+		Assert.Equal("ID_UI_LOGIN_BLOCKING_TITLE", EB.UIUtils.GetLabelContents(sm.GetPopup("BlockingUI"), "LabelTitle"));
+		Assert.Equal(2, sm.GetPopupStack().Count);
+		Engine.Run(1);
+		Assert.Null(sm.GetPopup("BlockingUI"));
+		Assert.Null(sm.GetPersistentScreen("SplashUI"));
+		Assert.NotNull(sm.GetPopup("HomeUI"));
+		Assert.Single(sm.GetPopupStack());
+
+		start.SendMessage("OnClick");
+		Assert.Null(sm.GetPopup("BlockingUI"));
+	}
+
+	[Fact]
+	public void SeXPAwardsXPAndTweensItsLabelAway()
+	{
+		MenuTests.Boot();
+		typeof(SeXP).GetField("_seXPObjectTemplate", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		GameObject prefab = (GameObject)Resources.Load("UI/SeXP");
+		prefab.AddComponent<UILabel>();
+		prefab.AddComponent<AudioEmitter>();
+		Texture2D twinkle = new Texture2D(1, 1);
+		twinkle.SetPixel(0, 0, Color.white);
+		prefab.AddComponent<SeXP>()._twinkleTex = twinkle;
+		int xp = Profile.Instance.XP;
+
+		SeXP.CreateAtVP(new Vector3(0.5f, 0.15f, 0f), 40);
+		SeXP sexp = (SeXP)Object.FindObjectOfType(typeof(SeXP));
+		UILabel label = sexp.GetComponent<UILabel>();
+		Vector3 at = sexp.transform.localPosition;
+		Engine.Run(1);
+		Assert.Equal(xp + 40, Profile.Instance.XP);
+		Assert.Equal("ID_UI_ATTRIBUTE_PLUS_XP", label.text);
+		Engine.Run(8);
+		Assert.InRange(sexp.transform.localScale.x, 50f, 75f);
+		Assert.False(sexp.GetComponent<TweenScale>().enabled);
+		Engine.Run(55);
+		Assert.InRange(sexp.transform.localPosition.y, at.y + 1f, at.y + Screen.height - 1f);
+		Assert.InRange(label.alpha, 0.01f, 0.99f);
+		Engine.Run(10);
+		Assert.True(sexp == null);
+	}
+
+	[Fact]
+	public void InventoryLoadReadsTaggedFieldsAndKeepsDefaults()
+	{
+		World.Boot();
+		InventoryDB.MetaData rocket = InventoryDB.GetMetaDataFromServerId(103);
+		Assert.Equal("Rocket", rocket.name);
+		Assert.Equal(InventoryItem.Category.Weapon, rocket.ItemCategory);
+		Assert.Equal(200, rocket.softCost);
+		Assert.Equal(2, rocket.levelRequired);
+		Assert.Equal(5, rocket.quantity);
+		Assert.Equal("rocket", rocket.itemLevelPrefabName);
+		Assert.Equal(-1, rocket.sortOrderOverride);
+		Assert.False(rocket.isHidden);
+		InventoryDB.MetaData empty = InventoryDB.GetMetaDataFromServerId(100);
+		Assert.True(empty.isHidden && empty.isDefault);
+		Assert.Equal(0, empty.startingCount);
+	}
+
+	[Fact]
+	public void StatusBarShowsTheBeginnerSaleCountdown()
+	{
+		MenuTests.Boot();
+		((GameObject)Resources.Load("hof/hof")).AddComponent<HoFData>();
+		GameObject bar = new GameObject("StatusBarUI");
+		foreach (string p in new[] { "Rivets/L", "Gears/L", "Label_level", "Label_xp", "BeginnerSale/Timer", "BeginnerSale/Sticker/L", "HoF/Points" })
+		{
+			Make<UILabel>(bar, p);
+		}
+		Make<UISlider>(bar, "XP bar");
+		Make<ButtonScript>(bar, "GetMoreButton");
+		Make<UITexture>(bar, "HoF/Badge");
+		bar.AddComponent<StatusBarUI>();
+		GameObject sale = bar.transform.Find("BeginnerSale").gameObject;
+		Engine.Run(1);
+		Assert.False(sale.activeSelf);
+
+		Profile.Instance.MarkTutorialDone(HomeUI.TUTORIAL_MP);
+		Engine.Run(31);
+		Assert.True(sale.activeSelf);
+		Assert.Equal("1d 23:59:59", EB.UIUtils.GetLabelContents(sale, "Timer"));
+	}
+
+	[Fact]
+	public void DialogOpenedActivatesItsScreenSequence()
+	{
+		MenuTests.Boot();
+		MenuTests.DialogPrefab();
+		GameObject seq = new GameObject("Sequence");
+		seq.AddComponent<EB.Sequence.Component>().eventType = "SequenceEvent_OnScreenOpened";
+		SequenceSpy spy = seq.AddComponent<SequenceSpy>();
+
+		ScreenManager.Instance.Confirmation(false, "T", "D", "No", "Yes", null);
+		Assert.Equal(new object[] { "ConfirmationDialogUI" }, spy.got);
+	}
+
+	[Fact]
+	public void IntroSequenceMutesTheJukeboxUntilItCloses()
+	{
+		MenuTests.Boot();
+		List<bool> got = new List<bool>();
+		Messenger<bool, bool>.Callback listener = delegate(ref bool mute, ref bool p) { got.Add(mute); };
+		Messenger<bool, bool>.AddListener("MuteAudioJukebox", listener);
+		GameObject intro = new GameObject("IntroSequenceUI");
+		Make<UITexture>(intro, "TextureHolder/Image");
+		Make<UIPanel>(intro, "TextureHolder");
+		Make<UILabel>(intro, "Label_Subtitle1");
+		Make<UILabel>(intro, "Label_Subtitle2");
+		intro.AddComponent<IntroSequenceUI>();
+		Object.Destroy(intro);
+		Engine.Run(1);
+		Messenger<bool, bool>.RemoveListener("MuteAudioJukebox", listener);
+		Assert.Equal(new[] { true, false }, got);
+	}
+
+	[Fact]
+	public void MaterialReplaceSwapsTheBoneAnimationMaterial()
+	{
+		World.Reset();
+		GameObject robot = new GameObject("Robot");
+		SmoothMoves.BoneAnimation bones = robot.AddComponent<SmoothMoves.BoneAnimation>();
+		Material orig = new Material((Shader)null), other = new Material((Shader)null), swap = new Material((Shader)null);
+		bones.mMaterials = new[] { orig, other };
+		SMMaterialReplace replace = robot.AddComponent<SMMaterialReplace>();
+		replace.OrigMat = orig;
+		replace.NewMat = swap;
+		Engine.Run(1);
+		Assert.Equal(new[] { swap, other }, bones.mMaterials);
+	}
+}

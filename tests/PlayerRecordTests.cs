@@ -1,0 +1,263 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+public class PlayerRecordTests
+{
+	// Builds "A/B/C" below root (or finds it), adding the components to the last part.
+	internal static GameObject Node(GameObject root, string path, params Type[] comps)
+	{
+		foreach (string n in path.Split('/', StringSplitOptions.RemoveEmptyEntries))
+		{
+			Transform t = root.transform.Find(n);
+			if (t == null)
+			{
+				GameObject g = new GameObject(n);
+				g.transform.parent = root.transform;
+				t = g.transform;
+			}
+			root = t.gameObject;
+		}
+		foreach (Type c in comps)
+		{
+			root.AddComponent(c);
+		}
+		return root;
+	}
+
+	internal static GameObject Prefab(string name)
+	{
+		return (GameObject)EB.Assets.Load("UI/" + name);
+	}
+
+	// The start as World.Boot, with the screen manager's fader and foreground that its prefabs carry.
+	internal static void Boot()
+	{
+		World.Reset();
+		Node(Prefab("fader"), "", typeof(Fader), typeof(MeshRenderer));
+		Node(Prefab("ForegroundBg"), "", typeof(Foreground), typeof(MeshRenderer));
+		Program.Boot();
+		Engine.Run(5);
+	}
+
+	internal static GameObject Open(string name)
+	{
+		GameObject g = ScreenManager.Instance.OpenPopup(name);
+		Engine.Run(1);
+		return g;
+	}
+
+	internal static void Click(GameObject root, string path)
+	{
+		root.transform.Find(path).SendMessage("OnClick");
+		Engine.Run(2);
+	}
+
+	static void Skip(float secs)
+	{
+		Time.timeScale = secs / Time.Step;
+		Engine.Frame();
+		Time.timeScale = 1f;
+	}
+
+	[Fact]
+	public void EnergyTimerRestoresEnergyAfterTheGrantTime()
+	{
+		Boot();
+		Profile p = Profile.Instance;
+		GameObject bar = new GameObject("StatusBar");
+		Node(bar, "EnergyButton/Label", typeof(UILabel));
+		Node(bar, "TimeWidget/Label", typeof(UILabel));
+		Node(bar, "EnergyFull", typeof(UILabel));
+		bar.AddComponent<EnergyTimer>();
+		Engine.Run(2);
+		Assert.Equal(3, p.Energy);
+		p.ConsumeEnergy(1);
+		p.ConsumeEnergy(1);
+		Engine.Run(40);
+		Assert.Equal(1, p.Energy);
+		Assert.Equal("59:59", bar.transform.Find("TimeWidget/Label").GetComponent<UILabel>().text);
+		Skip(3600);
+		Engine.Run(40);
+		Assert.Equal(2, p.Energy);
+	}
+
+	[Fact]
+	public void GetMoreEnergyRefillsFreeOnceThenForGears()
+	{
+		Boot();
+		GameObject ui = Prefab("GetMoreEnergyUI");
+		foreach (string c in new string[] { "OnIncreasedEnergy", "OnEnergyDefault", "OnFreeRefill" })
+		{
+			Node(ui, c + "/BuyEnergyButton", typeof(ButtonScript));
+			Node(ui, c + "/BuyEnergyButton/Label", typeof(UILabel));
+		}
+		Node(ui, "OnEnergyDefault/IncreaseLimitButton", typeof(ButtonScript));
+		Node(ui, "OnEnergyDefault/IncreaseLimitButton/Label", typeof(UILabel));
+		Node(ui, "LabelEnergyLimit", typeof(UILabel));
+		Node(ui, "MultiplayerButton", typeof(ButtonScript));
+		Node(ui, "LabelPopupTitle", typeof(UILabel));
+		GetMoreEnergyUI s = ui.AddComponent<GetMoreEnergyUI>();
+		s._mickE = Node(ui, "MickE", typeof(CharacterPrefab)).GetComponent<CharacterPrefab>();
+		s._display = Node(ui, "Display", typeof(CacDisplay)).GetComponent<CacDisplay>();
+		s._numOfTickets = Node(ui, "Tickets", typeof(UILabel)).GetComponent<UILabel>();
+		Prefab("BlockingUI").AddComponent<BlockingUI>();
+		Prefab("CurrencyInsufficientUI").AddComponent<CurrencyInsufficientUI>();
+
+		Profile p = Profile.Instance;
+		p.ConsumeEnergy(3);
+		Click(Open("GetMoreEnergyUI"), "OnFreeRefill/BuyEnergyButton");
+		Assert.Equal(3, p.Energy);
+		Assert.NotNull(ScreenManager.Instance.GetPopup("EnergyFullUI"));
+
+		EB.Sparx.WalletManager w = EB.Sparx.Hub.Instance.WalletManager;
+		p.ConsumeEnergy(3);
+		ScreenManager.Instance.CloseAllPopups();
+		GameObject open = Open("GetMoreEnergyUI");
+		Click(open, "OnEnergyDefault/BuyEnergyButton");
+		Assert.Equal(0, p.Energy);
+		Assert.NotNull(ScreenManager.Instance.GetPopup("CurrencyInsufficientUI"));
+		w.Credit(25, "test");
+		Click(open, "OnEnergyDefault/BuyEnergyButton");
+		Assert.Equal(3, p.Energy);
+		Assert.Equal(5, w.Balance);
+	}
+
+	[Fact]
+	public void SeXPAwardsXPAndLevelsUpAtTheTuningThreshold()
+	{
+		Boot();
+		GameObject t = Prefab("SeXP");
+		Node(t, "", typeof(UILabel), typeof(AudioEmitter));
+		t.AddComponent<SeXP>()._twinkleTex = new Texture2D(1, 1);
+		Profile p = Profile.Instance;
+		SeXP.CreateAtVP(new Vector3(0.5f, 0.5f, 0f), 999);
+		Engine.Run(2);
+		Assert.Equal(999, p.XP);
+		Assert.Equal(1, p.Level);
+		SeXP.CreateAtVP(Vector3.zero, 1501);
+		Engine.Run(2);
+		Assert.Equal(2500, p.XP);
+		Assert.Equal(3, p.Level);
+		Assert.Equal(0.5f, p.LevelProgress);
+	}
+
+	[Fact]
+	public void BoostStoreBuysWithRivetsOrGearsIntoTheInventory()
+	{
+		Boot();
+		Prefab("BlockingUI").AddComponent<BlockingUI>();
+		GameObject g = new GameObject("StorePurchaseBoostUI");
+		Node(g, "ButtonHardCurrency");
+		Node(g, "ButtonSoftCurrency");
+		StorePurchaseBoostUI store = g.AddComponent<StorePurchaseBoostUI>();
+		EB.Sparx.InventoryManager inv = EB.Sparx.Hub.Instance.InventoryManager;
+		EB.Sparx.WalletManager w = EB.Sparx.Hub.Instance.WalletManager;
+		Profile p = Profile.Instance;
+
+		store.SetParameters(InventoryDB.GetMetaData(EB.Hash.StringHash("Health Pack")));
+		store.SendMessage("OnPurchaseWithSoft", store.gameObject);
+		Assert.Equal(1800, p.SoftCurrency);
+		Assert.Equal(3, inv.GetCount("Health Pack"));
+
+		store.SetParameters(InventoryDB.GetMetaData(EB.Hash.StringHash("Jetpack")));
+		store.SendMessage("OnPurchaseWithHard", store.gameObject);
+		Assert.Equal(0, inv.GetCount("Jetpack"));
+		w.Credit(15, "test");
+		store.SendMessage("OnPurchaseWithHard", store.gameObject);
+		Assert.Equal(1, inv.GetCount("Jetpack"));
+		Assert.Equal(5, w.Balance);
+	}
+
+	// The currency store with one offer item of the given kind, as its prefab and the server's offer list would give it.
+	internal static StoreCurrencyUI Store(CurrencyType kind, int value, float cost, out GameObject buy)
+	{
+		Prefab("BlockingUI").AddComponent<BlockingUI>();
+		GameObject c = Prefab("ConfirmationDialogUI");
+		foreach (string n in new string[] { "ButtonLeft", "ButtonRight" })
+		{
+			Node(c, n, typeof(ButtonScript));
+		}
+		Node(c, "LabelDescription", typeof(UILabel));
+		Node(c, "LabelPopupTitle", typeof(UILabel));
+		c.AddComponent<ConfirmationDialogUI>();
+		GameObject s = Prefab("StoreCurrencyUI");
+		Node(s, "BeginnerSaleBanner");
+		Node(s, "LabelPopupTitle", typeof(UILabel));
+		GameObject item = Node(s, "Grid/Offer", typeof(UIGrid));
+		foreach (string n in new string[] { "SpriteCurrencySoft", "SpriteCurrencyHardForSoft", "BackgroundGeneralNote", "LabelItemBestValue1", "LabelItemBestValue2", "BackgroundBestValue", "BackgroundPopular" })
+		{
+			Node(item, n);
+		}
+		Node(item, "ItemTexture", typeof(UITexture));
+		Node(item, "GetMoreButton", typeof(ButtonScript));
+		s.AddComponent<StoreCurrencyUI>();
+		GameObject open = Open("StoreCurrencyUI");
+		StoreCurrencyInteractive sc = open.transform.Find("Grid/Offer").gameObject.AddComponent<StoreCurrencyInteractive>();
+		sc.purchaseOption = new StoreCurrencyUI.PurchaseOption { currency = kind, quantity = value, notes = "", offer = new EB.IAP.Item { value = value, cost = cost, info = new System.Collections.Hashtable() } };
+		buy = sc.transform.Find("GetMoreButton").gameObject;
+		return open.GetComponent<StoreCurrencyUI>();
+	}
+
+	[Fact]
+	public void CurrencyStoreBuysRivetsWithGearsFromTheWallet()
+	{
+		Boot();
+		GameObject buy;
+		StoreCurrencyUI store = Store(CurrencyType.Soft, 500, 10, out buy);
+		EB.Sparx.WalletManager w = EB.Sparx.Hub.Instance.WalletManager;
+		w.Credit(15, "test");
+		store.OnItemSelected(buy);
+		Engine.Run(1);
+		Click(ScreenManager.Instance.GetPopup("ConfirmationDialogUI"), "ButtonLeft");
+		Assert.Equal(2500, Profile.Instance.SoftCurrency);
+		Assert.Equal(5, w.Balance);
+		Click(ScreenManager.Instance.GetPopup("ConfirmationDialogUI"), "ButtonLeft");
+		store.OnItemSelected(buy);
+		Engine.Run(1);
+		Click(ScreenManager.Instance.GetPopup("ConfirmationDialogUI"), "ButtonLeft");
+		Assert.Equal(2500, Profile.Instance.SoftCurrency);
+		GameObject dialog = ScreenManager.Instance.GetPopup("ConfirmationDialogUI");
+		Assert.Equal("ID_UI_TRANSACTION_FAILED_UNKOWN", dialog.transform.Find("LabelDescription").GetComponent<UILabel>().text);
+	}
+
+	[Fact]
+	public void BeginnerSaleRunsFortyEightHoursFromTheMultiplayerTutorial()
+	{
+		Boot();
+		GameObject ui = Prefab("BeginnerSaleUI");
+		Node(ui, "Timer/Active/LabelHour0", typeof(UILabel));
+		Node(ui, "Timer/Active/LabelHour1", typeof(UILabel));
+		Node(ui, "Timer/SaleEnded");
+		Node(ui, "Chest", typeof(UITexture));
+		Node(ui, "ButtonBuyNow", typeof(ButtonScript));
+		Node(ui, "LabelPopupTitle", typeof(UILabel));
+		ui.AddComponent<BeginnerSaleUI>();
+		Profile p = Profile.Instance;
+		Assert.False(p.HasBeginnerSaleStarted());
+		p.MarkTutorialDone(HomeUI.TUTORIAL_MP);
+		GameObject open = Open("BeginnerSaleUI");
+		Engine.Run(1);
+		Assert.Equal("4", open.transform.Find("Timer/Active/LabelHour0").GetComponent<UILabel>().text);
+		Assert.Equal("8", open.transform.Find("Timer/Active/LabelHour1").GetComponent<UILabel>().text);
+		Skip(48 * 3600);
+		Engine.Run(1);
+		Assert.True(p.HasBeginnerSaleExpired());
+		Assert.False(open.transform.Find("Timer/Active").gameObject.activeSelf);
+		Assert.True(open.transform.Find("Timer/SaleEnded").gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void ItemsAboveThePlayersLevelStayLockedUntilUnlockedOrReached()
+	{
+		Boot();
+		InventoryDB.MetaData rocket = InventoryDB.GetMetaData(EB.Hash.StringHash("Rocket"));
+		InventoryDB.MetaData mine = InventoryDB.GetMetaData(EB.Hash.StringHash("Land Mine"));
+		Assert.True(rocket.IsLocked);
+		UnlocksManager.Instance.Unlock("Rocket");
+		Assert.False(rocket.IsLocked);
+		Assert.True(mine.IsLocked);
+		Profile.Instance.AddXP(3000);
+		Assert.False(mine.IsLocked);
+	}
+}
