@@ -58,7 +58,7 @@ namespace UnityEngine
 			Engine.Refresh(this, c);
 			return c;
 		}
-		// As Unity's serializer does: a serialized field (or array element) of a [Serializable] class is never null.
+		// As Unity's serializer does: a serialized array, list or [Serializable] class field (or array element) is never null.
 		static void FillSerialized(object o, int depth)
 		{
 			if (depth > 6) return;
@@ -66,17 +66,22 @@ namespace UnityEngine
 			{
 				if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
 				Type t = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
-				if (!t.IsClass || !t.IsDefined(typeof(SerializableAttribute), false) || t.GetConstructor(Type.EmptyTypes) == null) continue;
+				bool custom = t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null
+					&& (!t.IsGenericType || t.GetGenericTypeDefinition() == typeof(List<>));
 				object v = f.GetValue(o);
 				if (f.FieldType.IsArray)
 				{
-					Array a = (Array)v ?? Array.CreateInstance(t, 0);
-					for (int i = 0; i < a.Length; i++) if (a.GetValue(i) == null) { a.SetValue(Activator.CreateInstance(t), i); FillSerialized(a.GetValue(i), depth + 1); }
-					f.SetValue(o, a);
+					if (v == null) f.SetValue(o, v = Array.CreateInstance(t, 0));
+					Array a = (Array)v;
+					for (int i = 0; custom && i < a.Length; i++)
+					{
+						if (a.GetValue(i) == null) a.SetValue(Activator.CreateInstance(t), i);
+						FillSerialized(a.GetValue(i), depth + 1);
+					}
 				}
-				else if (v == null)
+				else if (custom)
 				{
-					f.SetValue(o, v = Activator.CreateInstance(t));
+					if (v == null) f.SetValue(o, v = Activator.CreateInstance(t));
 					FillSerialized(v, depth + 1);
 				}
 			}
