@@ -11,24 +11,19 @@ public class FrameworkTests
 		void OnSequence(object info) { got.Add(info); }
 	}
 
-	static T Make<T>(GameObject root, string path) where T : Component
-	{
-		return MenuTests.Make<T>(root, path);
-	}
-
 	[Fact]
 	public void EmotesPanelLaysItsFactoryItemsOutInTheGrid()
 	{
 		World.Reset();
 		GameObject panel = new GameObject("EmotesPanel");
-		UIGrid grid = Make<UIGrid>(panel, "Scroll/Grid");
-		Make<UIDraggablePanel>(panel, "Scroll");
+		UIGrid grid = World.Make<UIGrid>(panel, "Scroll/Grid");
+		World.Make<UIDraggablePanel>(panel, "Scroll");
 		GameObject prefab = (GameObject)Resources.Load("UI/EmoteItem");
 		prefab.AddComponent<GridItem>();
 		prefab.AddComponent<EmoteUiItem>();
-		Make<UISprite>(prefab, "base");
-		Make<UISprite>(prefab, "expression");
-		EmoteItemFactory factory = Make<EmoteItemFactory>(panel, "Factory");
+		World.Make<UISprite>(prefab, "base");
+		World.Make<UISprite>(prefab, "expression");
+		EmoteItemFactory factory = World.Make<EmoteItemFactory>(panel, "Factory");
 		factory.targetGrid = grid.gameObject;
 		factory.itemPrefab = prefab;
 		EmotesPanel emotes = panel.AddComponent<EmotesPanel>();
@@ -51,10 +46,10 @@ public class FrameworkTests
 	[Fact]
 	public void StartScreenClickBlocksThenClearsToTheFrontEndNextFrame()
 	{
-		MenuTests.Boot();
+		World.Boot();
 		GameObject blocking = (GameObject)Resources.Load("UI/BlockingUI");
 		blocking.AddComponent<BlockingUI>();
-		Make<UILabel>(blocking, "LabelTitle");
+		World.Make<UILabel>(blocking, "LabelTitle");
 		ScreenManager sm = ScreenManager.Instance;
 		GameObject start = new GameObject("StartUI");
 		start.AddComponent<StartUI>();
@@ -77,7 +72,7 @@ public class FrameworkTests
 	[Fact]
 	public void SeXPAwardsXPAndTweensItsLabelAway()
 	{
-		MenuTests.Boot();
+		World.Boot();
 		typeof(SeXP).GetField("_seXPObjectTemplate", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		GameObject prefab = (GameObject)Resources.Load("UI/SeXP");
 		prefab.AddComponent<UILabel>();
@@ -125,16 +120,16 @@ public class FrameworkTests
 	[Fact]
 	public void StatusBarShowsTheBeginnerSaleCountdown()
 	{
-		MenuTests.Boot();
+		World.Boot();
 		((GameObject)Resources.Load("hof/hof")).AddComponent<HoFData>();
 		GameObject bar = new GameObject("StatusBarUI");
 		foreach (string p in new[] { "Rivets/L", "Gears/L", "Label_level", "Label_xp", "BeginnerSale/Timer", "BeginnerSale/Sticker/L", "HoF/Points" })
 		{
-			Make<UILabel>(bar, p);
+			World.Make<UILabel>(bar, p);
 		}
-		Make<UISlider>(bar, "XP bar");
-		Make<ButtonScript>(bar, "GetMoreButton");
-		Make<UITexture>(bar, "HoF/Badge");
+		World.Make<UISlider>(bar, "XP bar");
+		World.Make<ButtonScript>(bar, "GetMoreButton");
+		World.Make<UITexture>(bar, "HoF/Badge");
 		bar.AddComponent<StatusBarUI>();
 		GameObject sale = bar.transform.Find("BeginnerSale").gameObject;
 		Engine.Run(1);
@@ -149,7 +144,7 @@ public class FrameworkTests
 	[Fact]
 	public void DialogOpenedActivatesItsScreenSequence()
 	{
-		MenuTests.Boot();
+		World.Boot();
 		MenuTests.DialogPrefab();
 		GameObject seq = new GameObject("Sequence");
 		seq.AddComponent<EB.Sequence.Component>().eventType = "SequenceEvent_OnScreenOpened";
@@ -162,15 +157,15 @@ public class FrameworkTests
 	[Fact]
 	public void IntroSequenceMutesTheJukeboxUntilItCloses()
 	{
-		MenuTests.Boot();
+		World.Boot();
 		List<bool> got = new List<bool>();
 		Messenger<bool, bool>.Callback listener = delegate(ref bool mute, ref bool p) { got.Add(mute); };
 		Messenger<bool, bool>.AddListener("MuteAudioJukebox", listener);
 		GameObject intro = new GameObject("IntroSequenceUI");
-		Make<UITexture>(intro, "TextureHolder/Image");
-		Make<UIPanel>(intro, "TextureHolder");
-		Make<UILabel>(intro, "Label_Subtitle1");
-		Make<UILabel>(intro, "Label_Subtitle2");
+		World.Make<UITexture>(intro, "TextureHolder/Image");
+		World.Make<UIPanel>(intro, "TextureHolder");
+		World.Make<UILabel>(intro, "Label_Subtitle1");
+		World.Make<UILabel>(intro, "Label_Subtitle2");
 		intro.AddComponent<IntroSequenceUI>();
 		Object.Destroy(intro);
 		Engine.Run(1);

@@ -4,45 +4,6 @@ using Xunit;
 
 public class MenuTests
 {
-	// World.Boot with the prefabs ScreenManager builds itself from: the fader and the foreground.
-	internal static void Boot()
-	{
-		World.Reset();
-		GameObject fader = (GameObject)Resources.Load("UI/fader");
-		fader.AddComponent<MeshRenderer>();
-		fader.AddComponent<Fader>();
-		GameObject fg = (GameObject)Resources.Load("UI/ForegroundBg");
-		fg.AddComponent<MeshRenderer>();
-		fg.AddComponent<Foreground>();
-		Program.Boot();
-		Engine.Run(5);
-	}
-
-	internal static GameObject Child(GameObject parent, string name)
-	{
-		GameObject g = new GameObject(name);
-		g.transform.parent = parent.transform;
-		return g;
-	}
-
-	internal static T Child<T>(GameObject parent, string name) where T : Component
-	{
-		return Child(parent, name).AddComponent<T>();
-	}
-
-	// The T on the object at path below root ("A/B"), making what is missing.
-	internal static T Make<T>(GameObject root, string path) where T : Component
-	{
-		GameObject g = root;
-		foreach (string n in path.Split('/'))
-		{
-			Transform t = g.transform.Find(n);
-			g = t != null ? t.gameObject : Child(g, n);
-		}
-		T c = g.GetComponent<T>();
-		return c != null ? c : g.AddComponent<T>();
-	}
-
 	public class PopupSpy : MonoBehaviour
 	{
 		public int opened, focused, closed;
@@ -55,14 +16,14 @@ public class MenuTests
 	internal static GameObject DialogPrefab()
 	{
 		GameObject p = (GameObject)Resources.Load("UI/ConfirmationDialogUI");
-		Child<UILabel>(p, "LabelPopupTitle");
-		Child<UILabel>(p, "LabelDescription");
+		World.Make<UILabel>(p, "LabelPopupTitle");
+		World.Make<UILabel>(p, "LabelDescription");
 		foreach (string side in new string[] { "Left", "Right" })
 		{
-			ButtonScript b = Child<ButtonScript>(p, "Button" + side);
+			ButtonScript b = World.Make<ButtonScript>(p, "Button" + side);
 			b.transform.localPosition = new Vector3(side == "Left" ? -150f : 150f, -100f, 0f);
-			Child<UISprite>(b.gameObject, "Background");
-			Child<UILabel>(b.gameObject, "Label" + side);
+			World.Make<UISprite>(b.gameObject, "Background");
+			World.Make<UILabel>(b.gameObject, "Label" + side);
 		}
 		p.AddComponent<ConfirmationDialogUI>();
 		return p;
@@ -76,7 +37,7 @@ public class MenuTests
 	[Fact]
 	public void ConfirmationButtonClickClosesTheDialogAndReportsTheButton()
 	{
-		Boot();
+		World.Boot();
 		DialogPrefab();
 		List<ConfirmationDialogUI.ButtonIds> got = new List<ConfirmationDialogUI.ButtonIds>();
 
@@ -100,8 +61,8 @@ public class MenuTests
 	[Fact]
 	public void DialogWaitsForItsIntroAndOutroTransitions()
 	{
-		Boot();
-		Child<EBUI_TransitionInfo>(DialogPrefab(), "Window");
+		World.Boot();
+		World.Make<EBUI_TransitionInfo>(DialogPrefab(), "Window");
 		List<ConfirmationDialogUI.ButtonIds> got = new List<ConfirmationDialogUI.ButtonIds>();
 		ScreenManager.Instance.EnableTransitionBlocker(true);
 
@@ -128,7 +89,7 @@ public class MenuTests
 	[Fact]
 	public void OneButtonDialogHidesTheRightButtonAndCentresTheLeft()
 	{
-		Boot();
+		World.Boot();
 		DialogPrefab();
 		ScreenManager.Instance.Confirmation(false, "T", "D", "Ok", "", null);
 		GameObject dialog = ScreenManager.Instance.GetPopup("ConfirmationDialogUI");
@@ -145,7 +106,7 @@ public class MenuTests
 	[Fact]
 	public void PopupOverAnotherPausesItAndClosingRestoresIt()
 	{
-		Boot();
+		World.Boot();
 		int gui = LayerMask.NameToLayer("GUI");
 		ScreenManager sm = ScreenManager.Instance;
 		sm.gameObject.layer = gui;
@@ -184,12 +145,12 @@ public class MenuTests
 	[Fact]
 	public void GachaAttractFadesItsItemInAndOut()
 	{
-		Boot();
+		World.Boot();
 		GachaManager.Instance.Initialize();
 		GameObject go = new GameObject("GachaAttract");
-		UILabel name = Make<UILabel>(go, "ItemName");
+		UILabel name = World.Make<UILabel>(go, "ItemName");
 		LerpAlphaAnimation fade = name.gameObject.AddComponent<LerpAlphaAnimation>();
-		Make<UITexture>(go, "ItemTexture");
+		World.Make<UITexture>(go, "ItemTexture");
 		GachaAttract attract = go.AddComponent<GachaAttract>();
 		attract.SetData(new List<string> { "sc" });
 		attract.EnableCycling(true);
@@ -206,5 +167,48 @@ public class MenuTests
 		Engine.Run(10);
 		Assert.Equal(0f, name.alpha);
 		Assert.False(fade.IsAnimating());
+	}
+
+	[Fact]
+	public void GachaTableButtonBlendsInItsHighlightAndTheTokenScalesAwayThenCallsBack()
+	{
+		World.Boot();
+		GameObject go = new GameObject("GachaTableItem");
+		foreach (string n in new[] { "TiledSprite", "InnerBackground", "BackgroundOverlay", "Count", "Banner/String" })
+		{
+			World.Node(go, "Shared/" + n, typeof(UILabel), typeof(LerpColorAnimation));
+		}
+		foreach (string n in new[] { "InactiveLayout", "DualButtonLayout", "LockedLayout", "DiamondInactiveLayout" })
+		{
+			World.Node(go, n);
+		}
+		World.Node(go, "SingleButtonLayout", typeof(UITutorialArrow));
+		World.Node(go, "SingleButtonLayout/ButtonSoft", typeof(ButtonScript));
+		World.Node(go, "SingleButtonLayout/ItemName", typeof(UILabel));
+		RotateAtSpeed glow = World.Make<RotateAtSpeed>(go, "SingleButtonLayout/Starbursts/TokenStarburstRotator");
+		LerpScaleAnimation token = World.Make<LerpScaleAnimation>(go, "SingleButtonLayout/TokenContainer");
+		GachaTableItem table = go.AddComponent<GachaTableItem>();
+		table.highlightedTileBgColor = Color.red;
+		table.tokenPrefabs.Add(World.Node(World.Prefab("token_gold"), "", typeof(RotateAtSpeed)));
+		table.SetData(new EB.Sparx.GachaBox { Token = "token_gold", SoftCurrency = { Cost = 100 } }, 0);
+		UIWidget tile = go.transform.Find("Shared/TiledSprite").GetComponent<UIWidget>();
+		Assert.False(glow.enabled);
+
+		go.transform.Find("SingleButtonLayout/ButtonSoft").SendMessage("OnClick");
+		Engine.Run(2);
+		Assert.Equal(GachaTableItem.Selection.SelectedSoft, table.Selected);
+		Assert.InRange(tile.color.g, 0.01f, 0.99f);
+		Engine.Run(3);
+		Assert.Equal(Color.red, tile.color);
+		Assert.Equal(15f, glow.transform.localRotation.eulerAngles.z, 2);
+
+		int done = 0;
+		table.ScaleToken(false, () => done++);
+		Engine.Run(2);
+		Assert.InRange(token.transform.localScale.x, 0.01f, 0.99f);
+		Engine.Run(5);
+		Assert.Equal(Vector3.zero, token.transform.localScale);
+		Assert.False(token.IsAnimating() || token.gameObject.activeSelf);
+		Assert.Equal(1, done);
 	}
 }

@@ -1,45 +1,8 @@
-using System;
 using UnityEngine;
 using Xunit;
 
 public class PlayerRecordTests
 {
-	// Builds "A/B/C" below root (or finds it), adding the components to the last part.
-	internal static GameObject Node(GameObject root, string path, params Type[] comps)
-	{
-		foreach (string n in path.Split('/', StringSplitOptions.RemoveEmptyEntries))
-		{
-			Transform t = root.transform.Find(n);
-			if (t == null)
-			{
-				GameObject g = new GameObject(n);
-				g.transform.parent = root.transform;
-				t = g.transform;
-			}
-			root = t.gameObject;
-		}
-		foreach (Type c in comps)
-		{
-			root.AddComponent(c);
-		}
-		return root;
-	}
-
-	internal static GameObject Prefab(string name)
-	{
-		return (GameObject)EB.Assets.Load("UI/" + name);
-	}
-
-	// The start as World.Boot, with the screen manager's fader and foreground that its prefabs carry.
-	internal static void Boot()
-	{
-		World.Reset();
-		Node(Prefab("fader"), "", typeof(Fader), typeof(MeshRenderer));
-		Node(Prefab("ForegroundBg"), "", typeof(Foreground), typeof(MeshRenderer));
-		Program.Boot();
-		Engine.Run(5);
-	}
-
 	internal static GameObject Open(string name)
 	{
 		GameObject g = ScreenManager.Instance.OpenPopup(name);
@@ -63,12 +26,12 @@ public class PlayerRecordTests
 	[Fact]
 	public void EnergyTimerRestoresEnergyAfterTheGrantTime()
 	{
-		Boot();
+		World.Boot();
 		Profile p = Profile.Instance;
 		GameObject bar = new GameObject("StatusBar");
-		Node(bar, "EnergyButton/Label", typeof(UILabel));
-		Node(bar, "TimeWidget/Label", typeof(UILabel));
-		Node(bar, "EnergyFull", typeof(UILabel));
+		World.Node(bar, "EnergyButton/Label", typeof(UILabel));
+		World.Node(bar, "TimeWidget/Label", typeof(UILabel));
+		World.Node(bar, "EnergyFull", typeof(UILabel));
 		bar.AddComponent<EnergyTimer>();
 		Engine.Run(2);
 		Assert.Equal(3, p.Energy);
@@ -85,24 +48,24 @@ public class PlayerRecordTests
 	[Fact]
 	public void GetMoreEnergyRefillsFreeOnceThenForGears()
 	{
-		Boot();
-		GameObject ui = Prefab("GetMoreEnergyUI");
+		World.Boot();
+		GameObject ui = World.Prefab("GetMoreEnergyUI");
 		foreach (string c in new string[] { "OnIncreasedEnergy", "OnEnergyDefault", "OnFreeRefill" })
 		{
-			Node(ui, c + "/BuyEnergyButton", typeof(ButtonScript));
-			Node(ui, c + "/BuyEnergyButton/Label", typeof(UILabel));
+			World.Node(ui, c + "/BuyEnergyButton", typeof(ButtonScript));
+			World.Node(ui, c + "/BuyEnergyButton/Label", typeof(UILabel));
 		}
-		Node(ui, "OnEnergyDefault/IncreaseLimitButton", typeof(ButtonScript));
-		Node(ui, "OnEnergyDefault/IncreaseLimitButton/Label", typeof(UILabel));
-		Node(ui, "LabelEnergyLimit", typeof(UILabel));
-		Node(ui, "MultiplayerButton", typeof(ButtonScript));
-		Node(ui, "LabelPopupTitle", typeof(UILabel));
+		World.Node(ui, "OnEnergyDefault/IncreaseLimitButton", typeof(ButtonScript));
+		World.Node(ui, "OnEnergyDefault/IncreaseLimitButton/Label", typeof(UILabel));
+		World.Node(ui, "LabelEnergyLimit", typeof(UILabel));
+		World.Node(ui, "MultiplayerButton", typeof(ButtonScript));
+		World.Node(ui, "LabelPopupTitle", typeof(UILabel));
 		GetMoreEnergyUI s = ui.AddComponent<GetMoreEnergyUI>();
-		s._mickE = Node(ui, "MickE", typeof(CharacterPrefab)).GetComponent<CharacterPrefab>();
-		s._display = Node(ui, "Display", typeof(CacDisplay)).GetComponent<CacDisplay>();
-		s._numOfTickets = Node(ui, "Tickets", typeof(UILabel)).GetComponent<UILabel>();
-		Prefab("BlockingUI").AddComponent<BlockingUI>();
-		Prefab("CurrencyInsufficientUI").AddComponent<CurrencyInsufficientUI>();
+		s._mickE = World.Node(ui, "MickE", typeof(CharacterPrefab)).GetComponent<CharacterPrefab>();
+		s._display = World.Node(ui, "Display", typeof(CacDisplay)).GetComponent<CacDisplay>();
+		s._numOfTickets = World.Node(ui, "Tickets", typeof(UILabel)).GetComponent<UILabel>();
+		World.Prefab("BlockingUI").AddComponent<BlockingUI>();
+		World.Prefab("CurrencyInsufficientUI").AddComponent<CurrencyInsufficientUI>();
 
 		Profile p = Profile.Instance;
 		p.ConsumeEnergy(3);
@@ -126,9 +89,9 @@ public class PlayerRecordTests
 	[Fact]
 	public void SeXPAwardsXPAndLevelsUpAtTheTuningThreshold()
 	{
-		Boot();
-		GameObject t = Prefab("SeXP");
-		Node(t, "", typeof(UILabel), typeof(AudioEmitter));
+		World.Boot();
+		GameObject t = World.Prefab("SeXP");
+		World.Node(t, "", typeof(UILabel), typeof(AudioEmitter));
 		t.AddComponent<SeXP>()._twinkleTex = new Texture2D(1, 1);
 		Profile p = Profile.Instance;
 		SeXP.CreateAtVP(new Vector3(0.5f, 0.5f, 0f), 999);
@@ -145,11 +108,11 @@ public class PlayerRecordTests
 	[Fact]
 	public void BoostStoreBuysWithRivetsOrGearsIntoTheInventory()
 	{
-		Boot();
-		Prefab("BlockingUI").AddComponent<BlockingUI>();
+		World.Boot();
+		World.Prefab("BlockingUI").AddComponent<BlockingUI>();
 		GameObject g = new GameObject("StorePurchaseBoostUI");
-		Node(g, "ButtonHardCurrency");
-		Node(g, "ButtonSoftCurrency");
+		World.Node(g, "ButtonHardCurrency");
+		World.Node(g, "ButtonSoftCurrency");
 		StorePurchaseBoostUI store = g.AddComponent<StorePurchaseBoostUI>();
 		EB.Sparx.InventoryManager inv = EB.Sparx.Hub.Instance.InventoryManager;
 		EB.Sparx.WalletManager w = EB.Sparx.Hub.Instance.WalletManager;
@@ -172,25 +135,25 @@ public class PlayerRecordTests
 	// The currency store with one offer item of the given kind, as its prefab and the server's offer list would give it.
 	internal static StoreCurrencyUI Store(CurrencyType kind, int value, float cost, out GameObject buy)
 	{
-		Prefab("BlockingUI").AddComponent<BlockingUI>();
-		GameObject c = Prefab("ConfirmationDialogUI");
+		World.Prefab("BlockingUI").AddComponent<BlockingUI>();
+		GameObject c = World.Prefab("ConfirmationDialogUI");
 		foreach (string n in new string[] { "ButtonLeft", "ButtonRight" })
 		{
-			Node(c, n, typeof(ButtonScript));
+			World.Node(c, n, typeof(ButtonScript));
 		}
-		Node(c, "LabelDescription", typeof(UILabel));
-		Node(c, "LabelPopupTitle", typeof(UILabel));
+		World.Node(c, "LabelDescription", typeof(UILabel));
+		World.Node(c, "LabelPopupTitle", typeof(UILabel));
 		c.AddComponent<ConfirmationDialogUI>();
-		GameObject s = Prefab("StoreCurrencyUI");
-		Node(s, "BeginnerSaleBanner");
-		Node(s, "LabelPopupTitle", typeof(UILabel));
-		GameObject item = Node(s, "Grid/Offer", typeof(UIGrid));
+		GameObject s = World.Prefab("StoreCurrencyUI");
+		World.Node(s, "BeginnerSaleBanner");
+		World.Node(s, "LabelPopupTitle", typeof(UILabel));
+		GameObject item = World.Node(s, "Grid/Offer", typeof(UIGrid));
 		foreach (string n in new string[] { "SpriteCurrencySoft", "SpriteCurrencyHardForSoft", "BackgroundGeneralNote", "LabelItemBestValue1", "LabelItemBestValue2", "BackgroundBestValue", "BackgroundPopular" })
 		{
-			Node(item, n);
+			World.Node(item, n);
 		}
-		Node(item, "ItemTexture", typeof(UITexture));
-		Node(item, "GetMoreButton", typeof(ButtonScript));
+		World.Node(item, "ItemTexture", typeof(UITexture));
+		World.Node(item, "GetMoreButton", typeof(ButtonScript));
 		s.AddComponent<StoreCurrencyUI>();
 		GameObject open = Open("StoreCurrencyUI");
 		StoreCurrencyInteractive sc = open.transform.Find("Grid/Offer").gameObject.AddComponent<StoreCurrencyInteractive>();
@@ -202,7 +165,7 @@ public class PlayerRecordTests
 	[Fact]
 	public void CurrencyStoreBuysRivetsWithGearsFromTheWallet()
 	{
-		Boot();
+		World.Boot();
 		GameObject buy;
 		StoreCurrencyUI store = Store(CurrencyType.Soft, 500, 10, out buy);
 		EB.Sparx.WalletManager w = EB.Sparx.Hub.Instance.WalletManager;
@@ -224,14 +187,14 @@ public class PlayerRecordTests
 	[Fact]
 	public void BeginnerSaleRunsFortyEightHoursFromTheMultiplayerTutorial()
 	{
-		Boot();
-		GameObject ui = Prefab("BeginnerSaleUI");
-		Node(ui, "Timer/Active/LabelHour0", typeof(UILabel));
-		Node(ui, "Timer/Active/LabelHour1", typeof(UILabel));
-		Node(ui, "Timer/SaleEnded");
-		Node(ui, "Chest", typeof(UITexture));
-		Node(ui, "ButtonBuyNow", typeof(ButtonScript));
-		Node(ui, "LabelPopupTitle", typeof(UILabel));
+		World.Boot();
+		GameObject ui = World.Prefab("BeginnerSaleUI");
+		World.Node(ui, "Timer/Active/LabelHour0", typeof(UILabel));
+		World.Node(ui, "Timer/Active/LabelHour1", typeof(UILabel));
+		World.Node(ui, "Timer/SaleEnded");
+		World.Node(ui, "Chest", typeof(UITexture));
+		World.Node(ui, "ButtonBuyNow", typeof(ButtonScript));
+		World.Node(ui, "LabelPopupTitle", typeof(UILabel));
 		ui.AddComponent<BeginnerSaleUI>();
 		Profile p = Profile.Instance;
 		Assert.False(p.HasBeginnerSaleStarted());
@@ -250,7 +213,7 @@ public class PlayerRecordTests
 	[Fact]
 	public void ItemsAboveThePlayersLevelStayLockedUntilUnlockedOrReached()
 	{
-		Boot();
+		World.Boot();
 		InventoryDB.MetaData rocket = InventoryDB.GetMetaData(EB.Hash.StringHash("Rocket"));
 		InventoryDB.MetaData mine = InventoryDB.GetMetaData(EB.Hash.StringHash("Land Mine"));
 		Assert.True(rocket.IsLocked);

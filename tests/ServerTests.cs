@@ -19,7 +19,7 @@ public class ServerTests
 	[Fact]
 	public void GameRecordsSaveAndLoadBackIntoFreshObjects()
 	{
-		PlayerRecordTests.Boot();
+		World.Boot();
 		StatManager.Instance.SetStat((int)StatManager.Stat.Kills, 7);
 		Profile p = Profile.Instance;
 		p.AddXP(1500);
@@ -48,7 +48,7 @@ public class ServerTests
 	[Fact]
 	public void BillingAnswersUnpaidAndTheStoreReportsTheFailure()
 	{
-		PlayerRecordTests.Boot();
+		World.Boot();
 		Hub.Instance.WalletManager.Credit(5, "test");
 		GameObject buy;
 		StoreCurrencyUI store = PlayerRecordTests.Store(CurrencyType.Hard, 100, 0.99f, out buy);

@@ -1,4 +1,5 @@
-// Test helper: every test starts from a clean engine and server stand-in; Boot starts the game the way the host does.
+// Test helper: every test starts from a clean engine and server stand-in; Boot starts the game the way the host does, with the fader and foreground that the screen manager's prefabs carry; Node and Make build the children a screen's prefab would carry.
+using System;
 using System.Reflection;
 using UnityEngine;
 
@@ -15,7 +16,42 @@ static class World
 	public static void Boot()
 	{
 		Reset();
+		Node(Prefab("fader"), "", typeof(MeshRenderer), typeof(Fader));
+		Node(Prefab("ForegroundBg"), "", typeof(MeshRenderer), typeof(Foreground));
 		Program.Boot();
 		Engine.Run(5);
+	}
+
+	public static GameObject Prefab(string name)
+	{
+		return (GameObject)EB.Assets.Load("UI/" + name);
+	}
+
+	// The object at "A/B/C" below root, made where missing, with the components added to it.
+	public static GameObject Node(GameObject root, string path, params Type[] comps)
+	{
+		foreach (string n in path.Split('/', StringSplitOptions.RemoveEmptyEntries))
+		{
+			Transform t = root.transform.Find(n);
+			if (t == null)
+			{
+				t = new GameObject(n).transform;
+				t.parent = root.transform;
+			}
+			root = t.gameObject;
+		}
+		foreach (Type c in comps)
+		{
+			root.AddComponent(c);
+		}
+		return root;
+	}
+
+	// The T on the object at path below root, added if missing.
+	public static T Make<T>(GameObject root, string path) where T : Component
+	{
+		GameObject g = Node(root, path);
+		T c = g.GetComponent<T>();
+		return c != null ? c : g.AddComponent<T>();
 	}
 }
