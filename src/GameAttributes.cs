@@ -35,8 +35,6 @@ public static class GameAttributes
 		KillCount,
 		SuddenDeath,
 		Tutorial,
-		Deathmatch = DeathMatch,
-		KillTimed = DeathMatch,
 	}
 
 	public enum CampaignGameModeType

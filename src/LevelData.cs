@@ -666,7 +666,7 @@ public class LevelData : MonoBehaviour
         {
             GameAttributes.GameModeType game_type = GameAttributes.GetGameMode();
             string sequence = "Prefab_Sequences/GameModes/sequence_";
-            if ( game_type == GameAttributes.GameModeType.Deathmatch &&
+            if ( game_type == GameAttributes.GameModeType.DeathMatch &&
                  GameAttributes.IsAuxFlagSet(GameAttributes.AuxFlagsType.kTutorialOverride) )
             {
                 sequence += "tutorialdeathmatch";

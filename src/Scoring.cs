@@ -595,7 +595,7 @@ public class Scoring : UnityEngine.MonoBehaviour
                         rank = bScore - aScore;
                     }
                 }
-                else if (gameMode == GameAttributes.GameModeType.KillTimed ||  gameMode == GameAttributes.GameModeType.TeamDeathMatch)
+                else if (gameMode == GameAttributes.GameModeType.DeathMatch ||  gameMode == GameAttributes.GameModeType.TeamDeathMatch)
                 {
                     // TDM & KT goes Kills then points
                     aScore = GetKillsByTeam(aTeamId);
