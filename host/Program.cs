@@ -1,6 +1,8 @@
 // The start: does Unity's part for Blastron. It builds what the first scene holds (the NGUI root
 // with its camera and panel, ScreenManager, and the start-up object with Setup), then runs frames
-// of the engine stand-in; the game's log goes to the console.
+// of the engine stand-in; the game's log goes to the console. The further arguments are taps on the touch
+// screen: each names an object under the UI root by the end of its path, or types text into a UIInput
+// ("Path=text"), and 60 frames run after each.
 using UnityEngine;
 
 public static class Program
@@ -9,6 +11,11 @@ public static class Program
 	{
 		Boot();
 		Engine.Run(args.Length > 0 ? int.Parse(args[0]) : 300);
+		for (int i = 1; i < args.Length; i++)
+		{
+			Tap(args[i]);
+			Engine.Run(60);
+		}
 		Debug.Log("Host: ran " + Time.frameCount + " frames");
 	}
 
@@ -26,5 +33,50 @@ public static class Program
 		uiRoot.AddComponent<ScreenManager>();
 
 		new GameObject("Setup").AddComponent<Setup>();
+	}
+
+	// What NGUI's UICamera sends to the object touched and let go (OnPress, OnClick), or the text typed into its UIInput.
+	public static void Tap(string arg)
+	{
+		string[] typed = arg.Split('=', 2);
+		GameObject root = GameObject.Find("UI Root (2D)");
+		string path = null;
+		GameObject g = root == null ? null : Find(root.transform, typed[0], "", ref path);
+		if (g == null)
+		{
+			Debug.Log("Host: no " + arg);
+		}
+		else if (typed.Length > 1)
+		{
+			Debug.Log("Host: type " + path + " = " + typed[1]);
+			g.GetComponent<UIInput>().text = typed[1];
+		}
+		else
+		{
+			Debug.Log("Host: tap " + path);
+			UICamera.currentTouch = new UICamera.MouseOrTouch();
+			UICamera.currentTouchID = 0;
+			g.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+			g.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+			g.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
+			UICamera.currentTouchID = -1;
+		}
+	}
+
+	static GameObject Find(Transform t, string end, string above, ref string path)
+	{
+		foreach (Transform c in t)
+		{
+			string p = above + c.name;
+			if (!c.gameObject.activeInHierarchy) continue;
+			if (p == end || p.EndsWith("/" + end))
+			{
+				path = p;
+				return c.gameObject;
+			}
+			GameObject g = Find(c, end, p + "/", ref path);
+			if (g != null) return g;
+		}
+		return null;
 	}
 }

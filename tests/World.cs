@@ -1,4 +1,4 @@
-// Test helper: every test starts from a clean engine and server stand-in; Boot starts the game the way the host does, with the fader and foreground that the screen manager's prefabs carry; Node and Make build the children a screen's prefab would carry.
+// Test helper: every test starts from a clean engine and server stand-in; Boot starts the game the way the host does; Node and Make build the children a screen's prefab would carry.
 using System;
 using System.Reflection;
 using UnityEngine;
@@ -16,8 +16,6 @@ static class World
 	public static void Boot()
 	{
 		Reset();
-		Node(Prefab("fader"), "", typeof(MeshRenderer), typeof(Fader));
-		Node(Prefab("ForegroundBg"), "", typeof(MeshRenderer), typeof(Foreground));
 		Program.Boot();
 		Engine.Run(5);
 	}

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Resources: text assets from Resources/ beside the program; blank placeholders for the rest.
+// Stand-in for UnityEngine.Resources: text assets and prefabs (text views, see Prefab) from Resources/ beside the
+// program; blank placeholders for the rest.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,7 +24,10 @@ namespace UnityEngine
 			Object o;
 			string key = (type.IsAssignableFrom(typeof(GameObject)) ? "" : type.FullName) + ":" + path;
 			if (cache.TryGetValue(key, out o) && o != null) return o;
-			if (type.IsAssignableFrom(typeof(GameObject))) o = new GameObject(name, true);
+			string prefab = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".prefab");
+			if (File.Exists(prefab) && typeof(Component).IsAssignableFrom(type)) return ((GameObject)Load(path, typeof(GameObject))).components.Find(type.IsInstanceOfType);
+			if (File.Exists(prefab) && type.IsAssignableFrom(typeof(GameObject))) o = Prefab.Build(prefab);
+			else if (type.IsAssignableFrom(typeof(GameObject))) o = new GameObject(name, true);
 			else if (type.IsAssignableFrom(typeof(Texture2D))) o = new Texture2D(0, 0);
 			else if (type.IsAssignableFrom(typeof(Material))) o = new Material((Shader)null);
 			else if (typeof(Component).IsAssignableFrom(type)) o = new GameObject(name, true).AddComponent(type);
@@ -37,7 +41,10 @@ namespace UnityEngine
 			string d = Path.Combine(AppContext.BaseDirectory, "Resources", path);
 			if (type.IsAssignableFrom(typeof(TextAsset)) && Directory.Exists(d))
 				foreach (string f in Directory.GetFiles(d, "*", SearchOption.AllDirectories))
-					l.Add(new TextAsset { name = Path.GetFileNameWithoutExtension(f), data = File.ReadAllBytes(f) });
+					if (!f.EndsWith(".prefab")) l.Add(new TextAsset { name = Path.GetFileNameWithoutExtension(f), data = File.ReadAllBytes(f) });
+			if (type.IsAssignableFrom(typeof(GameObject)) && Directory.Exists(d))
+				foreach (string f in Directory.GetFiles(d, "*.prefab", SearchOption.AllDirectories))
+					l.Add(Load(Path.GetRelativePath(Path.Combine(AppContext.BaseDirectory, "Resources"), f)[..^7], typeof(GameObject)));
 			return l.ToArray();
 		}
 		public static void UnloadAsset(Object o) { }
