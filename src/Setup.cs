@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using EB.Sparx;
 using UnityEngine;
 
-// The start-up object: loads the game data, starts the managers that live beside it, logs in and
-// opens the front end.
+// The start-up object: loads the game data, starts the managers that live beside it, shows the loading
+// screen and then the title; from the title, the intro on a first run, the login and the front end.
 public class Setup : MonoBehaviour
 {
 	public string[] Levels = { "junkyard", "moonbase", "volcano", "factory", "iceworld", "jungle" };
@@ -14,6 +14,8 @@ public class Setup : MonoBehaviour
 	public List<string> nextScreenStack = new List<string>();
 
 	public static Setup Instance { get; private set; }
+
+	bool _introShown;
 
 	public static EB.Language Locale { get { return SplashUI.Locale; } }
 
@@ -53,9 +55,12 @@ public class Setup : MonoBehaviour
 		Hub.Instance.GameManager.GameLeft += delegate(Game game) { ReturnToFrontendScreen(); };
 	}
 
-	void Start()
+	IEnumerator Start()
 	{
-		CheckForFirstLogin();
+		GameObject loading = ScreenManager.Instance.ShowLoadingScreen("WelcomeLoadingScreenUI");
+		yield return loading.GetComponent<WelcomeLoadingScreenUI>().CheckForContent(EB.Loader.GetBaseURL("ui"));
+		ScreenManager.Instance.HideLoadingScreen();
+		ScreenManager.Instance.OpenPopup("StartUI");
 	}
 
 	public void CheckForFirstLogin()
@@ -63,6 +68,11 @@ public class Setup : MonoBehaviour
 		if (IsLoggedIn)
 		{
 			ReturnToFrontendScreen();
+		}
+		else if (!_introShown)
+		{
+			_introShown = true;
+			ScreenManager.Instance.OpenPopup("IntroSequenceUI");
 		}
 		else
 		{

@@ -44,32 +44,6 @@ public class FrameworkTests
 	}
 
 	[Fact]
-	public void StartScreenClickBlocksThenClearsToTheFrontEndNextFrame()
-	{
-		World.Boot();
-		GameObject blocking = (GameObject)Resources.Load("UI/BlockingUI");
-		blocking.AddComponent<BlockingUI>();
-		World.Make<UILabel>(blocking, "LabelTitle");
-		ScreenManager sm = ScreenManager.Instance;
-		GameObject start = new GameObject("StartUI");
-		start.AddComponent<StartUI>();
-		Engine.Run(1);
-		Assert.NotNull(sm.GetPersistentScreen("SplashUI"));
-
-		start.SendMessage("OnClick");
-		Assert.Equal("ID_UI_LOGIN_BLOCKING_TITLE", EB.UIUtils.GetLabelContents(sm.GetPopup("BlockingUI"), "LabelTitle"));
-		Assert.Equal(2, sm.GetPopupStack().Count);
-		Engine.Run(1);
-		Assert.Null(sm.GetPopup("BlockingUI"));
-		Assert.Null(sm.GetPersistentScreen("SplashUI"));
-		Assert.NotNull(sm.GetPopup("HomeUI"));
-		Assert.Single(sm.GetPopupStack());
-
-		start.SendMessage("OnClick");
-		Assert.Null(sm.GetPopup("BlockingUI"));
-	}
-
-	[Fact]
 	public void SeXPAwardsXPAndTweensItsLabelAway()
 	{
 		World.Boot();
@@ -121,16 +95,7 @@ public class FrameworkTests
 	public void StatusBarShowsTheBeginnerSaleCountdown()
 	{
 		World.Boot();
-		((GameObject)Resources.Load("hof/hof")).AddComponent<HoFData>();
-		GameObject bar = new GameObject("StatusBarUI");
-		foreach (string p in new[] { "Rivets/L", "Gears/L", "Label_level", "Label_xp", "BeginnerSale/Timer", "BeginnerSale/Sticker/L", "HoF/Points" })
-		{
-			World.Make<UILabel>(bar, p);
-		}
-		World.Make<UISlider>(bar, "XP bar");
-		World.Make<ButtonScript>(bar, "GetMoreButton");
-		World.Make<UITexture>(bar, "HoF/Badge");
-		bar.AddComponent<StatusBarUI>();
+		GameObject bar = ScreenManager.Instance.GetPersistentScreen("StatusBar");
 		GameObject sale = bar.transform.Find("BeginnerSale").gameObject;
 		Engine.Run(1);
 		Assert.False(sale.activeSelf);
@@ -145,7 +110,6 @@ public class FrameworkTests
 	public void DialogOpenedActivatesItsScreenSequence()
 	{
 		World.Boot();
-		MenuTests.DialogPrefab();
 		GameObject seq = new GameObject("Sequence");
 		seq.AddComponent<EB.Sequence.Component>().eventType = "SequenceEvent_OnScreenOpened";
 		SequenceSpy spy = seq.AddComponent<SequenceSpy>();
@@ -161,12 +125,7 @@ public class FrameworkTests
 		List<bool> got = new List<bool>();
 		Messenger<bool, bool>.Callback listener = delegate(ref bool mute, ref bool p) { got.Add(mute); };
 		Messenger<bool, bool>.AddListener("MuteAudioJukebox", listener);
-		GameObject intro = new GameObject("IntroSequenceUI");
-		World.Make<UITexture>(intro, "TextureHolder/Image");
-		World.Make<UIPanel>(intro, "TextureHolder");
-		World.Make<UILabel>(intro, "Label_Subtitle1");
-		World.Make<UILabel>(intro, "Label_Subtitle2");
-		intro.AddComponent<IntroSequenceUI>();
+		GameObject intro = (GameObject)Object.Instantiate(World.Prefab("IntroSequenceUI"));
 		Object.Destroy(intro);
 		Engine.Run(1);
 		Messenger<bool, bool>.RemoveListener("MuteAudioJukebox", listener);

@@ -12,23 +12,6 @@ public class MenuTests
 		void OnClosePopup() { closed++; }
 	}
 
-	// The ConfirmationDialogUI prefab: title, description and two buttons with labels.
-	internal static GameObject DialogPrefab()
-	{
-		GameObject p = (GameObject)Resources.Load("UI/ConfirmationDialogUI");
-		World.Make<UILabel>(p, "LabelPopupTitle");
-		World.Make<UILabel>(p, "LabelDescription");
-		foreach (string side in new string[] { "Left", "Right" })
-		{
-			ButtonScript b = World.Make<ButtonScript>(p, "Button" + side);
-			b.transform.localPosition = new Vector3(side == "Left" ? -150f : 150f, -100f, 0f);
-			World.Make<UISprite>(b.gameObject, "Background");
-			World.Make<UILabel>(b.gameObject, "Label" + side);
-		}
-		p.AddComponent<ConfirmationDialogUI>();
-		return p;
-	}
-
 	static string Label(GameObject go, string name)
 	{
 		return EB.UIUtils.GetLabelContents(go, name);
@@ -38,7 +21,6 @@ public class MenuTests
 	public void ConfirmationButtonClickClosesTheDialogAndReportsTheButton()
 	{
 		World.Boot();
-		DialogPrefab();
 		List<ConfirmationDialogUI.ButtonIds> got = new List<ConfirmationDialogUI.ButtonIds>();
 
 		ScreenManager.Instance.Confirmation(false, "Title", "Desc", "No", "Yes", got.Add);
@@ -62,7 +44,7 @@ public class MenuTests
 	public void DialogWaitsForItsIntroAndOutroTransitions()
 	{
 		World.Boot();
-		World.Make<EBUI_TransitionInfo>(DialogPrefab(), "Window");
+		World.Make<EBUI_TransitionInfo>(World.Prefab("ConfirmationDialogUI"), "Window");
 		List<ConfirmationDialogUI.ButtonIds> got = new List<ConfirmationDialogUI.ButtonIds>();
 		ScreenManager.Instance.EnableTransitionBlocker(true);
 
@@ -90,7 +72,6 @@ public class MenuTests
 	public void OneButtonDialogHidesTheRightButtonAndCentresTheLeft()
 	{
 		World.Boot();
-		DialogPrefab();
 		ScreenManager.Instance.Confirmation(false, "T", "D", "Ok", "", null);
 		GameObject dialog = ScreenManager.Instance.GetPopup("ConfirmationDialogUI");
 		ConfirmationDialogUI ui = dialog.GetComponent<ConfirmationDialogUI>();

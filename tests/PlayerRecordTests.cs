@@ -64,7 +64,6 @@ public class PlayerRecordTests
 		s._mickE = World.Node(ui, "MickE", typeof(CharacterPrefab)).GetComponent<CharacterPrefab>();
 		s._display = World.Node(ui, "Display", typeof(CacDisplay)).GetComponent<CacDisplay>();
 		s._numOfTickets = World.Node(ui, "Tickets", typeof(UILabel)).GetComponent<UILabel>();
-		World.Prefab("BlockingUI").AddComponent<BlockingUI>();
 		World.Prefab("CurrencyInsufficientUI").AddComponent<CurrencyInsufficientUI>();
 
 		Profile p = Profile.Instance;
@@ -109,7 +108,6 @@ public class PlayerRecordTests
 	public void BoostStoreBuysWithRivetsOrGearsIntoTheInventory()
 	{
 		World.Boot();
-		World.Prefab("BlockingUI").AddComponent<BlockingUI>();
 		GameObject g = new GameObject("StorePurchaseBoostUI");
 		World.Node(g, "ButtonHardCurrency");
 		World.Node(g, "ButtonSoftCurrency");
@@ -135,15 +133,6 @@ public class PlayerRecordTests
 	// The currency store with one offer item of the given kind, as its prefab and the server's offer list would give it.
 	internal static StoreCurrencyUI Store(CurrencyType kind, int value, float cost, out GameObject buy)
 	{
-		World.Prefab("BlockingUI").AddComponent<BlockingUI>();
-		GameObject c = World.Prefab("ConfirmationDialogUI");
-		foreach (string n in new string[] { "ButtonLeft", "ButtonRight" })
-		{
-			World.Node(c, n, typeof(ButtonScript));
-		}
-		World.Node(c, "LabelDescription", typeof(UILabel));
-		World.Node(c, "LabelPopupTitle", typeof(UILabel));
-		c.AddComponent<ConfirmationDialogUI>();
 		GameObject s = World.Prefab("StoreCurrencyUI");
 		World.Node(s, "BeginnerSaleBanner");
 		World.Node(s, "LabelPopupTitle", typeof(UILabel));

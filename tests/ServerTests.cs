@@ -9,8 +9,7 @@ public class ServerTests
 	{
 		World.Reset();
 		Hub.Instance.InventoryManager.AddItem("Rocket", 2);
-		Program.Boot();
-		Engine.Run(5);
+		World.Start();
 		Assert.True(Setup.Instance.IsLoggedIn);
 		Assert.Equal(2, Hub.Instance.InventoryManager.GetCount("Rocket"));
 		Assert.Equal(0, Hub.Instance.InventoryManager.GetCount("Grenade"));
@@ -24,6 +23,7 @@ public class ServerTests
 		Profile p = Profile.Instance;
 		p.AddXP(1500);
 		p.RemoveSoftCurrency(300);
+		int at = EB.Time.Now;
 		p.ConsumeEnergy(2);
 		p.MarkTutorialDone("vault");
 		UnlocksManager.Instance.Unlock("Rocket");
@@ -40,7 +40,7 @@ public class ServerTests
 		Assert.Equal(2, q.Level);
 		Assert.Equal(1700, q.SoftCurrency);
 		Assert.Equal(1, q.Energy);
-		Assert.Equal(3600, q.NextEnergyAt);
+		Assert.Equal(at + 3600, q.NextEnergyAt);
 		Assert.True(q.IsTutorialDone("vault"));
 		Assert.True(u.IsUnlocked("Rocket"));
 	}

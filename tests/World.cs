@@ -1,4 +1,4 @@
-// Test helper: every test starts from a clean engine and server stand-in; Boot starts the game the way the host does; Node and Make build the children a screen's prefab would carry.
+// Test helper: every test starts from a clean engine and server stand-in; Boot starts the game the way the host does and taps the title, which plays the intro and logs in; Node and Make build the children a screen's prefab would carry.
 using System;
 using System.Reflection;
 using UnityEngine;
@@ -16,8 +16,15 @@ static class World
 	public static void Boot()
 	{
 		Reset();
+		Start();
+	}
+
+	public static void Start()
+	{
 		Program.Boot();
 		Engine.Run(5);
+		Program.Tap("StartUI");
+		Engine.Run(60);
 	}
 
 	public static GameObject Prefab(string name)
