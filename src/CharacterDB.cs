@@ -324,8 +324,9 @@ public static class CharacterDB
 	}
 
 	/// <summary>
-	/// Builds a robot wearing the recipe (from the pool when one is free) and hands it to the callback.
-	/// With track set, the robot holds its parts' art until it is destroyed (through a RecipeInstance).
+	/// Builds a robot wearing the recipe (from the pool when one is free) and hands it to the callback once its
+	/// parts' art has loaded, at the next frame. With track set, the robot holds its parts' art until it is
+	/// destroyed (through a RecipeInstance).
 	/// </summary>
 	public static void Instantiate(Recipe recipe, bool track, EB.Action<GameObject> callback)
 	{
@@ -371,7 +372,7 @@ public static class CharacterDB
 			}
 			ri.Recipe = recipe;
 		}
-		callback(instance);
+		EB.Coroutines.NextFrame(delegate { callback(instance); });
 	}
 
 	public static void ReturnToPool(GameObject robot)

@@ -20,8 +20,9 @@ public class FSWorldComponent : MonoBehaviour
 		if (!Paused && IsValid) PhysicsWorld.Step(Time.fixedDeltaTime);
 	}
 
+	// The world is emptied of its bodies; removing one later is harmless.
 	public static void Destroy()
 	{
-		PhysicsWorld = null;
+		foreach (Body b in PhysicsWorld.BodyList.ToArray()) PhysicsWorld.RemoveBody(b);
 	}
 }

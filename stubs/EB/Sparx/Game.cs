@@ -25,9 +25,12 @@ namespace EB.Sparx
 			IsPrivate = isPrivate;
 		}
 
+		// A player's attributes come back as the server carries them, as JSON: numbers are doubles, an enum its number.
 		internal void AddPlayer(Hashtable attributes, Id userId)
 		{
-			Players.Add(new Player((uint)Players.Count, userId, attributes));
+			Hashtable carried = new Hashtable();
+			if (attributes != null) foreach (DictionaryEntry e in attributes) carried[e.Key] = e.Value is System.Enum ? System.Convert.ToInt32(e.Value) : e.Value;
+			Players.Add(new Player((uint)Players.Count, userId, (Hashtable)JSON.Parse(JSON.Stringify(carried))));
 		}
 
 		public Player LocalPlayer { get { return Players[0]; } }
@@ -41,8 +44,14 @@ namespace EB.Sparx
 			foreach (DictionaryEntry e in attributes) Attributes[e.Key] = e.Value;
 		}
 
-		// Nothing on this machine waits for a game to start or end.
-		public void Start() { }
+		// The game's level loads by name; once it has, its objects hear that the network game's level is loaded.
+		public void Start()
+		{
+			UnityEngine.Application.LoadLevel(Attributes["Level"] as string);
+			Coroutines.NextFrame(delegate { UnityEngine.Application.Send("OnNetworkLoadedLevel", null); });
+		}
+
+		// Nothing on this machine waits for a game to end.
 		public void End() { }
 
 		public void LeaveGame(string reason)
