@@ -58,7 +58,7 @@ namespace UnityEngine
 			Engine.Refresh(this, c);
 			return c;
 		}
-		// As Unity's serializer does: a serialized array, list or [Serializable] class field (or array element) is never null.
+		// As Unity's serializer does: a serialized array (of a type it serializes), list or [Serializable] class field (or array element) is never null.
 		static void FillSerialized(object o, int depth)
 		{
 			if (depth > 6) return;
@@ -66,25 +66,30 @@ namespace UnityEngine
 			{
 				if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
 				Type t = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
-				bool custom = t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null
+				bool custom = t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && (t.GetConstructor(Type.EmptyTypes) != null || t.Assembly != typeof(string).Assembly)
 					&& (!t.IsGenericType || t.GetGenericTypeDefinition() == typeof(List<>));
 				object v = f.GetValue(o);
-				if (f.FieldType.IsArray)
+				if (f.FieldType.IsArray && (custom || !t.IsClass || t == typeof(string) || typeof(Object).IsAssignableFrom(t)))
 				{
 					if (v == null) f.SetValue(o, v = Array.CreateInstance(t, 0));
 					Array a = (Array)v;
 					for (int i = 0; custom && i < a.Length; i++)
 					{
-						if (a.GetValue(i) == null) a.SetValue(Activator.CreateInstance(t), i);
+						if (a.GetValue(i) == null) a.SetValue(New(t), i);
 						FillSerialized(a.GetValue(i), depth + 1);
 					}
 				}
 				else if (custom)
 				{
-					if (v == null) f.SetValue(o, v = Activator.CreateInstance(t));
+					if (v == null) f.SetValue(o, v = New(t));
 					FillSerialized(v, depth + 1);
 				}
 			}
+		}
+		// Unity makes a class without a parameterless constructor without running one.
+		static object New(Type t)
+		{
+			return t.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(t) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 		}
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
