@@ -51,6 +51,7 @@ public class Setup : MonoBehaviour
 		gameObject.AddComponent<RewardsManager>();
 
 		Hub.Instance.GameManager.GameLeft += delegate(Game game) { ReturnToFrontendScreen(); };
+		Hub.Instance.GameManager.GameJoined += delegate(Game game) { ScreenManager.Instance.CloseAllPopups(); };
 	}
 
 	void Start()

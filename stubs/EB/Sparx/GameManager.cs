@@ -25,8 +25,8 @@ namespace EB.Sparx
 		}
 
 		public Game Game { get; private set; }
-		// Raised when the current game is left.
-		public event System.Action<Game> GameLeft;
+		// Raised when the current game is left, and when one is joined.
+		public event System.Action<Game> GameLeft, GameJoined;
 
 		public Game CreateLocalGame(LocalCreateGameParams p)
 		{
@@ -40,11 +40,14 @@ namespace EB.Sparx
 		// No other players exist, so no game is found.
 		public void FindGame(FindGameParams p) { }
 
-		// No game to join, so one is created with the local player as its host.
+		// No game to join, so one is created with the local player as its host and, with no one else to wait for, started.
 		public void FindOrCreateGame(FindOrCreateGameParams p)
 		{
 			Game = new Game(this, p.ResetAttributes, false, p.SearchAttributes != null && p.SearchAttributes.ContainsKey("private"));
 			Game.AddPlayer(p.PlayerAttributes, Hub.Instance.LoginManager.LocalUser.Id);
+			EB.Debug.Log("Game created: " + EB.JSON.Stringify(p.SearchAttributes) + " " + EB.JSON.Stringify(Game.Attributes));
+			if (GameJoined != null) GameJoined(Game);
+			Game.Start();
 		}
 
 		public void LeaveGame()

@@ -1,11 +1,19 @@
-// Stand-in for EB Sparx's TuningManager: offline the server sends no tuning, so targets keep the values they have.
+// Stand-in for EB Sparx's TuningManager: the server's tuning is plain data beside it (tuning.json, key to value); a field whose key it holds takes that value, the rest keep theirs.
+using System.Collections;
+using System.IO;
 using System.Reflection;
 
 namespace EB.Sparx
 {
 	public class TuningManager
 	{
+		readonly Hashtable _values = (Hashtable)JSON.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "EB/Sparx/tuning.json")));
+
 		public void Apply(object target, string key) { }
-		public void Apply(object target, FieldInfo field, string key) { }
+
+		public void Apply(object target, FieldInfo field, string key)
+		{
+			if (_values.ContainsKey(key)) field.SetValue(target, System.Convert.ChangeType(_values[key], field.FieldType));
+		}
 	}
 }
