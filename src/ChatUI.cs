@@ -48,6 +48,7 @@ public class ChatUI : MonoBehaviour {
 		_allPanels = EB.Util.FindAllComponents<UIPanel>(gameObject);
 		grid = EB.Util.FindComponent<UIGrid>(gameObject);
 		_phoneChatInput = EB.Util.FindComponent<UIInput>(EB.Util.GetObjectExactMatch(_phoneInputContainer, "PhoneChatInput"));
+		EB.Util.GetObjectExactMatch(_phoneInputContainer, "SendButton").GetComponent<ButtonScript>().onButtonClick += delegate { OnSubmit(_phoneChatInput.text); };
 		
 		_chatButton = EB.Util.GetObjectExactMatch(gameObject, "ChatButton");
 		ButtonScript button = _chatButton.GetComponent<ButtonScript>();

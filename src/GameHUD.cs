@@ -1467,7 +1467,7 @@ public class GameHUD : MonoBehaviour
 	// Chat sub-screen functions below this point
 	void OnHudChatAvailable(bool show)
 	{
-		_hudChat.ToggleVisibility(show);
+		_hudChat.ShowInputButton(show);
 	}
 
 	//Buttons

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 public class HudChat : MonoBehaviour
 {
     public GameObject[] HudChatMessageObjects;
+    public GameObject InputButton;
     private HudChatMessage[] _hudChatMessages;
     
     public float messageOffset = -30;
@@ -175,6 +176,11 @@ public class HudChat : MonoBehaviour
             return;
 
         _hudChatMessages[index].Lbl.enabled = enabled;
+    }
+
+    public void ShowInputButton(bool show)
+    {
+        NGUITools.SetActive(InputButton, show);
     }
 
     public void ToggleVisibility(bool bVisible)
