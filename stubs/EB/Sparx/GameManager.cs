@@ -45,7 +45,7 @@ namespace EB.Sparx
 		{
 			Game = new Game(this, p.ResetAttributes, false, p.SearchAttributes != null && p.SearchAttributes.ContainsKey("private"));
 			Game.AddPlayer(p.PlayerAttributes, Hub.Instance.LoginManager.LocalUser.Id);
-			EB.Debug.Log("Game created: " + EB.JSON.Stringify(p.SearchAttributes) + " " + EB.JSON.Stringify(Game.Attributes));
+			EB.Debug.Log("Game created for " + EB.JSON.Stringify(p.SearchAttributes) + ", starting: " + EB.JSON.Stringify(Game.Attributes));
 			if (GameJoined != null) GameJoined(Game);
 			Game.Start();
 		}

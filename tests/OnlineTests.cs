@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+using System.Linq;
+using EB.Sparx;
+using UnityEngine;
+using Xunit;
+
+public class OnlineTests
+{
+	static void Tap(params string[] taps)
+	{
+		foreach (string t in taps)
+		{
+			Program.Tap(t);
+			Engine.Run(60);
+		}
+	}
+
+	[Fact]
+	public void OnlinePlayGoesFromModeToLevelSelectAndStartsAGameOnTheLevelPicked()
+	{
+		World.Boot();
+		Tap("OnlineButton", "GameModeItem_A");
+		Assert.NotNull(ScreenManager.Instance.GetPopup("MatchmakingLevelSelectUI"));
+
+		Tap("MatchmakingLevelSelectUiItem([1] moonbase)");
+
+		Game game = Hub.Instance.GameManager.Game;
+		Assert.Equal("moonbase", GameAttributes.GetValue(GameAttributes.AttributeType.Level));
+		Assert.Equal("DeathMatch", GameAttributes.GetValue(GameAttributes.AttributeType.GameMode));
+		Assert.False(game.IsPrivate);
+		Assert.True(game.IsHost);
+		Assert.False(ScreenManager.Instance.PopupOpen);
+	}
+
+	[Fact]
+	public void PrivateGameIsMadeOnlyOnceACodeIsTyped()
+	{
+		World.Boot();
+		Tap("OnlineButton", "PrivateMatchButton", "PlayButton");
+		Assert.Null(Hub.Instance.GameManager.Game);
+		Assert.NotNull(ScreenManager.Instance.GetPopup("PrivateGameUI"));
+
+		Tap("CodeInput=77", "PlayButton");
+
+		Assert.True(Hub.Instance.GameManager.Game.IsPrivate);
+		Assert.Equal("MP", GameAttributes.GetValue(GameAttributes.AttributeType.Mode));
+		Assert.False(ScreenManager.Instance.PopupOpen);
+	}
+
+	[Fact]
+	public void HudChatShowsALineTypedAndSentAndKeepsItsLinesWhenTheInputButtonHides()
+	{
+		World.Boot();
+		Tap("OnlineButton", "PrivateMatchButton", "CodeInput=77", "PlayButton");
+		int before = Engine.Log.Count;
+		// What the level's scene holds, then what loading it sends; the mode's sequence orders the players.
+		GameObject cam = new GameObject("Main Camera");
+		cam.tag = "MainCamera";
+		cam.AddComponent<Camera>();
+		cam.AddComponent<CameraController>();
+		new GameObject("Level").AddComponent<LevelData>();
+		Setup.Instance.SendMessage("OnNetworkLoadedLevel");
+		Engine.Run(5);
+		GameHUD.Instance.SetPlayerOrder(new List<uint> { 0 });
+
+		Tap("PhoneChatInput/PhoneChatInput=   ", "SendButton", "PhoneChatInput/PhoneChatInput=Hello all", "SendButton");
+
+		Assert.DoesNotContain(Engine.Log.Skip(before), l => l.StartsWith("Exception"));
+		HudChat hudChat = GameHUD.Instance.GetComponentInChildren<HudChat>();
+		UILabel[] lines = hudChat.HudChatMessageObjects.Select(o => o.GetComponentInChildren<UILabel>()).Where(l => l.enabled).ToArray();
+		Assert.Single(lines);
+		Assert.EndsWith("Hello all", lines[0].text);
+		ChatItem item = Assert.Single(ChatUI.Instance.GetComponentsInChildren<ChatItem>());
+		Assert.Equal("Hello all", EB.UIUtils.GetLabelContents(item.gameObject, "ChatText"));
+
+		GameHUD.Instance.SendMessage("OnHudChatAvailable", false);
+		Assert.False(hudChat.InputButton.activeSelf);
+		Assert.True(lines[0].gameObject.activeInHierarchy);
+	}
+}
