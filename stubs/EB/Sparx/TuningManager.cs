@@ -7,7 +7,7 @@ namespace EB.Sparx
 {
 	public class TuningManager
 	{
-		readonly Hashtable _values = (Hashtable)JSON.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "EB/Sparx/tuning.json")));
+		readonly Hashtable _values = (Hashtable)JSON.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "tuning.json")));
 
 		public void Apply(object target, string key) { }
 
