@@ -15,22 +15,13 @@ public class FrameworkTests
 	public void EmotesPanelLaysItsFactoryItemsOutInTheGrid()
 	{
 		World.Reset();
-		GameObject panel = new GameObject("EmotesPanel");
-		UIGrid grid = World.Make<UIGrid>(panel, "Scroll/Grid");
-		World.Make<UIDraggablePanel>(panel, "Scroll");
-		GameObject prefab = (GameObject)Resources.Load("UI/EmoteItem");
-		prefab.AddComponent<GridItem>();
-		prefab.AddComponent<EmoteUiItem>();
-		World.Make<UISprite>(prefab, "base");
-		World.Make<UISprite>(prefab, "expression");
-		EmoteItemFactory factory = World.Make<EmoteItemFactory>(panel, "Factory");
-		factory.targetGrid = grid.gameObject;
-		factory.itemPrefab = prefab;
-		EmotesPanel emotes = panel.AddComponent<EmotesPanel>();
+		GameObject hud = (GameObject)Resources.Load("GameHUDTablet");
+		EmotesPanel emotes = ((GameObject)Object.Instantiate(hud.transform.Find("EmotesPanel").gameObject)).GetComponent<EmotesPanel>();
+		UIGrid grid = emotes.GetComponentInChildren<UIGrid>();
 
 		Engine.Run(1);
 		Assert.False(grid.gameObject.activeSelf);
-		emotes.ToggleVisibility(null);
+		EB.Util.GetObjectExactMatch(emotes.gameObject, "EmoteButton").SendMessage("OnClick");
 		Engine.Run(1);
 		string[] names = EmoteManager.Instance.Emotes;
 		Assert.True(grid.gameObject.activeSelf);
@@ -38,7 +29,7 @@ public class FrameworkTests
 		for (int i = 0; i < names.Length; i++)
 		{
 			Transform item = grid.transform.GetChild(i);
-			Assert.Equal(string.Format("[{0}]EmoteItem {1}", i, names[i]), item.name);
+			Assert.Equal(string.Format("[{0}]EmoteUiItem {1}", i, names[i]), item.name);
 			Assert.Equal(new Vector3(200f * i, 0f, 0f), item.localPosition);
 		}
 	}
