@@ -1,4 +1,4 @@
-// Stand-in for EB's EBUI_TransitionManager: runs a screen's intro/outro transitions over simulated time, then calls back.
+// Stand-in for EB's EBUI_TransitionManager: runs a screen's intro/outro transitions over unscaled time (as menus run while the game is paused), then calls back.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -72,7 +72,7 @@ public class EBUI_TransitionManager : MonoBehaviour
 				info.hasRest = true;
 				info.restPosition = info.transform.localPosition;
 			}
-			Move m = new Move { info = info, tr = intro ? info.transition_intro : info.transition_outro, intro = intro, start = Time.time };
+			Move m = new Move { info = info, tr = intro ? info.transition_intro : info.transition_outro, intro = intro, start = Time.realtimeSinceStartup };
 			run.moves.Add(m);
 			Apply(m, 0f);
 		}
@@ -94,7 +94,7 @@ public class EBUI_TransitionManager : MonoBehaviour
 			foreach (Move m in run.moves)
 			{
 				if (m.info == null) continue;
-				float t = m.tr.duration > 0f ? (Time.time - m.start - m.tr.delay) / m.tr.duration : 1f;
+				float t = m.tr.duration > 0f ? (Time.realtimeSinceStartup - m.start - m.tr.delay) / m.tr.duration : 1f;
 				t = Mathf.Clamp01(t);
 				Apply(m, t);
 				done &= t >= 1f;

@@ -1,4 +1,4 @@
-// Stand-in for EZ GUI's EZAnimation: moves a Vector3 value of an object over simulated time with an easing
+// Stand-in for EZ GUI's EZAnimation: moves a Vector3 value of an object over unscaled time with an easing
 // function, after an optional delay, then calls back.
 using System;
 using UnityEngine;
@@ -63,6 +63,6 @@ public class EZAnimator : MonoBehaviour
 
 	void Update()
 	{
-		if (anim.Step(Time.deltaTime)) Destroy(this);
+		if (anim.Step(Time.Step)) Destroy(this);
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for NGUI's SpringPanel: springs a panel's position to a target while its clipping window stays in place.
+// Stand-in for NGUI's SpringPanel: springs a panel's position to a target in unscaled time while its clipping window stays in place.
 using UnityEngine;
 
 public class SpringPanel : MonoBehaviour
@@ -10,7 +10,7 @@ public class SpringPanel : MonoBehaviour
 	{
 		Transform t = transform;
 		Vector3 before = t.localPosition;
-		Vector3 after = Vector3.Lerp(before, target, 1f - Mathf.Exp(-strength * Time.deltaTime));
+		Vector3 after = Vector3.Lerp(before, target, 1f - Mathf.Exp(-strength * Time.Step));
 		if ((after - target).magnitude < 0.001f)
 		{
 			after = target;

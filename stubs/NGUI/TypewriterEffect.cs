@@ -1,4 +1,4 @@
-// Stand-in for NGUI's TypewriterEffect: reveals its label's text a few characters per second, then removes itself.
+// Stand-in for NGUI's TypewriterEffect: reveals its label's text a few characters per second of unscaled time, then removes itself.
 using UnityEngine;
 
 public class TypewriterEffect : MonoBehaviour
@@ -15,7 +15,7 @@ public class TypewriterEffect : MonoBehaviour
 			mLabel = GetComponent<UILabel>();
 			mText = mLabel.text;
 		}
-		mShown += charsPerSecond * Time.deltaTime;
+		mShown += charsPerSecond * Time.Step;
 		int n = Mathf.Min(mText.Length, Mathf.FloorToInt(mShown));
 		mLabel.text = mText.Substring(0, n);
 		if (n == mText.Length) Destroy(this);

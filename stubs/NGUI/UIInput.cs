@@ -6,7 +6,7 @@ public class UIInput : MonoBehaviour
 	public delegate char Validator(string currentText, char nextChar);
 
 	public Validator validator;
-	string mText = "";
+	[SerializeField] string mText = "";
 
 	public string text
 	{

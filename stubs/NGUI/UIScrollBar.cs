@@ -6,7 +6,7 @@ public class UIScrollBar : MonoBehaviour
 {
 	public UISprite background;
 	internal Action<UIScrollBar> onChange;
-	float mValue;
+	[SerializeField] float mValue;
 
 	public float scrollValue
 	{

@@ -1,4 +1,4 @@
-// Stand-in for NGUI's UITweener: moves a value from 0 to 1 over its duration as frames pass, then calls onFinished.
+// Stand-in for NGUI's UITweener: moves a value from 0 to 1 over its duration in unscaled time, then calls onFinished.
 using UnityEngine;
 
 public abstract class UITweener : MonoBehaviour
@@ -14,7 +14,7 @@ public abstract class UITweener : MonoBehaviour
 
 	void Update()
 	{
-		mTime += Time.deltaTime;
+		mTime += Time.Step;
 		if (mTime < delay) return;
 		float f = duration > 0f ? (mTime - delay) / duration : 1f;
 		if (style == Style.Once && f >= 1f)

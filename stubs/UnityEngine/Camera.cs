@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Camera: keeps its settings; projects with a plain 60-degree perspective view of the whole screen.
+// Stand-in for UnityEngine.Camera: keeps its settings; projects the whole screen orthographically or with a plain 60-degree perspective view.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -18,16 +18,18 @@ namespace UnityEngine
 		public static Camera mainCamera { get { return main; } }
 		public static Camera[] allCameras { get { return all.FindAll(c => !c.dead && c.gameObject.inScene && c.gameObject.activeInHierarchy && c.enabled).ToArray(); } }
 
-		public float orthographicSize = 5f, nearClipPlane = 0.3f, farClipPlane = 1000f, aspect = 1.5f;
+		public float orthographicSize = 5f, nearClipPlane = 0.3f, farClipPlane = 1000f;
+		public bool orthographic;
+		public float aspect { get { return (float)Screen.width / Screen.height; } }
 		public int cullingMask = -1;
 		public Color backgroundColor;
 		public CameraClearFlags clearFlags;
 
 		// Half the world height and width seen at distance d in front of the camera.
-		static Vector2 Half(float d)
+		Vector2 Half(float d)
 		{
-			float h = d * (float)System.Math.Tan(30f * Mathf.Deg2Rad);
-			return new Vector2(h * Screen.width / Screen.height, h);
+			float h = orthographic ? orthographicSize : d * (float)System.Math.Tan(30f * Mathf.Deg2Rad);
+			return new Vector2(h * aspect, h);
 		}
 
 		public Vector3 WorldToViewportPoint(Vector3 p)

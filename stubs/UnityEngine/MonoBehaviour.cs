@@ -9,8 +9,14 @@ namespace UnityEngine
 		internal bool awoken, started, on;
 		internal List<Coroutine> routines = new List<Coroutine>();
 
+		// As Unity, refused on an inactive object.
 		public Coroutine StartCoroutine(IEnumerator e)
 		{
+			if (!gameObject.activeInHierarchy)
+			{
+				Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
+				return null;
+			}
 			Coroutine c = new Coroutine(this, e);
 			routines.Add(c);
 			Engine.routines.Add(c);

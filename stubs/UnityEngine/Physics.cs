@@ -26,6 +26,16 @@ namespace UnityEngine
 
 	public class SphereCollider : Collider
 	{
+		public Vector3 center;
+		public float radius = 0.5f;
+		public override Bounds bounds
+		{
+			get
+			{
+				Vector3 s = transform.lossyScale;
+				return new Bounds(transform.TransformPoint(center), Vector3.one * radius * 2f * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z))));
+			}
+		}
 	}
 
 	public class CapsuleCollider : Collider

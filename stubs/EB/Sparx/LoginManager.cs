@@ -1,4 +1,6 @@
-// Stand-in for EB Sparx's LoginManager: offline login always succeeds as the one local user.
+// Stand-in for EB Sparx's LoginManager: offline login always succeeds as the one local user; the server keeps the name chosen in the game's ChangeNameUI.
+using UnityEngine;
+
 namespace EB.Sparx
 {
 	public enum LoginState { NotLoggedIn, LoginComplete }
@@ -15,10 +17,18 @@ namespace EB.Sparx
 			Hub.Instance.SaveLoadManager.Load();
 		}
 
-		// Offline the server never asks for a name.
-		public void ChangeName() { }
+		// The server asks for a name: the game's name screen opens over the screen that asked (ScreenManager is the game's, so it is reached by name).
+		public void ChangeName()
+		{
+			((dynamic)GameObject.Find("UI Root (2D)").GetComponent("ScreenManager")).OpenPopup("ChangeNameUI");
+		}
 
-		public void SelectName(string name) { LocalUser.Name = name; }
+		// The server keeps the name and answers a frame later by closing the name screen (ChangeNameUI.OnClose pays for a rename).
+		public void SelectName(string name)
+		{
+			LocalUser.Name = name;
+			Coroutines.NextFrame(() => GameObject.Find("ChangeNameUI").SendMessage("ClosePopup"));
+		}
 
 		// Facebook sign-in is not available: the user stays not signed in.
 		public void LoginFacebook() { }

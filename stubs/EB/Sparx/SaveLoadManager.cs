@@ -18,9 +18,10 @@ namespace EB.Sparx
 			if (Hub.Instance.State == HubState.LoggedIn) Coroutines.NextFrame(() => Load(o));
 		}
 
+		// None named saves all that is registered.
 		public void Save(params ISaveLoadInterface[] objects)
 		{
-			foreach (ISaveLoadInterface o in objects)
+			foreach (ISaveLoadInterface o in objects.Length > 0 ? objects : _registered.ToArray())
 			{
 				Hashtable data = new Hashtable();
 				Run(o.Save(UserId, data));
