@@ -8,29 +8,30 @@ public class StandInJobTests
 {
 	static GameObject ChangeName()
 	{
-		Hub.Instance.LoginManager.ChangeName();
-		Engine.Run(2);
+		Program.Tap("PlayerButton");
+		Engine.Run(1);
 		return ScreenManager.Instance.GetPopup("ChangeNameUI");
 	}
 
-	static void Choose(GameObject ui, string name, string button)
+	static void Choose(string name, string button)
 	{
-		EB.Util.GetObjectExactMatch(ui, "Input_Name").GetComponent<UIInput>().text = name;
-		EB.Util.GetObjectExactMatch(ui, button).SendMessage("OnClick");
+		Program.Tap("Input_Name=" + name);
+		Program.Tap(button);
 		Engine.Run(3);
 	}
 
 	[Fact]
-	public void NameChosenInChangeNameUIIsKeptByTheServer()
+	public void NameChosenInChangeNameUIShowsOnHomesNameButton()
 	{
 		World.Boot();
 		GameObject ui = ChangeName();
 		Assert.False(EB.Util.GetObjectExactMatch(ui, "ButtonHardCurrency").activeSelf);
 		Assert.False(EB.Util.GetObjectExactMatch(ui, "CloseButton").activeSelf);
 
-		Choose(ui, "Robo", "ButtonDone");
+		Choose("Robo", "ButtonDone");
 		Assert.Equal("Robo", Hub.Instance.LoginManager.LocalUser.Name);
-		Assert.Null(ScreenManager.Instance.GetPopup("ChangeNameUI"));
+		Assert.Equal("HomeUI", ScreenManager.Instance.GetPopupStack().Peek().name);
+		Assert.Equal("Robo", EB.UIUtils.GetLabelContents(ScreenManager.Instance.GetPopup("HomeUI"), "PlayerButton"));
 	}
 
 	[Fact]
@@ -43,10 +44,11 @@ public class StandInJobTests
 		GameObject ui = ChangeName();
 		Assert.False(EB.Util.GetObjectExactMatch(ui, "ButtonDone").activeSelf);
 		Assert.Equal("Robo", EB.Util.GetObjectExactMatch(ui, "Input_Name").GetComponent<UIInput>().text);
-		Choose(ui, "Robo", "ButtonHardCurrency");
+		Choose("Robo", "ButtonHardCurrency");
 		Assert.Equal(gears, Profile.Instance.HardCurrency);
 
-		Choose(ChangeName(), "Bolt", "ButtonHardCurrency");
+		ChangeName();
+		Choose("Bolt", "ButtonHardCurrency");
 		Assert.Equal("Bolt", Hub.Instance.LoginManager.LocalUser.Name);
 		Assert.Equal(gears - Tuning.Instance.NameChangeCost, Profile.Instance.HardCurrency);
 		Assert.Null(ScreenManager.Instance.GetPopup("ChangeNameUI"));
@@ -69,7 +71,7 @@ public class StandInJobTests
 	public void LeaveGameConfirmationOpensAndAnswersWhileTheMatchIsPaused()
 	{
 		World.Boot();
-		World.Make<EBUI_TransitionInfo>(MenuTests.DialogPrefab(), "Window");
+		World.Make<EBUI_TransitionInfo>(World.Prefab("ConfirmationDialogUI"), "Window");
 		List<ConfirmationDialogUI.ButtonIds> got = new List<ConfirmationDialogUI.ButtonIds>();
 		Time.timeScale = 0f;
 

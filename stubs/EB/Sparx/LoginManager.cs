@@ -27,6 +27,7 @@ namespace EB.Sparx
 		public void SelectName(string name)
 		{
 			LocalUser.Name = name;
+			Debug.Log("Sparx: the player's name is now " + name);
 			Coroutines.NextFrame(() => GameObject.Find("ChangeNameUI").SendMessage("ClosePopup"));
 		}
 
