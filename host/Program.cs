@@ -25,7 +25,7 @@ public static class Program
 		uiRoot.AddComponent<UIRoot>();
 		GameObject camera = new GameObject("Camera");
 		camera.transform.parent = uiRoot.transform;
-		camera.AddComponent<Camera>();
+		camera.AddComponent<Camera>().orthographic = true;
 		camera.AddComponent<UICamera>();
 		GameObject panel = new GameObject("Panel");
 		panel.transform.parent = camera.transform;
