@@ -118,7 +118,7 @@ public static class Navigation {
 			}
 		}
 
-		public static bool operator==(Node a, Node b) { return a._x == b._x && a._y == b._y; }
+		public static bool operator==(Node a, Node b) { return object.ReferenceEquals(a, b) || !object.ReferenceEquals(a, null) && !object.ReferenceEquals(b, null) && a._x == b._x && a._y == b._y; }
 		public static bool operator!=(Node a, Node b) { return !(a == b); }
 	}
 

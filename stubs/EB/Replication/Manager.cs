@@ -36,12 +36,12 @@ namespace EB.Replication
 			foreach (object t in _rpcTargets.ToArray()) Call(t, method, args);
 		}
 
-		// Calls the named method on target, logging what it throws as Unity does for RPCs.
+		// Calls the named [RPC] method on target, logging what it throws as Unity does for RPCs.
 		internal static void Call(object target, string method, object[] args)
 		{
 			for (System.Type t = target.GetType(); t != null; t = t.BaseType)
 				foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (m.Name == method && m.GetParameters().Length == args.Length)
+					if (m.Name == method && m.GetParameters().Length == args.Length && m.IsDefined(typeof(RPC), true))
 					{
 						try { m.Invoke(target, args); }
 						catch (TargetInvocationException e) { UnityEngine.Debug.LogException(e.InnerException); }
