@@ -15,6 +15,23 @@ public class OnlineTests
 		}
 	}
 
+	// A private game joined from the front end, what the level's scene holds, then what loading it sends; the mode's sequence orders the players.
+	static int JoinPrivateGameWithItsHud()
+	{
+		World.Boot();
+		Tap("OnlineButton", "PrivateMatchButton", "CodeInput=77", "PlayButton");
+		int before = Engine.Log.Count;
+		GameObject cam = new GameObject("Main Camera");
+		cam.tag = "MainCamera";
+		cam.AddComponent<Camera>();
+		cam.AddComponent<CameraController>();
+		new GameObject("Level").AddComponent<LevelData>();
+		Setup.Instance.SendMessage("OnNetworkLoadedLevel");
+		Engine.Run(5);
+		GameHUD.Instance.SetPlayerOrder(new List<uint> { 0 });
+		return before;
+	}
+
 	[Fact]
 	public void OnlinePlayGoesFromModeToLevelSelectAndStartsAGameOnTheLevelPicked()
 	{
@@ -50,18 +67,7 @@ public class OnlineTests
 	[Fact]
 	public void HudChatShowsALineTypedAndSentAndKeepsItsLinesWhenTheInputButtonHides()
 	{
-		World.Boot();
-		Tap("OnlineButton", "PrivateMatchButton", "CodeInput=77", "PlayButton");
-		int before = Engine.Log.Count;
-		// What the level's scene holds, then what loading it sends; the mode's sequence orders the players.
-		GameObject cam = new GameObject("Main Camera");
-		cam.tag = "MainCamera";
-		cam.AddComponent<Camera>();
-		cam.AddComponent<CameraController>();
-		new GameObject("Level").AddComponent<LevelData>();
-		Setup.Instance.SendMessage("OnNetworkLoadedLevel");
-		Engine.Run(5);
-		GameHUD.Instance.SetPlayerOrder(new List<uint> { 0 });
+		int before = JoinPrivateGameWithItsHud();
 
 		Tap("PhoneChatInput/PhoneChatInput=   ", "SendButton", "PhoneChatInput/PhoneChatInput=Hello all", "SendButton");
 
@@ -76,5 +82,23 @@ public class OnlineTests
 		GameHUD.Instance.SendMessage("OnHudChatAvailable", false);
 		Assert.False(hudChat.InputButton.activeSelf);
 		Assert.True(lines[0].gameObject.activeInHierarchy);
+	}
+
+	[Fact]
+	public void HudOptionsMuteControlTogglesTheSoundAndLeaveAsksToConfirm()
+	{
+		JoinPrivateGameWithItsHud();
+		GameObject cross = EB.Util.GetObjectExactMatch(GameHUD.Instance.gameObject, "Cross");
+		Assert.False(cross.activeSelf);
+
+		Tap("Options/MuteControl");
+		Assert.Equal(0, EB.Options.sound);
+		Assert.True(cross.activeSelf);
+		Tap("Options/MuteControl");
+		Assert.Equal(1, EB.Options.sound);
+
+		Tap("Options/LeaveButton");
+		GameObject dialog = ScreenManager.Instance.GetPopup("ConfirmationDialogUI");
+		Assert.Equal("ID_UI_EXITGAME_MP_TITLE", EB.UIUtils.GetLabelContents(dialog, "LabelPopupTitle"));
 	}
 }
