@@ -61,7 +61,7 @@ public static class GameAttributes
 		kTutorialOverride = 8,
 	}
 
-	public static readonly string[] GameModeTitle = { "ID_GAMEMODE_ANY", "ID_GAMEMODE_DEATHMATCH", "ID_GAMEMODE_TEAMDEATHMATCH", "ID_GAMEMODE_KILLCOUNT", "ID_GAMEMODE_SUDDENDEATH", "ID_GAMEMODE_TUTORIAL" };
+	public static readonly string[] GameModeTitle = { "ID_GAME_ATTRIBUTE_GAMEMODE_ANY", "ID_GAME_ATTRIBUTE_GAMEMODE_DEATHMATCH", "ID_GAME_ATTRIBUTE_GAMEMODE_TEAMDEATHMATCH", "ID_GAME_ATTRIBUTE_GAMEMODE_KILLCOUNT", "ID_GAME_ATTRIBUTE_GAMEMODE_SUDDENDEATH", "ID_GAME_ATTRIBUTE_GAMEMODE_TUTORIAL" };
 	public static readonly string[] GameModeIcon = { "icon_any", "icon_deathmatch", "icon_teamdeathmatch", "icon_killcount", "icon_suddendeath", "icon_tutorial" };
 
 	public static string GetDefault(AttributeType type)
@@ -130,7 +130,7 @@ public static class GameAttributes
 		{
 			return EB.Localizer.GetString(GameModeTitle[(int)GetGameMode(value)]);
 		}
-		return EB.Localizer.GetString("ID_" + type.ToString().ToUpper() + "_" + EB.StringUtil.SafeKey(value).ToUpper());
+		return EB.Localizer.GetString("ID_GAME_ATTRIBUTE_" + type.ToString().ToUpper() + "_" + EB.StringUtil.SafeKey(value).ToUpper());
 	}
 
 	public static ModeType GetMode(string value)

@@ -49,6 +49,8 @@ public class Setup : MonoBehaviour
 		gameObject.AddComponent<GachaManager>();
 		gameObject.AddComponent<TutorialManager>();
 		gameObject.AddComponent<RewardsManager>();
+		gameObject.AddComponent<StoryManager>();
+		gameObject.AddComponent<ChampionshipLeaderboards>();
 
 		Hub.Instance.GameManager.GameLeft += delegate(Game game) { ReturnToFrontendScreen(); };
 	}

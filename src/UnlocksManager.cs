@@ -42,14 +42,20 @@ public class UnlocksManager : MonoBehaviour, ISaveLoadInterface
 	{
 		get
 		{
-			int unlocked = ChampionshipData.DivisionsUnlocked();
-			return unlocked > _divisionsSeen ? unlocked : 0;
+			int won = DivisionsWon();
+			return won > _divisionsSeen ? won : 0;
 		}
 		set
 		{
-			_divisionsSeen = ChampionshipData.DivisionsUnlocked();
+			_divisionsSeen = DivisionsWon();
 			Hub.Instance.SaveLoadManager.Save(this);
 		}
+	}
+
+	// Every division before the last open one is won; the last one too once the championship is finished.
+	static int DivisionsWon()
+	{
+		return ChampionshipData.DivisionsUnlocked() + (ChampionshipData.Instance.IsFinishedChampionship() ? 1 : 0);
 	}
 
 	public bool _hasCollectedAllStars

@@ -7,7 +7,7 @@ public class UpgradeTierUnlockedUI : PopupScript
 
 	public void SetParameters(int category, int tier, CharacterDB.MetaData upgradedPart)
 	{
-		string categoryName = EB.Localizer.GetString("ID_UI_CATEGORY_" + ((CharacterDB.Category)category).ToString().ToUpper());
+		string categoryName = EB.Localizer.GetString("ID_UI_UPGRADE_CATEGORY_" + ((CharacterDB.Category)category).ToString().ToUpper());
 		EB.UIUtils.SetLabelContents(gameObject, "LabelDescription",
 			EB.Localizer.Format("ID_UI_UPGRADE_TIER_UNLOCKED", EB.Localizer.GetString(upgradedPart.friendlyName), categoryName, tier));
 	}

@@ -121,7 +121,6 @@ public class FrameworkTests
 	public void StatusBarShowsTheBeginnerSaleCountdown()
 	{
 		World.Boot();
-		((GameObject)Resources.Load("hof/hof")).AddComponent<HoFData>();
 		GameObject bar = new GameObject("StatusBarUI");
 		foreach (string p in new[] { "Rivets/L", "Gears/L", "Label_level", "Label_xp", "BeginnerSale/Timer", "BeginnerSale/Sticker/L", "HoF/Points" })
 		{

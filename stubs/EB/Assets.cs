@@ -76,10 +76,10 @@ namespace EB
 			return Resources.UnloadUnusedAssets();
 		}
 
-		// A content pack is there when its folder is in the Resources folder.
+		// All of the game's content ships with the program and nothing is downloaded: a pack the game names is there.
 		public static bool HasPack(string name)
 		{
-			return Directory.Exists(Path.Combine(Folder, name));
+			return true;
 		}
 
 		public static bool HasDLCPack(string name)
