@@ -38,12 +38,11 @@ public class ChampionshipData : MonoBehaviour, ISaveLoadInterface
 	public static ChampionshipRewardTiers RewardTiers { get { return Instance._rewardTiers; } }
 
 	public int _selectedDivision = -1;
-	public Division.Stage SelectedStage;
+	public Division.Stage SelectedStage { get; set; }
 	public bool _rewardWeapon;
 	public bool _rewardItem;
 
 	private List<Division> _divisions = new List<Division>();
-	private Dictionary<string, Hashtable> _prefabs = new Dictionary<string, Hashtable>();
 	private ChampionshipRewardTiers _rewardTiers;
 	private Dictionary<int, StageRecord> _records = new Dictionary<int, StageRecord>();
 	private int _playDivision = -1;
@@ -61,11 +60,18 @@ public class ChampionshipData : MonoBehaviour, ISaveLoadInterface
 			go.transform.parent = transform;
 			Division div = go.AddComponent<Division>();
 			EB.Serialization.Deserialize(divData, ref div);
-			foreach (Division.Stage stage in div._stages)
+			ArrayList stages = EB.Dot.Array("st", divData, null);
+			for (int i = 0; i < div._stages.Length; ++i)
 			{
-				stage.worldStory = new Division.StoryBuilder();
-				stage.introStory = new Division.StoryBuilder();
-				stage.outroStory = new Division.OutroStoryCharacters { win = new Division.OutroStoryCharacters.state(), lose = new Division.OutroStoryCharacters.state() };
+				Division.Stage stage = div._stages[i];
+				Hashtable story = EB.Dot.Object("story", stages[i], new Hashtable());
+				stage.worldStory = new Division.StoryBuilder { storycharacters = Story(story["w"], _divisions.Count, stage) };
+				stage.introStory = new Division.StoryBuilder { storycharacters = Story(story["in"], _divisions.Count, stage) };
+				stage.outroStory = new Division.OutroStoryCharacters
+				{
+					win = new Division.OutroStoryCharacters.state { storycharacters = Story(story["win"], _divisions.Count, stage) },
+					lose = new Division.OutroStoryCharacters.state { storycharacters = Story(story["lose"], _divisions.Count, stage) }
+				};
 			}
 			_divisions.Add(div);
 		}
@@ -74,11 +80,33 @@ public class ChampionshipData : MonoBehaviour, ISaveLoadInterface
 		EB.Serialization.Deserialize(data["tiers"], ref _rewardTiers.Tiers);
 		_rewardTiers.Init();
 
-		foreach (DictionaryEntry entry in (Hashtable)data["prefabs"])
-		{
-			_prefabs[(string)entry.Key] = (Hashtable)entry.Value;
-		}
 		EB.Debug.Log("Loaded " + _divisions.Count + " championship divisions");
+	}
+
+	// The characters of one of a stage's stories: on their side, the player or the robot of that name in the
+	// stage's championship prefab, playing one animation for each line of the story ("" for none).
+	private static List<Division.StoryCharacters> Story(object data, int division, Division.Stage stage)
+	{
+		List<Division.StoryCharacters> list = new List<Division.StoryCharacters>();
+		foreach (Hashtable c in data != null ? (ArrayList)data : new ArrayList())
+		{
+			Division.StoryCharacters character = new Division.StoryCharacters();
+			character.side = (Division.StoryCharacters.speakerSide)System.Enum.Parse(typeof(Division.StoryCharacters.speakerSide), (string)c["side"]);
+			if (c.ContainsKey("speaker"))
+			{
+				character._Speaker = Prefab(division, stage).transform.Find((string)c["speaker"]).gameObject;
+			}
+			EB.Serialization.Deserialize(c["anims"], ref character.animationForBots);
+			list.Add(character);
+		}
+		return list;
+	}
+
+	// The stage's championship prefab (its AI robots and loadout), where StoryManager loads it too.
+	private static GameObject Prefab(int division, Division.Stage stage)
+	{
+		string[] folders = { "Div_01_Bronze", "Div_02_Silver", "Div_03_Gold" };
+		return (GameObject)EB.Assets.Load("prefabs/" + folders[division] + "/" + stage._championshipPrefab);
 	}
 
 	public Division GetDivision(int index)
@@ -262,15 +290,10 @@ public class ChampionshipData : MonoBehaviour, ISaveLoadInterface
 		eventData["mode"] = _playStage._mode.ToString();
 	}
 
-	// Builds the stage's championship prefab (its AI robots and loadout) from the data and starts the game.
+	// Starts the stage's game with its championship prefab.
 	public void PlayGame()
 	{
-		Hashtable data = _prefabs[_playStage._championshipPrefab];
-		GameObject go = new GameObject(_playStage._championshipPrefab);
-		ChampionshipPrefab prefab = go.AddComponent<ChampionshipPrefab>();
-		EB.Serialization.Deserialize(data, ref prefab);
-		prefab.AiPlayers = CampaignData.MakeRobots((ArrayList)data["ai"], go.transform);
-		prefab.Play(_playStage._level, _playStage._mode);
+		Prefab(_playDivision, _playStage).GetComponent<ChampionshipPrefab>().Play(_playStage._level, _playStage._mode);
 	}
 
 	public string Key { get { return "championship"; } }

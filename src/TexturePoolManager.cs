@@ -52,7 +52,7 @@ public class TexturePoolManager
 	public void ReleaseTexture(string path)
 	{
 		Entry entry;
-		if (_pool.TryGetValue(path, out entry) && entry.refCount > 0)
+		if (path != null && _pool.TryGetValue(path, out entry) && entry.refCount > 0)
 		{
 			entry.refCount--;
 		}

@@ -1,22 +1,48 @@
-// Stand-in for EB's Localizer: no string table ships, so a string id reads as itself; Format fills {0}-style args.
+// Stand-in for EB's Localizer: reads the language file, the string table Resources/Languages/en ("ID = text" a line);
+// an id not in it reads as itself; Format fills {0}-style args.
+using System.Collections.Generic;
+
 namespace EB
 {
 	public static class Localizer
 	{
+		static Dictionary<string, string> _strings;
+
+		static Dictionary<string, string> Strings
+		{
+			get
+			{
+				if (_strings == null)
+				{
+					_strings = new Dictionary<string, string>();
+					UnityEngine.TextAsset table = UnityEngine.Resources.Load<UnityEngine.TextAsset>("Languages/en");
+					foreach (string line in table != null ? table.text.Split('\n') : new string[0])
+					{
+						int eq = line.IndexOf(" = ");
+						if (eq > 0) _strings[line.Substring(0, eq)] = line.Substring(eq + 3).TrimEnd('\r');
+					}
+				}
+				return _strings;
+			}
+		}
+
 		public static bool HasString(string id)
 		{
-			return false;
+			return Strings.ContainsKey(id);
 		}
 
 		public static string GetString(string id)
 		{
-			return id;
+			string value;
+			GetString(id, out value);
+			return value;
 		}
 
 		public static bool GetString(string id, out string value)
 		{
+			if (Strings.TryGetValue(id, out value)) return true;
 			value = id;
-			return HasString(id);
+			return false;
 		}
 
 		public static string Format(string id, params object[] args)
