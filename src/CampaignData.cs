@@ -96,15 +96,16 @@ public class CampaignData : MonoBehaviour, ISaveLoadInterface
 		return _highScores.ContainsKey(Missions[Missions.Count - 1].name);
 	}
 
-	// Records the score of a won mission; true when it beats the mission's best. The win opens the next mission
-	// a frame later, as the server answers, once the game's end has counted its first-win rewards.
+	// Records the score of a won mission; true when it beats the mission's best. The win opens the mission and the
+	// next one a frame later, as the server answers, once the game's end has counted its first-win rewards.
 	public bool SetHighScore(SinglePlayerPrefab mission, int score)
 	{
-		int next = Missions.IndexOf(mission) + 1;
-		if (next < Missions.Count)
+		SinglePlayerPrefab next = Missions[Mathf.Min(Missions.IndexOf(mission) + 1, Missions.Count - 1)];
+		EB.Coroutines.NextFrame(() =>
 		{
-			EB.Coroutines.NextFrame(() => UnlocksManager.Instance.Unlock(Missions[next].name));
-		}
+			UnlocksManager.Instance.Unlock(mission.name);
+			UnlocksManager.Instance.Unlock(next.name);
+		});
 		int best;
 		if (_highScores.TryGetValue(mission.name, out best) && score <= best)
 		{
