@@ -55,6 +55,7 @@ public class Setup : MonoBehaviour
 		gameObject.AddComponent<ChampionshipLeaderboards>();
 
 		Hub.Instance.GameManager.GameLeft += delegate(Game game) { ReturnToFrontendScreen(); };
+		Hub.Instance.GameManager.GameJoined += delegate(Game game) { ScreenManager.Instance.CloseAllPopups(); };
 	}
 
 	IEnumerator Start()
