@@ -1,12 +1,15 @@
+using System.Collections.Generic;
 using UnityEngine;
 
-// The robot parts screen: a snapping grid of parts for each category (owned ones, or the store's
-// when showOwned is off) and the robot wearing them; its subscreens are upgrades and stats.
+// The robot parts screen: a snapping strip of parts for each category (owned ones, or the store's
+// when showOwned is off) and the robot wearing them. The part at the centre of a strip is the one
+// selected: an owned one is put on the robot, a store one is shown in MyRobotPartUI to buy. Its
+// subscreens are upgrades and stats.
 public class MyRobotUI : PopupScript
 {
 	public bool showOwned = true;
 
-	private bool _shown;
+	private List<CharacterDB.Category> _filled = new List<CharacterDB.Category>();
 
 	protected override void OnStart()
 	{
@@ -24,14 +27,68 @@ public class MyRobotUI : PopupScript
 		}
 	}
 
-	protected override void OnUpdate()
+	// A part grid made its items (owned parts, on its start): fill it once for what we were opened with, then lay them out.
+	private void OnCacItemsReady(CharacterDB.Category category)
 	{
-		// the part grids have started by the first update: fill them for what we were opened with
-		if (!_shown)
+		foreach (CacItemFactory factory in GetComponentsInChildren<CacItemFactory>())
 		{
-			_shown = true;
-			RefreshData();
+			if (factory.cacCategory != category)
+			{
+				continue;
+			}
+			if (_filled.Contains(category))
+			{
+				factory.targetGrid.GetComponent<UIGrid>().Reposition();
+			}
+			else
+			{
+				_filled.Add(category);
+				factory.RefreshMetadataCache(showOwned);
+				factory.Reset();
+			}
 		}
+	}
+
+	private void OnPartSelected(CharacterDB.Category category)
+	{
+		CharacterDB.MetaData part = CentredPart(gameObject, category);
+		if (part == null)
+		{
+			return;
+		}
+		if (showOwned)
+		{
+			if (CharacterManager.Instance.LocalPlayer.recipe.GetPart(category) != part.hash)
+			{
+				EquipItem(part);
+			}
+		}
+		else if (ScreenManager.Instance.GetPopup("MyRobotPartUI") == null)
+		{
+			PreviewPart(category, part.hash);
+			GameObject popup = ScreenManager.Instance.OpenPopup("MyRobotPartUI", true, true, false);
+			EB.Util.FindComponent<MyRobotPartUI>(popup).SetParameters(part, this);
+		}
+	}
+
+	// The part nearest the middle of the category's strip on screen.
+	public static CharacterDB.MetaData CentredPart(GameObject screen, CharacterDB.Category category)
+	{
+		CharacterDB.MetaData part = null;
+		float nearest = float.MaxValue;
+		foreach (CacSnapPanel panel in screen.GetComponentsInChildren<CacSnapPanel>())
+		{
+			foreach (CacGridItem item in panel.GetComponentsInChildren<CacGridItem>())
+			{
+				float distance = Mathf.Abs(panel.transform.InverseTransformPoint(item.transform.position).x - panel.panel.clipRange.x);
+				if (panel.category == category && item.metaData != null && distance < nearest)
+				{
+					nearest = distance;
+					part = item.metaData;
+				}
+			}
+		}
+		return part;
 	}
 
 	public void RefreshData()
@@ -53,8 +110,9 @@ public class MyRobotUI : PopupScript
 	{
 		CharacterManager.Instance.LocalPlayer.recipe.SetPart(part, Profile.Instance.GetPartUpgradeProgress(part.hash));
 		CharacterManager.Instance.UpdateLocalCharacter();
+		Profile.Instance.Save();
+		EB.Debug.Log("MyRobotUI: equipped " + part.name);
 	}
-
 	public void PreviewPart(CharacterDB.Category category, int hash)
 	{
 		CharacterDB.Recipe recipe = CharacterManager.Instance.LocalPlayer.recipe.Clone();

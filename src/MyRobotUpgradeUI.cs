@@ -1,6 +1,6 @@
 using UnityEngine;
 
-// The owned parts that can be upgraded, over MyRobotUI; UpgradeUI opens from one of them.
+// The owned parts that can be upgraded, over MyRobotUI; UpgradeUI opens for the part at the centre of a strip.
 public class MyRobotUpgradeUI : PopupScript
 {
 	public void RefreshPartsData()
@@ -9,6 +9,27 @@ public class MyRobotUpgradeUI : PopupScript
 		{
 			factory.RefreshMetadataCache(true);
 			factory.Reset();
+		}
+	}
+
+	private void OnCacItemsReady(CharacterDB.Category category)
+	{
+		foreach (CacItemFactory factory in GetComponentsInChildren<CacItemFactory>())
+		{
+			if (factory.cacCategory == category)
+			{
+				factory.targetGrid.GetComponent<UIGrid>().Reposition();
+			}
+		}
+	}
+
+	private void OnPartSelected(CharacterDB.Category category)
+	{
+		CharacterDB.MetaData part = MyRobotUI.CentredPart(gameObject, category);
+		if (part != null && ScreenManager.Instance.GetPopup("UpgradeUI") == null)
+		{
+			GameObject popup = ScreenManager.Instance.OpenPopup("UpgradeUI", true, true, false);
+			EB.Util.FindComponent<UpgradeUI>(popup).SetParameters(part);
 		}
 	}
 
