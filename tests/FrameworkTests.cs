@@ -48,12 +48,9 @@ public class FrameworkTests
 	{
 		World.Boot();
 		typeof(SeXP).GetField("_seXPObjectTemplate", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		GameObject prefab = (GameObject)Resources.Load("UI/SeXP");
-		prefab.AddComponent<UILabel>();
-		prefab.AddComponent<AudioEmitter>();
 		Texture2D twinkle = new Texture2D(1, 1);
 		twinkle.SetPixel(0, 0, Color.white);
-		prefab.AddComponent<SeXP>()._twinkleTex = twinkle;
+		((GameObject)Resources.Load("UI/SeXP")).GetComponent<SeXP>()._twinkleTex = twinkle;
 		int xp = Profile.Instance.XP;
 
 		SeXP.CreateAtVP(new Vector3(0.5f, 0.15f, 0f), 40);
