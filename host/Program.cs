@@ -2,7 +2,7 @@
 // with its camera and panel, ScreenManager, and the start-up object with Setup), then runs frames
 // of the engine stand-in; the game's log goes to the console. The further arguments are taps on the touch
 // screen: each names an object under the UI root by the end of its path, or types text into a UIInput
-// ("Path=text"), and 60 frames run after each.
+// ("Path=text"), and 60 frames run after each. An object whose collider is off takes no tap.
 using UnityEngine;
 
 public static class Program
@@ -22,6 +22,7 @@ public static class Program
 	public static void Boot()
 	{
 		GameObject uiRoot = new GameObject("UI Root (2D)");
+		uiRoot.layer = LayerMask.NameToLayer("GUI");
 		uiRoot.AddComponent<UIRoot>();
 		GameObject camera = new GameObject("Camera");
 		camera.transform.parent = uiRoot.transform;
@@ -68,7 +69,7 @@ public static class Program
 		foreach (Transform c in t)
 		{
 			string p = above + c.name;
-			if (!c.gameObject.activeInHierarchy) continue;
+			if (!c.gameObject.activeInHierarchy || c.collider != null && !c.collider.enabled) continue;
 			if (p == end || p.EndsWith("/" + end))
 			{
 				path = p;

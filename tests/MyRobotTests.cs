@@ -11,16 +11,6 @@ public class MyRobotTests
 		return EB.Hash.StringHash(name);
 	}
 
-	// The parts are loaded once a run, as at the game's start.
-	static void Boot()
-	{
-		foreach (List<CharacterDB.MetaData> category in (List<CharacterDB.MetaData>[])typeof(CharacterDB).GetField("_categories", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
-		{
-			category.Clear();
-		}
-		World.Boot();
-	}
-
 	// From HomeUI: the robot button, then the parts button of "my stuff".
 	static MyRobotUI OpenMyRobot()
 	{
@@ -39,7 +29,7 @@ public class MyRobotTests
 	[Fact]
 	public void MyRobotShowsTheOwnedPartsOfEachCategoryAndTheStoreTheOthersShown()
 	{
-		Boot();
+		World.Boot();
 		MyRobotUI ui = OpenMyRobot();
 
 		Assert.Equal(new[] { "mechbot_head_1" }, Strip(ui.gameObject, "Heads"));
@@ -58,7 +48,7 @@ public class MyRobotTests
 	[Fact]
 	public void BuyingAStorePartTakesItsRivetsOnlyWhenTheyCoverItAndPutsItOnTheRobot()
 	{
-		Boot();
+		World.Boot();
 		MyRobotUI ui = OpenMyRobot();
 		Profile.Instance.SetPartUpgradeProgress(Hash("mechbot_head_1"), 100);
 		ui.ForceOwned(false);
@@ -84,7 +74,7 @@ public class MyRobotTests
 	[Fact]
 	public void EquippingAnOwnedPartChangesTheRobotAndSurvivesASaveAndLoad()
 	{
-		Boot();
+		World.Boot();
 		EB.Sparx.Hub.Instance.InventoryManager.AddItem("mechbot_legs_2", 1);
 		MyRobotUI ui = OpenMyRobot();
 		Assert.Equal(new[] { "mechbot_legs_1", "mechbot_legs_2" }, Strip(ui.gameObject, "Legs"));
@@ -104,7 +94,7 @@ public class MyRobotTests
 	[Fact]
 	public void UpgradingAPartRaisesItsProgressTakesItsPriceAndCountsOnTheStatsScreen()
 	{
-		Boot();
+		World.Boot();
 		OpenMyRobot();
 		int head = Hash("mechbot_head_1");
 		int rivets = Profile.Instance.SoftCurrency;
@@ -134,7 +124,7 @@ public class MyRobotTests
 	[Fact]
 	public void CoreUpgradeSpendsSkillPointsOnAnAttributeOfTheRobot()
 	{
-		Boot();
+		World.Boot();
 		Program.Tap("MyRobotButton");
 		Engine.Run(2);
 		Program.Tap("CoreButton");

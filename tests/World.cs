@@ -10,6 +10,10 @@ static class World
 	public static void Reset()
 	{
 		Engine.Reset();
+		foreach (System.Collections.IList category in (System.Collections.IList[])typeof(CharacterDB).GetField("_categories", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+		{
+			category.Clear();
+		}
 		typeof(EB.Sparx.Hub).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 	}
 

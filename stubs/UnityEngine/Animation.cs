@@ -1,11 +1,12 @@
-// Stand-in for UnityEngine.Animation (+ AnimationState, AnimationClip, AnimationEvent, ParticleSystem): no clip is ever added here, so none is found or plays; a particle system keeps whether it plays.
+// Stand-in for UnityEngine.Animation (+ AnimationState, AnimationClip, AnimationEvent, ParticleSystem): clips are art, so none
+// plays; a state asked for by name is a blank one of no length. A particle system keeps whether it plays.
 using System.Collections;
 
 namespace UnityEngine
 {
 	public class Animation : Behaviour, IEnumerable
 	{
-		public AnimationState this[string name] { get { return null; } }
+		public AnimationState this[string name] { get { return new AnimationState { name = name, clip = new AnimationClip() }; } }
 		public IEnumerator GetEnumerator() { yield break; }
 		public AnimationClip GetClip(string name) { return null; }
 		public bool Play() { return false; }

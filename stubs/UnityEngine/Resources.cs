@@ -28,7 +28,7 @@ namespace UnityEngine
 			if (File.Exists(prefab) && typeof(Component).IsAssignableFrom(type)) return ((GameObject)Load(path, typeof(GameObject))).components.Find(type.IsInstanceOfType);
 			if (File.Exists(prefab) && type.IsAssignableFrom(typeof(GameObject))) o = Prefab.Build(prefab);
 			else if (type.IsAssignableFrom(typeof(GameObject))) o = new GameObject(name, true);
-			else if (type.IsAssignableFrom(typeof(Texture2D))) o = new Texture2D(0, 0);
+			else if (type.IsAssignableFrom(typeof(Texture2D))) o = new Texture2D(1, 1);
 			else if (type.IsAssignableFrom(typeof(Material))) o = new Material((Shader)null);
 			else if (typeof(Component).IsAssignableFrom(type)) o = new GameObject(name, true).AddComponent(type);
 			else o = (Object)Activator.CreateInstance(type, true);
