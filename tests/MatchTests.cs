@@ -108,7 +108,7 @@ public class MatchTests
 	[Fact]
 	public void BotTakesItsTurnPicksAWeaponAndFires()
 	{
-		Player me = Play();
+		Play();
 		Rpc("NextTurn", 1u, 30f);
 		Engine.Run(600);
 		Assert.Contains(Engine.Log, l => l.Contains("ApplyHitRPC") && l.Contains("attk:1 "));
