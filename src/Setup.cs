@@ -84,6 +84,7 @@ public class Setup : MonoBehaviour
 			}
 		}
 		EB.Debug.Log("Logged in as user " + Hub.Instance.LoginManager.LocalUser.Id);
+		GachaManager.Instance.Initialize();
 
 		if (openFrontend)
 		{
