@@ -41,7 +41,8 @@ public class InventoryListener : MonoBehaviour
 		{
 			foreach (DictionaryEntry e in items)
 			{
-				Hub.Instance.InventoryManager.AddItem(e.Key.ToString(), Convert.ToInt32(e.Value));
+				int count = Hub.Instance.InventoryManager.AddItem(e.Key.ToString(), Convert.ToInt32(e.Value));
+				EB.Debug.Log("InventoryListener: bought " + e.Value + " " + e.Key + ", now " + count + "; rivets " + Profile.Instance.SoftCurrency + ", gears " + Profile.Instance.HardCurrency);
 			}
 			ScreenManager.Instance.BroadcastMessage("OnInventoryUpdated", SendMessageOptions.DontRequireReceiver);
 		}

@@ -1,9 +1,12 @@
+using System.Collections.Generic;
+using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
 public class StoreTests
 {
-	static void Tap(params string[] taps)
+	// Taps as the host takes them: each, then 60 frames.
+	internal static void Tap(params string[] taps)
 	{
 		foreach (string t in taps)
 		{
@@ -12,26 +15,102 @@ public class StoreTests
 		}
 	}
 
-	static void Dump(Transform t, string ind)
+	// The weapon store's item for a weapon, by the name the store gives it.
+	static string Item(string weapon)
 	{
-		System.Console.WriteLine(ind + t.name + (t.gameObject.activeSelf ? "" : " (off)"));
-		foreach (Transform c in t) Dump(c, ind + "  ");
+		foreach (Transform c in ScreenManager.Instance.GetPopup("StoreWeaponUI").transform.Find("Panel/Grid"))
+		{
+			if (c.name.EndsWith(" ID_INVENTORY_" + weapon + "_NAME")) return c.name;
+		}
+		return null;
+	}
+
+	static InventoryManager Inventory { get { return Hub.Instance.InventoryManager; } }
+
+	[Fact]
+	public void WeaponStoreSellsAWeaponForRivetsIntoTheInventory()
+	{
+		World.Boot();
+		Tap("StoreButton", "WeaponButton");
+		Tap(Item("TELEPORTGRENADE"), "ButtonSoftCurrency");
+		Assert.Equal(1850, Profile.Instance.SoftCurrency);
+		Assert.Equal(10, Inventory.GetCount("Teleport Grenade"));
+		Assert.Equal("10", EB.UIUtils.GetLabelContents(ScreenManager.Instance.GetPopup("StorePurchaseWeaponUI"), "Count"));
 	}
 
 	[Fact]
-	public void Scratch()
+	public void AWeaponDearerThanTheWalletOpensTheInsufficientCurrencyScreenUntilTheGearsAreThere()
 	{
 		World.Boot();
-		Engine.Run(300);
-		World.Prefab("BlockingUI").AddComponent<BlockingUI>();
-		ScreenManager.Instance.OpenPopup("StoreUI");
-		Engine.Run(60);
-		Tap("WeaponButton", "CheckboxCategoryTab4");
-		//dump
-		Tap("WeaponUiItem (GameObject)[1] ID_INVENTORY_TELEPORTGRENADE_NAME", "ButtonSoftCurrency");
-		Tap("CloseButton");
-		foreach (Transform c in GameObject.Find("Grid").transform) System.Console.WriteLine(c.name + " " + c.gameObject.activeInHierarchy);
-		Tap("WeaponUiItem (GameObject)[9] ID_INVENTORY_BLOWITUPFISH_NAME", "ButtonHardCurrency", "ButtonHardCurrency");
-		System.Console.WriteLine("rivets " + Profile.Instance.SoftCurrency + " tg " + EB.Sparx.Hub.Instance.InventoryManager.GetCount("Teleport Grenade"));
+		Tap("StoreButton", "WeaponButton", "CheckboxCategoryTab3");
+		Tap(Item("BLOWITUPFISH"), "ButtonHardCurrency");
+		Assert.Equal(5, Inventory.GetCount("Blow-It-Up-Fish"));
+		Tap("ButtonHardCurrency");
+		GameObject insufficient = ScreenManager.Instance.GetPopup("CurrencyInsufficientUI");
+		Assert.Equal("ID_UI_CURRENCY_INSUFFICIENT_TITLE_HARD", EB.UIUtils.GetLabelContents(insufficient, "LabelTitle"));
+		Assert.Equal(5, Inventory.GetCount("Blow-It-Up-Fish"));
+
+		Hub.Instance.WalletManager.Credit(25, "test");
+		Tap("CurrencyInsufficientUI/CloseButton", "ButtonHardCurrency");
+		Assert.Equal(10, Inventory.GetCount("Blow-It-Up-Fish"));
+		Assert.Equal(5, Profile.Instance.HardCurrency);
+	}
+
+	[Fact]
+	public void CurrencyStoreListsTheServersGearOffersAndABuyForMoneyAnswersUnpaid()
+	{
+		World.Boot();
+		Tap("StoreButton", "CurrencyButton");
+		Transform grid = ScreenManager.Instance.GetPopup("StoreCurrencyUI").transform.Find("Panel/Grid");
+		Assert.Equal(3, grid.childCount);
+		Assert.Null(ScreenManager.Instance.GetPopup("BlockingUI"));
+
+		Tap("Grid/[1] CurrencyOffer - 550 for '$9.99'/GetMoreButton");
+		Assert.Contains("WalletManager: 550 for $9.99 answers unpaid", Engine.Log);
+		Assert.Equal(0, Profile.Instance.HardCurrency);
+		GameObject offer = ScreenManager.Instance.GetPopup("CurrencyInsufficientHardToBuySoftUI");
+		Assert.Equal(100, offer.GetComponentInChildren<StoreCurrencyInteractive>().purchaseOption.quantity);
+	}
+
+	[Fact]
+	public void DailyOffersShowOnTheFrontEndAndGiveOneOfferADay()
+	{
+		World.Boot();
+		Profile.Instance.MarkTutorialDone(HomeUI.TUTORIAL_FIRSTBOOT);
+		Profile.Instance.MarkTutorialDone(HomeUI.TUTORIAL_MP);
+		Hub.Instance.LoginManager.LocalUser.Name = "Robo";
+		Tap("StoreButton", "StoreUI/BackButton");
+		Assert.NotNull(ScreenManager.Instance.GetPopup("DailyOffersUI"));
+
+		Tap("ButtonCollect", "ButtonCollect");
+		Assert.Equal(2500, Profile.Instance.SoftCurrency);
+		Assert.Equal(1, Profile.Instance.DailyOffersCollected);
+		Time.timeScale = 86400f / Time.Step;
+		Engine.Frame();
+		Time.timeScale = 1f;
+		Tap("ButtonCollect");
+		Assert.Equal(5, Profile.Instance.HardCurrency);
+		Assert.Equal(2, Profile.Instance.DailyOffersCollected);
+		Tap("DailyOffersUI/CloseButton");
+		Assert.True(Profile.Instance.DailyOffersSeen);
+	}
+
+	[Fact]
+	public void VaultSpinsTheFreeTokenForOnePrizeOfItsBox()
+	{
+		World.Boot();
+		Tap("VaultButton", "BackButton", "VaultButton", "ButtonFree");
+		List<GachaPossiblePrize> prizes = new List<GachaPossiblePrize>(Hub.Instance.GachaManager.GetGachaSet("base").Boxes[0].PossiblePrizes);
+		List<int> before = prizes.ConvertAll(Count);
+		Tap("ButtonSpin");
+		Assert.Contains(Engine.Log, l => l.StartsWith("Gacha server: base/bronze paid by token_bronze gives "));
+		Assert.Single(prizes.FindAll(p => Count(p) > before[prizes.IndexOf(p)]));
+		Assert.Equal(0, Inventory.GetCount("token_bronze"));
+		Assert.False(VaultTimer.Instance.FreeBundleAvailable);
+	}
+
+	static int Count(GachaPossiblePrize prize)
+	{
+		return prize.Type == "sc" ? Profile.Instance.SoftCurrency : Inventory.GetCount(prize.Data);
 	}
 }

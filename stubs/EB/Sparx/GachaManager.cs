@@ -1,6 +1,6 @@
-// Stand-in for EB Sparx's GachaManager: the offline server holds its gacha sets as plain data beside it (gacha.json,
-// its configuration; prizes are inventorydb items, "sc" rivets or "skillpoint"), versioned by the clock when built.
-// Tokens are inventory items; a pick takes the box's tokens, draws a prize by its weight and credits an item prize.
+// Stand-in for EB Sparx's GachaManager: the offline server holds its gacha sets as plain data beside it (gacha.json, its
+// configuration: a prize is an inventorydb item, or "sc" rivets), versioned by the clock when built. Tokens are inventory
+// items; a pick takes the box's tokens, draws a prize by its weight and credits an item prize to the inventory.
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -51,11 +51,12 @@ namespace EB.Sparx
 				prize = p;
 				if ((roll -= Dot.Integer("weight", p, 1)) < 0) break;
 			}
-			GachaPickResult r = new GachaPickResult { RewardType = Dot.String("type", prize, "item"), RewardData = StringUtil.SafeKey(Dot.String("item", prize, "")), RewardCount = Dot.Integer("count", prize, 1) };
-			if (r.RewardType == "item") inventory.AddItem(r.RewardData, r.RewardCount);
+			string item = StringUtil.SafeKey(Dot.String("item", prize, ""));
+			GachaPickResult r = new GachaPickResult { RewardType = Dot.String("type", prize, item), RewardData = item, RewardCount = Dot.Integer("count", prize, 1) };
+			if (item.Length > 0) inventory.AddItem(item, r.RewardCount);
 			r.PaymentBalance = inventory.GetCount(b.Token);
 			r.SoftCurrentToPay = payment == "token" ? 0 : b.SoftCurrency.Cost;
-			EB.Debug.Log("Gacha server: " + group + "/" + b.Name + " paid by " + (payment == "token" ? b.Token : "currency") + " gives " + r.RewardCount + " " + r.RewardType + " " + r.RewardData);
+			EB.Debug.Log("Gacha server: " + group + "/" + b.Name + " paid by " + (payment == "token" ? b.Token : "currency") + " gives " + r.RewardCount + " " + r.RewardType);
 			cb(null, r);
 		}
 
@@ -80,7 +81,8 @@ namespace EB.Sparx
 					b.HardCurrency.Cost = Dot.Integer("hard", h, 0);
 					foreach (Hashtable p in Dot.Array("prizes", h, new ArrayList()))
 					{
-						GachaPossiblePrize prize = new GachaPossiblePrize { Type = Dot.String("type", p, "item"), Data = StringUtil.SafeKey(Dot.String("item", p, "")) };
+						string item = StringUtil.SafeKey(Dot.String("item", p, ""));
+						GachaPossiblePrize prize = new GachaPossiblePrize { Type = Dot.String("type", p, item), Data = item };
 						b.PossiblePrizes.Add(prize);
 						set.PossiblePrizes.Add(prize);
 					}
