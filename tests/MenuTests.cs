@@ -154,23 +154,11 @@ public class MenuTests
 	public void GachaTableButtonBlendsInItsHighlightAndTheTokenScalesAwayThenCallsBack()
 	{
 		World.Boot();
-		GameObject go = new GameObject("GachaTableItem");
-		foreach (string n in new[] { "TiledSprite", "InnerBackground", "BackgroundOverlay", "Count", "Banner/String" })
-		{
-			World.Node(go, "Shared/" + n, typeof(UILabel), typeof(LerpColorAnimation));
-		}
-		foreach (string n in new[] { "InactiveLayout", "DualButtonLayout", "LockedLayout", "DiamondInactiveLayout" })
-		{
-			World.Node(go, n);
-		}
-		World.Node(go, "SingleButtonLayout", typeof(UITutorialArrow));
-		World.Node(go, "SingleButtonLayout/ButtonSoft", typeof(ButtonScript));
-		World.Node(go, "SingleButtonLayout/ItemName", typeof(UILabel));
-		RotateAtSpeed glow = World.Make<RotateAtSpeed>(go, "SingleButtonLayout/Starbursts/TokenStarburstRotator");
-		LerpScaleAnimation token = World.Make<LerpScaleAnimation>(go, "SingleButtonLayout/TokenContainer");
-		GachaTableItem table = go.AddComponent<GachaTableItem>();
+		GameObject go = (GameObject)Object.Instantiate(World.Prefab("GachaTableItem"));
+		RotateAtSpeed glow = go.transform.Find("SingleButtonLayout/Starbursts/TokenStarburstRotator").GetComponent<RotateAtSpeed>();
+		LerpScaleAnimation token = go.transform.Find("SingleButtonLayout/TokenContainer").GetComponent<LerpScaleAnimation>();
+		GachaTableItem table = go.GetComponent<GachaTableItem>();
 		table.highlightedTileBgColor = Color.red;
-		table.tokenPrefabs.Add(World.Node(World.Prefab("token_gold"), "", typeof(RotateAtSpeed)));
 		table.SetData(new EB.Sparx.GachaBox { Token = "token_gold", SoftCurrency = { Cost = 100 } }, 0);
 		UIWidget tile = go.transform.Find("Shared/TiledSprite").GetComponent<UIWidget>();
 		Assert.False(glow.enabled);

@@ -49,23 +49,6 @@ public class PlayerRecordTests
 	public void GetMoreEnergyRefillsFreeOnceThenForGears()
 	{
 		World.Boot();
-		GameObject ui = World.Prefab("GetMoreEnergyUI");
-		foreach (string c in new string[] { "OnIncreasedEnergy", "OnEnergyDefault", "OnFreeRefill" })
-		{
-			World.Node(ui, c + "/BuyEnergyButton", typeof(ButtonScript));
-			World.Node(ui, c + "/BuyEnergyButton/Label", typeof(UILabel));
-		}
-		World.Node(ui, "OnEnergyDefault/IncreaseLimitButton", typeof(ButtonScript));
-		World.Node(ui, "OnEnergyDefault/IncreaseLimitButton/Label", typeof(UILabel));
-		World.Node(ui, "LabelEnergyLimit", typeof(UILabel));
-		World.Node(ui, "MultiplayerButton", typeof(ButtonScript));
-		World.Node(ui, "LabelPopupTitle", typeof(UILabel));
-		GetMoreEnergyUI s = ui.AddComponent<GetMoreEnergyUI>();
-		s._mickE = World.Node(ui, "MickE", typeof(CharacterPrefab)).GetComponent<CharacterPrefab>();
-		s._display = World.Node(ui, "Display", typeof(CacDisplay)).GetComponent<CacDisplay>();
-		s._numOfTickets = World.Node(ui, "Tickets", typeof(UILabel)).GetComponent<UILabel>();
-		World.Prefab("CurrencyInsufficientUI").AddComponent<CurrencyInsufficientUI>();
-
 		Profile p = Profile.Instance;
 		p.ConsumeEnergy(3);
 		Click(Open("GetMoreEnergyUI"), "OnFreeRefill/BuyEnergyButton");
@@ -108,47 +91,34 @@ public class PlayerRecordTests
 	public void BoostStoreBuysWithRivetsOrGearsIntoTheInventory()
 	{
 		World.Boot();
-		GameObject g = new GameObject("StorePurchaseBoostUI");
-		World.Node(g, "ButtonHardCurrency");
-		World.Node(g, "ButtonSoftCurrency");
-		StorePurchaseBoostUI store = g.AddComponent<StorePurchaseBoostUI>();
+		GameObject g = Open("StorePurchaseBoostUI");
+		StorePurchaseBoostUI store = g.GetComponent<StorePurchaseBoostUI>();
 		EB.Sparx.InventoryManager inv = EB.Sparx.Hub.Instance.InventoryManager;
 		EB.Sparx.WalletManager w = EB.Sparx.Hub.Instance.WalletManager;
 		Profile p = Profile.Instance;
 
 		store.SetParameters(InventoryDB.GetMetaData(EB.Hash.StringHash("Health Pack")));
-		store.SendMessage("OnPurchaseWithSoft", store.gameObject);
+		Click(g, "ButtonSoftCurrency");
 		Assert.Equal(1800, p.SoftCurrency);
 		Assert.Equal(3, inv.GetCount("Health Pack"));
 
 		store.SetParameters(InventoryDB.GetMetaData(EB.Hash.StringHash("Jetpack")));
-		store.SendMessage("OnPurchaseWithHard", store.gameObject);
+		Click(g, "ButtonHardCurrency");
 		Assert.Equal(0, inv.GetCount("Jetpack"));
 		w.Credit(15, "test");
-		store.SendMessage("OnPurchaseWithHard", store.gameObject);
+		Click(g, "ButtonHardCurrency");
 		Assert.Equal(1, inv.GetCount("Jetpack"));
 		Assert.Equal(5, w.Balance);
 	}
 
-	// The currency store with one offer item of the given kind, as its prefab and the server's offer list would give it.
-	internal static StoreCurrencyUI Store(CurrencyType kind, int value, float cost, out GameObject buy)
+	// The currency store opened for a currency, as the store opens it, with the server's offers; and the buy button of its first offer.
+	internal static StoreCurrencyUI Store(CurrencyType kind, out GameObject buy)
 	{
-		GameObject s = World.Prefab("StoreCurrencyUI");
-		World.Node(s, "BeginnerSaleBanner");
-		World.Node(s, "LabelPopupTitle", typeof(UILabel));
-		GameObject item = World.Node(s, "Grid/Offer", typeof(UIGrid));
-		foreach (string n in new string[] { "SpriteCurrencySoft", "SpriteCurrencyHardForSoft", "BackgroundGeneralNote", "LabelItemBestValue1", "LabelItemBestValue2", "BackgroundBestValue", "BackgroundPopular" })
-		{
-			World.Node(item, n);
-		}
-		World.Node(item, "ItemTexture", typeof(UITexture));
-		World.Node(item, "GetMoreButton", typeof(ButtonScript));
-		s.AddComponent<StoreCurrencyUI>();
-		GameObject open = Open("StoreCurrencyUI");
-		StoreCurrencyInteractive sc = open.transform.Find("Grid/Offer").gameObject.AddComponent<StoreCurrencyInteractive>();
-		sc.purchaseOption = new StoreCurrencyUI.PurchaseOption { currency = kind, quantity = value, notes = "", offer = new EB.IAP.Item { value = value, cost = cost, info = new System.Collections.Hashtable() } };
-		buy = sc.transform.Find("GetMoreButton").gameObject;
-		return open.GetComponent<StoreCurrencyUI>();
+		StoreCurrencyUI store = ScreenManager.Instance.OpenPopup("StoreCurrencyUI", false, true).GetComponent<StoreCurrencyUI>();
+		store.currencyType = kind;
+		Engine.Run(2);
+		buy = store.transform.Find("Panel/Grid").GetChild(0).Find("GetMoreButton").gameObject;
+		return store;
 	}
 
 	[Fact]
@@ -156,19 +126,19 @@ public class PlayerRecordTests
 	{
 		World.Boot();
 		GameObject buy;
-		StoreCurrencyUI store = Store(CurrencyType.Soft, 500, 10, out buy);
+		StoreCurrencyUI store = Store(CurrencyType.Soft, out buy);
 		EB.Sparx.WalletManager w = EB.Sparx.Hub.Instance.WalletManager;
 		w.Credit(15, "test");
 		store.OnItemSelected(buy);
 		Engine.Run(1);
 		Click(ScreenManager.Instance.GetPopup("ConfirmationDialogUI"), "ButtonLeft");
-		Assert.Equal(2500, Profile.Instance.SoftCurrency);
+		Assert.Equal(3000, Profile.Instance.SoftCurrency);
 		Assert.Equal(5, w.Balance);
 		Click(ScreenManager.Instance.GetPopup("ConfirmationDialogUI"), "ButtonLeft");
 		store.OnItemSelected(buy);
 		Engine.Run(1);
 		Click(ScreenManager.Instance.GetPopup("ConfirmationDialogUI"), "ButtonLeft");
-		Assert.Equal(2500, Profile.Instance.SoftCurrency);
+		Assert.Equal(3000, Profile.Instance.SoftCurrency);
 		GameObject dialog = ScreenManager.Instance.GetPopup("ConfirmationDialogUI");
 		Assert.Equal("ID_UI_TRANSACTION_FAILED_UNKOWN", dialog.transform.Find("LabelDescription").GetComponent<UILabel>().text);
 	}
@@ -177,14 +147,6 @@ public class PlayerRecordTests
 	public void BeginnerSaleRunsFortyEightHoursFromTheMultiplayerTutorial()
 	{
 		World.Boot();
-		GameObject ui = World.Prefab("BeginnerSaleUI");
-		World.Node(ui, "Timer/Active/LabelHour0", typeof(UILabel));
-		World.Node(ui, "Timer/Active/LabelHour1", typeof(UILabel));
-		World.Node(ui, "Timer/SaleEnded");
-		World.Node(ui, "Chest", typeof(UITexture));
-		World.Node(ui, "ButtonBuyNow", typeof(ButtonScript));
-		World.Node(ui, "LabelPopupTitle", typeof(UILabel));
-		ui.AddComponent<BeginnerSaleUI>();
 		Profile p = Profile.Instance;
 		Assert.False(p.HasBeginnerSaleStarted());
 		p.MarkTutorialDone(HomeUI.TUTORIAL_MP);

@@ -51,7 +51,7 @@ public class ServerTests
 		World.Boot();
 		Hub.Instance.WalletManager.Credit(5, "test");
 		GameObject buy;
-		StoreCurrencyUI store = PlayerRecordTests.Store(CurrencyType.Hard, 100, 0.99f, out buy);
+		StoreCurrencyUI store = PlayerRecordTests.Store(CurrencyType.Hard, out buy);
 		store.OnItemSelected(buy);
 		Engine.Run(1);
 		GameObject dialog = ScreenManager.Instance.GetPopup("ConfirmationDialogUI");
