@@ -109,6 +109,47 @@ public class StoreTests
 		Assert.False(VaultTimer.Instance.FreeBundleAvailable);
 	}
 
+	[Fact]
+	public void TheVaultTutorialGivesATokenForTheTutorialBoxOnTheFirstSpin()
+	{
+		World.Boot();
+		Profile.Instance.MarkTutorialDone(HomeUI.TUTORIAL_FIRSTBOOT);
+		Hub.Instance.LoginManager.LocalUser.Name = "Robo";
+		Tap("StoreButton", "StoreUI/BackButton");
+		Assert.Equal(1, Inventory.GetCount(GachaManager.GachaConfig.DefaultTutorialBoxName));
+		Assert.Null(ScreenManager.Instance.GetPopup("ErrorUI"));
+
+		Tap("VaultButton", "ButtonFree", "ButtonSpin");
+		Assert.Equal(0, Inventory.GetCount(GachaManager.GachaConfig.DefaultTutorialBoxName));
+		Assert.Equal(8, Inventory.GetCount("Rocket"));
+		Assert.True(VaultTimer.Instance.FreeBundleAvailable);
+	}
+
+	[Fact]
+	public void AVaultPickNeedsTheTokensOrThePriceAndARestockMakesANewVersion()
+	{
+		World.Boot();
+		GachaManager vault = GachaManager.Instance;
+		int picks = 0;
+		vault.DoGachaPick("base", "bronze", 0, 0, "token", (r, xp, prespin) => picks += r == null ? 0 : 1);
+		Assert.Equal(0, picks);
+		Profile.Instance.RemoveSoftCurrency(500);
+		GachaManager.GachaResult result = null;
+		vault.DoGachaPick("base", "bronze", 0, 500, "", (r, xp, prespin) => result = r);
+		Assert.Equal(1500 + (result.rewardType == "sc" ? result.rewardCount : 0), Profile.Instance.SoftCurrency);
+
+		bool fresh = false;
+		vault.CheckGachaTimestamp(ok => fresh = ok);
+		Assert.True(fresh);
+		Engine.Run(60);
+		vault.Restock(null);
+		vault.CheckGachaTimestamp(ok => fresh = ok);
+		Assert.False(fresh);
+		vault.Initialize();
+		vault.CheckGachaTimestamp(ok => fresh = ok);
+		Assert.True(fresh);
+	}
+
 	static int Count(GachaPossiblePrize prize)
 	{
 		return prize.Type == "sc" ? Profile.Instance.SoftCurrency : Inventory.GetCount(prize.Data);
