@@ -51,8 +51,11 @@ public class Setup : MonoBehaviour
 		gameObject.AddComponent<GachaManager>();
 		gameObject.AddComponent<TutorialManager>();
 		gameObject.AddComponent<RewardsManager>();
+		gameObject.AddComponent<StoryManager>();
+		gameObject.AddComponent<ChampionshipLeaderboards>();
 
 		Hub.Instance.GameManager.GameLeft += delegate(Game game) { ReturnToFrontendScreen(); };
+		Hub.Instance.GameManager.GameJoined += delegate(Game game) { ScreenManager.Instance.CloseAllPopups(); };
 	}
 
 	IEnumerator Start()
