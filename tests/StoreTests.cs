@@ -73,6 +73,19 @@ public class StoreTests
 	}
 
 	[Fact]
+	public void APlayedStageUsesEnergyThatTheEnergyButtonRefills()
+	{
+		World.Boot();
+		Program.Tap("CampaignButton");
+		Engine.Run(420);
+		Tap("FindMe", "PlayButton", "NextBtn", "NextBtn");
+		Assert.Equal(2, Profile.Instance.Energy);
+		Tap("EnergyButton", "BuyEnergyButton");
+		Assert.Equal(3, Profile.Instance.Energy);
+		Assert.NotNull(ScreenManager.Instance.GetPopup("EnergyFullUI"));
+	}
+
+	[Fact]
 	public void DailyOffersShowOnTheFrontEndAndGiveOneOfferADay()
 	{
 		World.Boot();
