@@ -10,9 +10,12 @@ static class World
 	public static void Reset()
 	{
 		Engine.Reset();
-		foreach (System.Collections.IList category in (System.Collections.IList[])typeof(CharacterDB).GetField("_categories", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+		foreach (FieldInfo loaded in new FieldInfo[] { typeof(CharacterDB).GetField("_categories", BindingFlags.NonPublic | BindingFlags.Static), typeof(InventoryDB).GetField("_metaData", BindingFlags.NonPublic | BindingFlags.Static) })
 		{
-			category.Clear();
+			foreach (System.Collections.IList category in (System.Collections.IList[])loaded.GetValue(null))
+			{
+				category.Clear();
+			}
 		}
 		typeof(EB.Sparx.Hub).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 	}
