@@ -1,8 +1,9 @@
 // Stand-in for UnityEngine.Resources: text assets and prefabs (text views, see Prefab) from Resources/ beside the
-// program; blank placeholders for the rest.
+// program; a material (.mat) there is blank; blank placeholders for the rest.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -27,6 +28,7 @@ namespace UnityEngine
 			string prefab = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".prefab");
 			if (File.Exists(prefab) && typeof(Component).IsAssignableFrom(type)) return ((GameObject)Load(path, typeof(GameObject))).components.Find(type.IsInstanceOfType);
 			if (File.Exists(prefab) && type.IsAssignableFrom(typeof(GameObject))) o = Prefab.Build(prefab);
+			else if (File.Exists(Path.ChangeExtension(prefab, ".mat")) && type.IsAssignableFrom(typeof(Material))) o = new Material((Shader)null);
 			else if (type.IsAssignableFrom(typeof(GameObject))) o = new GameObject(name, true);
 			else if (type.IsAssignableFrom(typeof(Texture2D))) o = new Texture2D(1, 1);
 			else if (type.IsAssignableFrom(typeof(Material))) o = new Material((Shader)null);
@@ -43,7 +45,7 @@ namespace UnityEngine
 				foreach (string f in Directory.GetFiles(d, "*", SearchOption.AllDirectories))
 					if (!f.EndsWith(".prefab")) l.Add(new TextAsset { name = Path.GetFileNameWithoutExtension(f), data = File.ReadAllBytes(f) });
 			if (type.IsAssignableFrom(typeof(GameObject)) && Directory.Exists(d))
-				foreach (string f in Directory.GetFiles(d, "*.prefab", SearchOption.AllDirectories))
+				foreach (string f in Directory.GetFiles(d, "*.prefab", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
 					l.Add(Load(Path.GetRelativePath(Path.Combine(AppContext.BaseDirectory, "Resources"), f)[..^7], typeof(GameObject)));
 			return l.ToArray();
 		}
