@@ -6,20 +6,11 @@ using Xunit;
 
 public class OnlineTests
 {
-	static void Tap(params string[] taps)
-	{
-		foreach (string t in taps)
-		{
-			Program.Tap(t);
-			Engine.Run(60);
-		}
-	}
-
 	// A private game joined from the front end, what the level's scene holds, then what loading it sends; the mode's sequence orders the players.
 	static int JoinPrivateGameWithItsHud()
 	{
 		World.Boot();
-		Tap("OnlineButton", "PrivateMatchButton", "CodeInput=77", "PlayButton");
+		World.Tap("OnlineButton", "PrivateMatchButton", "CodeInput=77", "PlayButton");
 		int before = Engine.Log.Count;
 		GameObject cam = new GameObject("Main Camera");
 		cam.tag = "MainCamera";
@@ -36,10 +27,10 @@ public class OnlineTests
 	public void OnlinePlayGoesFromModeToLevelSelectAndStartsAGameOnTheLevelPicked()
 	{
 		World.Boot();
-		Tap("OnlineButton", "GameModeItem_A");
+		World.Tap("OnlineButton", "GameModeItem_A");
 		Assert.NotNull(ScreenManager.Instance.GetPopup("MatchmakingLevelSelectUI"));
 
-		Tap("MatchmakingLevelSelectUiItem([1] moonbase)");
+		World.Tap("MatchmakingLevelSelectUiItem([1] moonbase)");
 
 		Game game = Hub.Instance.GameManager.Game;
 		Assert.Equal("moonbase", GameAttributes.GetValue(GameAttributes.AttributeType.Level));
@@ -53,11 +44,11 @@ public class OnlineTests
 	public void PrivateGameIsMadeOnlyOnceACodeIsTyped()
 	{
 		World.Boot();
-		Tap("OnlineButton", "PrivateMatchButton", "PlayButton");
+		World.Tap("OnlineButton", "PrivateMatchButton", "PlayButton");
 		Assert.Null(Hub.Instance.GameManager.Game);
 		Assert.NotNull(ScreenManager.Instance.GetPopup("PrivateGameUI"));
 
-		Tap("CodeInput=77", "PlayButton");
+		World.Tap("CodeInput=77", "PlayButton");
 
 		Assert.True(Hub.Instance.GameManager.Game.IsPrivate);
 		Assert.Equal("MP", GameAttributes.GetValue(GameAttributes.AttributeType.Mode));
@@ -69,7 +60,7 @@ public class OnlineTests
 	{
 		int before = JoinPrivateGameWithItsHud();
 
-		Tap("PhoneChatInput/PhoneChatInput=   ", "SendButton", "PhoneChatInput/PhoneChatInput=Hello all", "SendButton");
+		World.Tap("PhoneChatInput/PhoneChatInput=   ", "SendButton", "PhoneChatInput/PhoneChatInput=Hello all", "SendButton");
 
 		Assert.DoesNotContain(Engine.Log.Skip(before), l => l.StartsWith("Exception"));
 		HudChat hudChat = GameHUD.Instance.GetComponentInChildren<HudChat>();
@@ -91,13 +82,13 @@ public class OnlineTests
 		GameObject cross = EB.Util.GetObjectExactMatch(GameHUD.Instance.gameObject, "Cross");
 		Assert.False(cross.activeSelf);
 
-		Tap("Options/MuteControl");
+		World.Tap("Options/MuteControl");
 		Assert.Equal(0, EB.Options.sound);
 		Assert.True(cross.activeSelf);
-		Tap("Options/MuteControl");
+		World.Tap("Options/MuteControl");
 		Assert.Equal(1, EB.Options.sound);
 
-		Tap("Options/LeaveButton");
+		World.Tap("Options/LeaveButton");
 		GameObject dialog = ScreenManager.Instance.GetPopup("ConfirmationDialogUI");
 		Assert.Equal("ID_UI_EXITGAME_MP_TITLE", EB.UIUtils.GetLabelContents(dialog, "LabelPopupTitle"));
 	}

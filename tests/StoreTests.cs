@@ -5,16 +5,6 @@ using Xunit;
 
 public class StoreTests
 {
-	// Taps as the host takes them: each, then 60 frames.
-	internal static void Tap(params string[] taps)
-	{
-		foreach (string t in taps)
-		{
-			Program.Tap(t);
-			Engine.Run(60);
-		}
-	}
-
 	// The weapon store's item for a weapon, by the name the store gives it.
 	static string Item(string weapon)
 	{
@@ -31,8 +21,8 @@ public class StoreTests
 	public void WeaponStoreSellsAWeaponForRivetsIntoTheInventory()
 	{
 		World.Boot();
-		Tap("StoreButton", "WeaponButton");
-		Tap(Item("TELEPORTGRENADE"), "ButtonSoftCurrency");
+		World.Tap("StoreButton", "WeaponButton");
+		World.Tap(Item("TELEPORTGRENADE"), "ButtonSoftCurrency");
 		Assert.Equal(1850, Profile.Instance.SoftCurrency);
 		Assert.Equal(10, Inventory.GetCount("Teleport Grenade"));
 		Assert.Equal("10", EB.UIUtils.GetLabelContents(ScreenManager.Instance.GetPopup("StorePurchaseWeaponUI"), "Count"));
@@ -42,16 +32,16 @@ public class StoreTests
 	public void AWeaponDearerThanTheWalletOpensTheInsufficientCurrencyScreenUntilTheGearsAreThere()
 	{
 		World.Boot();
-		Tap("StoreButton", "WeaponButton", "CheckboxCategoryTab3");
-		Tap(Item("BLOWITUPFISH"), "ButtonHardCurrency");
+		World.Tap("StoreButton", "WeaponButton", "CheckboxCategoryTab3");
+		World.Tap(Item("BLOWITUPFISH"), "ButtonHardCurrency");
 		Assert.Equal(5, Inventory.GetCount("Blow-It-Up-Fish"));
-		Tap("ButtonHardCurrency");
+		World.Tap("ButtonHardCurrency");
 		GameObject insufficient = ScreenManager.Instance.GetPopup("CurrencyInsufficientUI");
 		Assert.Equal("ID_UI_CURRENCY_INSUFFICIENT_TITLE_HARD", EB.UIUtils.GetLabelContents(insufficient, "LabelTitle"));
 		Assert.Equal(5, Inventory.GetCount("Blow-It-Up-Fish"));
 
 		Hub.Instance.WalletManager.Credit(25, "test");
-		Tap("CurrencyInsufficientUI/CloseButton", "ButtonHardCurrency");
+		World.Tap("CurrencyInsufficientUI/CloseButton", "ButtonHardCurrency");
 		Assert.Equal(10, Inventory.GetCount("Blow-It-Up-Fish"));
 		Assert.Equal(5, Profile.Instance.HardCurrency);
 	}
@@ -60,12 +50,12 @@ public class StoreTests
 	public void CurrencyStoreListsTheServersGearOffersAndABuyForMoneyAnswersUnpaid()
 	{
 		World.Boot();
-		Tap("StoreButton", "CurrencyButton");
+		World.Tap("StoreButton", "CurrencyButton");
 		Transform grid = ScreenManager.Instance.GetPopup("StoreCurrencyUI").transform.Find("Panel/Grid");
 		Assert.Equal(3, grid.childCount);
 		Assert.Null(ScreenManager.Instance.GetPopup("BlockingUI"));
 
-		Tap("Grid/[1] CurrencyOffer - 550 for '$9.99'/GetMoreButton");
+		World.Tap("Grid/[1] CurrencyOffer - 550 for '$9.99'/GetMoreButton");
 		Assert.Contains("WalletManager: 550 for $9.99 answers unpaid", Engine.Log);
 		Assert.Equal(0, Profile.Instance.HardCurrency);
 		GameObject offer = ScreenManager.Instance.GetPopup("CurrencyInsufficientHardToBuySoftUI");
@@ -78,9 +68,9 @@ public class StoreTests
 		World.Boot();
 		Program.Tap("CampaignButton");
 		Engine.Run(420);
-		Tap("FindMe", "PlayButton", "NextBtn", "NextBtn");
+		World.Tap("FindMe", "PlayButton", "NextBtn", "NextBtn");
 		Assert.Equal(2, Profile.Instance.Energy);
-		Tap("EnergyButton", "BuyEnergyButton");
+		World.Tap("EnergyButton", "BuyEnergyButton");
 		Assert.Equal(3, Profile.Instance.Energy);
 		Assert.NotNull(ScreenManager.Instance.GetPopup("EnergyFullUI"));
 	}
@@ -92,19 +82,19 @@ public class StoreTests
 		Profile.Instance.MarkTutorialDone(HomeUI.TUTORIAL_FIRSTBOOT);
 		Profile.Instance.MarkTutorialDone(HomeUI.TUTORIAL_MP);
 		Hub.Instance.LoginManager.LocalUser.Name = "Robo";
-		Tap("StoreButton", "StoreUI/BackButton");
+		World.Tap("StoreButton", "StoreUI/BackButton");
 		Assert.NotNull(ScreenManager.Instance.GetPopup("DailyOffersUI"));
 
-		Tap("ButtonCollect", "ButtonCollect");
+		World.Tap("ButtonCollect", "ButtonCollect");
 		Assert.Equal(2500, Profile.Instance.SoftCurrency);
 		Assert.Equal(1, Profile.Instance.DailyOffersCollected);
 		Time.timeScale = 86400f / Time.Step;
 		Engine.Frame();
 		Time.timeScale = 1f;
-		Tap("ButtonCollect");
+		World.Tap("ButtonCollect");
 		Assert.Equal(5, Profile.Instance.HardCurrency);
 		Assert.Equal(2, Profile.Instance.DailyOffersCollected);
-		Tap("DailyOffersUI/CloseButton");
+		World.Tap("DailyOffersUI/CloseButton");
 		Assert.True(Profile.Instance.DailyOffersSeen);
 	}
 
@@ -112,10 +102,10 @@ public class StoreTests
 	public void VaultSpinsTheFreeTokenForOnePrizeOfItsBox()
 	{
 		World.Boot();
-		Tap("VaultButton", "BackButton", "VaultButton", "ButtonFree");
+		World.Tap("VaultButton", "BackButton", "VaultButton", "ButtonFree");
 		List<GachaPossiblePrize> prizes = new List<GachaPossiblePrize>(Hub.Instance.GachaManager.GetGachaSet("base").Boxes[0].PossiblePrizes);
 		List<int> before = prizes.ConvertAll(Count);
-		Tap("ButtonSpin");
+		World.Tap("ButtonSpin");
 		Assert.Contains(Engine.Log, l => l.StartsWith("Gacha server: base/bronze paid by token_bronze gives "));
 		Assert.Single(prizes.FindAll(p => Count(p) > before[prizes.IndexOf(p)]));
 		Assert.Equal(0, Inventory.GetCount("token_bronze"));
@@ -128,11 +118,11 @@ public class StoreTests
 		World.Boot();
 		Profile.Instance.MarkTutorialDone(HomeUI.TUTORIAL_FIRSTBOOT);
 		Hub.Instance.LoginManager.LocalUser.Name = "Robo";
-		Tap("StoreButton", "StoreUI/BackButton");
+		World.Tap("StoreButton", "StoreUI/BackButton");
 		Assert.Equal(1, Inventory.GetCount(GachaManager.GachaConfig.DefaultTutorialBoxName));
 		Assert.Null(ScreenManager.Instance.GetPopup("ErrorUI"));
 
-		Tap("VaultButton", "ButtonFree", "ButtonSpin");
+		World.Tap("VaultButton", "ButtonFree", "ButtonSpin");
 		Assert.Equal(0, Inventory.GetCount(GachaManager.GachaConfig.DefaultTutorialBoxName));
 		Assert.Equal(8, Inventory.GetCount("Rocket"));
 		Assert.True(VaultTimer.Instance.FreeBundleAvailable);

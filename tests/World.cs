@@ -66,4 +66,14 @@ static class World
 		T c = g.GetComponent<T>();
 		return c != null ? c : g.AddComponent<T>();
 	}
+
+	// Taps as the host takes them: each, then 60 frames.
+	public static void Tap(params string[] taps)
+	{
+		foreach (string t in taps)
+		{
+			Program.Tap(t);
+			Engine.Run(60);
+		}
+	}
 }
