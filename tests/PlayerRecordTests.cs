@@ -28,18 +28,14 @@ public class PlayerRecordTests
 	{
 		World.Boot();
 		Profile p = Profile.Instance;
-		GameObject bar = new GameObject("StatusBar");
-		World.Node(bar, "EnergyButton/Label", typeof(UILabel));
-		World.Node(bar, "TimeWidget/Label", typeof(UILabel));
-		World.Node(bar, "EnergyFull", typeof(UILabel));
-		bar.AddComponent<EnergyTimer>();
+		Transform bar = Open("SinglePlayerUI").transform.Find("ControlsRootPanel");
 		Engine.Run(2);
 		Assert.Equal(3, p.Energy);
 		p.ConsumeEnergy(1);
 		p.ConsumeEnergy(1);
 		Engine.Run(40);
 		Assert.Equal(1, p.Energy);
-		Assert.Equal("59:59", bar.transform.Find("TimeWidget/Label").GetComponent<UILabel>().text);
+		Assert.Equal("59:59", bar.Find("TimeWidget/Label").GetComponent<UILabel>().text);
 		Skip(3600);
 		Engine.Run(40);
 		Assert.Equal(2, p.Energy);
@@ -72,9 +68,6 @@ public class PlayerRecordTests
 	public void SeXPAwardsXPAndLevelsUpAtTheTuningThreshold()
 	{
 		World.Boot();
-		GameObject t = World.Prefab("SeXP");
-		World.Node(t, "", typeof(UILabel), typeof(AudioEmitter));
-		t.AddComponent<SeXP>()._twinkleTex = new Texture2D(1, 1);
 		Profile p = Profile.Instance;
 		SeXP.CreateAtVP(new Vector3(0.5f, 0.5f, 0f), 999);
 		Engine.Run(2);
