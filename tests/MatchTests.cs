@@ -198,4 +198,25 @@ public class MatchTests
 		Engine.Run(3);
 		Assert.Equal(xp, saved.XP);
 	}
+
+	[Fact]
+	public void PausedMatchAsksBeforeLeavingAndNoGoesBackToTheGame()
+	{
+		Play();
+		Rpc("NextTurn", 0u, 30f);
+		Rpc("TurnHudVisible");
+		Program.Tap("Options/OptionsButton");
+		Assert.True(LevelData.Instance.PauseGame);
+		Assert.Equal(0f, Time.timeScale);
+
+		Program.Tap("Options/LeaveButton");
+		GameObject dialog = ScreenManager.Instance.GetPopup("ConfirmationDialogTransitionlessUI");
+		Assert.Equal("ID_UI_EXITGAME_SP_TITLE", EB.UIUtils.GetLabelContents(dialog, "LabelPopupTitle"));
+		Engine.Run(2);
+		Program.Tap("ConfirmationDialogTransitionlessUI/ButtonRight");
+		Engine.Run(2);
+		Assert.Null(ScreenManager.Instance.GetPopup("ConfirmationDialogTransitionlessUI"));
+		Assert.False(LevelData.Instance.PauseGame);
+		Assert.Equal(1f, Time.timeScale);
+	}
 }
