@@ -116,14 +116,8 @@ public class PlayTests
 	public void ShieldSoaksDamageBeforeHealthUntilSpent()
 	{
 		World.Boot();
-		GameObject bar = new GameObject("healthbar");
-		foreach (string part in new[] { "Health", "Shield", "LABELS" })
-		{
-			GameObject child = new GameObject(part);
-			child.transform.parent = bar.transform;
-			new GameObject("slider").AddComponent<UISlider>().transform.parent = child.transform;
-		}
-		Healthbar healthbar = bar.AddComponent<Healthbar>();
+		new GameObject("Main Camera", typeof(Camera), typeof(CameraController)).tag = "MainCamera";
+		Healthbar healthbar = ((GameObject)Object.Instantiate(World.Prefab("healthbar"))).GetComponent<Healthbar>();
 		GameObject robot = new GameObject("robot");
 		robot.AddComponent<ReplicationView>();
 		Health health = robot.AddComponent<Health>();

@@ -4,6 +4,22 @@ using System.Reflection;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+[assembly: NoExceptionLogged]
+
+// As Unity does, the engine stand-in logs an exception thrown in a message or coroutine and goes on: a test fails when one was logged.
+class NoExceptionLoggedAttribute : Xunit.Sdk.BeforeAfterTestAttribute
+{
+	public override void Before(MethodInfo test)
+	{
+		Engine.Log.Clear();
+	}
+
+	public override void After(MethodInfo test)
+	{
+		string e = Engine.Log.Find(l => l.StartsWith("Exception"));
+		if (e != null) throw new Exception("The game logged " + e);
+	}
+}
 
 static class World
 {
