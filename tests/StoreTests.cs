@@ -99,17 +99,28 @@ public class StoreTests
 	}
 
 	[Fact]
-	public void VaultSpinsTheFreeTokenForOnePrizeOfItsBox()
+	public void VaultSpinsTheFreeTokenForOnePrizeOfItsBoxShowsItAndTakesTapsAgain()
 	{
 		World.Boot();
 		World.Tap("VaultButton", "BackButton", "VaultButton", "ButtonFree");
-		List<GachaPossiblePrize> prizes = new List<GachaPossiblePrize>(Hub.Instance.GachaManager.GetGachaSet("base").Boxes[0].PossiblePrizes);
+		GachaBox box = Hub.Instance.GachaManager.GetGachaSet("base").Boxes[0];
+		List<GachaPossiblePrize> prizes = new List<GachaPossiblePrize>(box.PossiblePrizes);
 		List<int> before = prizes.ConvertAll(Count);
 		World.Tap("ButtonSpin");
+		Engine.Run(400); // the spin's clip, then its prizes shown ever slower, the last one held
 		Assert.Contains(Engine.Log, l => l.StartsWith("Gacha server: base/bronze paid by token_bronze gives "));
 		Assert.Single(prizes.FindAll(p => Count(p) > before[prizes.IndexOf(p)]));
 		Assert.Equal(0, Inventory.GetCount("token_bronze"));
 		Assert.False(VaultTimer.Instance.FreeBundleAvailable);
+		Assert.NotEmpty(ScreenManager.Instance.GetPopup("GachaUI").transform.Find("Spinner/RewardDetails/ItemName").GetComponent<UILabel>().text);
+
+		int rivets = Profile.Instance.SoftCurrency;
+		World.Tap("ButtonSoft", "ButtonSpin");
+		Engine.Run(400);
+		Assert.Contains(Engine.Log, l => l.StartsWith("Gacha server: base/bronze paid by currency gives "));
+		Assert.Equal(rivets - box.SoftCurrency.Cost, Profile.Instance.SoftCurrency);
+		World.Tap("BackButton");
+		Assert.Equal("HomeUI", ScreenManager.Instance.GetPopupStack().Peek().name);
 	}
 
 	[Fact]
