@@ -180,4 +180,16 @@ public class MenuTests
 		Assert.False(token.IsAnimating() || token.gameObject.activeSelf);
 		Assert.Equal(1, done);
 	}
+
+	[Fact]
+	public void EmptyNameIsRefusedWithTheErrorDialogAndTheInputGivenBack()
+	{
+		World.Boot();
+		World.Tap("PlayerButton", "Input_Name=", "ButtonDone");
+		Assert.Equal("The name is empty.", Label(ScreenManager.Instance.GetPopup("ConfirmationDialogUI"), "LabelDescription"));
+		Assert.Equal(string.Empty, EB.Sparx.Hub.Instance.LoginManager.LocalUser.Name);
+
+		World.Tap("ButtonLeft", "Input_Name=Robo", "ButtonDone");
+		Assert.Equal("Robo", EB.Sparx.Hub.Instance.LoginManager.LocalUser.Name);
+	}
 }

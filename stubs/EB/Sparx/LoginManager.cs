@@ -1,4 +1,4 @@
-// Stand-in for EB Sparx's LoginManager: offline login always succeeds as the one local user; the server keeps the name chosen in the game's ChangeNameUI.
+// Stand-in for EB Sparx's LoginManager: offline login always succeeds as the one local user; the server keeps the name chosen in the game's ChangeNameUI and refuses an empty one.
 using UnityEngine;
 
 namespace EB.Sparx
@@ -23,9 +23,14 @@ namespace EB.Sparx
 			((dynamic)GameObject.Find("UI Root (2D)").GetComponent("ScreenManager")).OpenPopup("ChangeNameUI");
 		}
 
-		// The server keeps the name and answers a frame later by closing the name screen (ChangeNameUI.OnClose pays for a rename).
+		// The server keeps the name and answers a frame later by closing the name screen (ChangeNameUI.OnClose pays for a rename); it refuses an empty name through the screen's error path.
 		public void SelectName(string name)
 		{
+			if (string.IsNullOrEmpty(name))
+			{
+				Coroutines.NextFrame(() => GameObject.Find("ChangeNameUI").SendMessage("ReportLoginError", "The name is empty."));
+				return;
+			}
 			LocalUser.Name = name;
 			Debug.Log("Sparx: the player's name is now " + name);
 			Coroutines.NextFrame(() => GameObject.Find("ChangeNameUI").SendMessage("ClosePopup"));
