@@ -169,4 +169,15 @@ public class CampaignTests
 		Engine.Run(5);
 		Assert.Equal(0, UnlocksManager.Instance.unlockedDivision);
 	}
+
+	[Fact]
+	public void TheStagePanelsStoreTakesATapAfterItOpens()
+	{
+		World.Boot();
+		OpenChampionship();
+		World.Tap("FindMe", "InfoPanel/StoreButton");
+		Assert.Null(ScreenManager.Instance.GetPopup("SinglePlayerUI"));
+		World.Tap("StoreUI/BackButton");
+		Assert.NotNull(ScreenManager.Instance.GetPopup("SinglePlayerUI"));
+	}
 }

@@ -51,10 +51,10 @@ public class EBUI_TransitionManager : MonoBehaviour
 		Begin(screen, false, cb);
 	}
 
-	// Drops every running transition without calling back.
+	// Ends every running transition at once: its parts at their end, its caller called back.
 	public void Clear()
 	{
-		_runs.Clear();
+		Step(true);
 	}
 
 	public void HackClear()
@@ -88,13 +88,18 @@ public class EBUI_TransitionManager : MonoBehaviour
 
 	void Update()
 	{
+		Step(false);
+	}
+
+	void Step(bool end)
+	{
 		foreach (Run run in _runs.ToArray())
 		{
 			bool done = true;
 			foreach (Move m in run.moves)
 			{
 				if (m.info == null) continue;
-				float t = m.tr.duration > 0f ? (Time.realtimeSinceStartup - m.start - m.tr.delay) / m.tr.duration : 1f;
+				float t = m.tr.duration > 0f && !end ? (Time.realtimeSinceStartup - m.start - m.tr.delay) / m.tr.duration : 1f;
 				t = Mathf.Clamp01(t);
 				Apply(m, t);
 				done &= t >= 1f;
