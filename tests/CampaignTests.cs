@@ -180,4 +180,22 @@ public class CampaignTests
 		World.Tap("StoreUI/BackButton");
 		Assert.NotNull(ScreenManager.Instance.GetPopup("SinglePlayerUI"));
 	}
+
+	[Fact]
+	public void TheFirstCinematicShowsItsSubtitlesInTurnThenOpensTheChampionship()
+	{
+		World.Boot();
+		SinglePlayerUI.ShownAsteroid = false;
+		Program.Tap("CampaignButton");
+		Engine.Run(60);
+		UILabel subtitle = ScreenManager.Instance.GetPopup("CampaignFirstCinematicUI").transform.Find("Label_Subtitle1").GetComponent<UILabel>();
+		Assert.Equal("Far out in the belt, robots fight for scrap and glory.", subtitle.text);
+		Engine.Run(60);
+		Assert.Equal("The championship waits for a new contender.", subtitle.text);
+		Assert.Null(ScreenManager.Instance.GetPopup("SinglePlayerUI"));
+
+		Engine.Run(300);
+		Assert.Null(ScreenManager.Instance.GetPopup("CampaignFirstCinematicUI"));
+		Assert.True(SinglePlayerUI.ShownAsteroid);
+	}
 }
