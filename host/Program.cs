@@ -2,7 +2,7 @@
 // with its camera and panel, ScreenManager, and the start-up object with Setup), then runs frames
 // of the engine stand-in; the game's log goes to the console. The further arguments are taps on the touch
 // screen: each names an object under the UI root by the end of its path, or types text into a UIInput
-// ("Path=text"), and 60 frames run after each. An object whose collider is off takes no tap.
+// ("Path=text"), or swipes it left or right ("Path<", "Path>"), and 60 frames run after each. An object whose collider is off takes no tap.
 using UnityEngine;
 
 public static class Program
@@ -36,10 +36,12 @@ public static class Program
 		new GameObject("Setup").AddComponent<Setup>();
 	}
 
-	// What NGUI's UICamera sends to the object touched and let go (OnPress, OnClick), or the text typed into its UIInput.
+	// What NGUI's UICamera sends to the object touched and let go (OnPress, OnClick), or dragged a quarter of the screen
+	// left or right and let go (OnPress, OnDrag, OnPress), or the text typed into its UIInput.
 	public static void Tap(string arg)
 	{
-		string[] typed = arg.Split('=', 2);
+		float swipe = arg.EndsWith("<") ? -0.25f : arg.EndsWith(">") ? 0.25f : 0f;
+		string[] typed = (swipe == 0f ? arg : arg.Substring(0, arg.Length - 1)).Split('=', 2);
 		GameObject root = GameObject.Find("UI Root (2D)");
 		string path = null;
 		GameObject g = root == null ? null : Find(root.transform, typed[0], "", ref path);
@@ -54,12 +56,17 @@ public static class Program
 		}
 		else
 		{
-			Debug.Log("Host: tap " + path);
+			Debug.Log("Host: " + (swipe == 0f ? "tap " : "swipe " + arg[arg.Length - 1] + " ") + path);
 			UICamera.currentTouch = new UICamera.MouseOrTouch();
 			UICamera.currentTouchID = 0;
 			g.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+			if (swipe != 0f)
+			{
+				UICamera.currentTouch.totalDelta = new Vector2(swipe * Screen.width, 0f);
+				g.SendMessage("OnDrag", UICamera.currentTouch.totalDelta, SendMessageOptions.DontRequireReceiver);
+			}
 			g.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
-			g.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
+			if (swipe == 0f) g.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
 			UICamera.currentTouchID = -1;
 		}
 	}

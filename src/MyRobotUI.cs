@@ -111,6 +111,10 @@ public class MyRobotUI : PopupScript
 		CharacterManager.Instance.LocalPlayer.recipe.SetPart(part, Profile.Instance.GetPartUpgradeProgress(part.hash));
 		CharacterManager.Instance.UpdateLocalCharacter();
 		Profile.Instance.Save();
+		foreach (CacGridItem item in GetComponentsInChildren<CacGridItem>())
+		{
+			item.UpdateArt();
+		}
 		EB.Debug.Log("MyRobotUI: equipped " + part.name);
 	}
 	public void PreviewPart(CharacterDB.Category category, int hash)

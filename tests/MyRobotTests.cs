@@ -138,4 +138,16 @@ public class MyRobotTests
 		Assert.Equal("2", EB.UIUtils.GetLabelContents(EB.Util.GetObjectExactMatch(attack, "CurrentLevel"), "AttributeLevel"));
 		Assert.False(EB.Util.GetObjectExactMatch(attack, "Background").collider.enabled);
 	}
+
+	[Fact]
+	public void ASwipeOnTheOwnedStripPutsOnTheNextPartAndMovesTheEquippedMarkToIt()
+	{
+		World.Boot();
+		EB.Sparx.Hub.Instance.InventoryManager.AddItem("mechbot_legs_2", 1);
+		MyRobotUI ui = OpenMyRobot();
+
+		World.Tap("CacGridItem([0]mechbot_legs_1)<");
+		Assert.Equal(Hash("mechbot_legs_2"), Profile.Instance.recipe.GetPart(CharacterDB.Category.kLegs));
+		Assert.Equal(new[] { false, true }, EB.Util.GetObjectExactMatch(ui.gameObject, "Legs").GetComponentsInChildren<CacGridItem>().Select(i => i.itemEquipped.activeSelf));
+	}
 }
