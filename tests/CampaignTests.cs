@@ -20,14 +20,31 @@ public class CampaignTests
 		return root.transform.Find(path).gameObject.activeSelf;
 	}
 
-	// What LevelData's end of a won championship game records for the stage.
+	// A single-player game that play starts, won with the points to the match's end (tests/MatchTests.cs); then the
+	// level's objects go, as the front end's level would take them.
+	static void Win(System.Action play, int points)
+	{
+		Object[] frontEnd = Object.FindObjectsOfType(typeof(GameObject));
+		play();
+		MatchTests.Scene();
+		Engine.Run(10);
+		Scoring.Instance.AddScore(0u, points);
+		MatchTests.Rpc("EndGame", 1f);
+		foreach (GameObject g in Object.FindObjectsOfType(typeof(GameObject)).Except(frontEnd))
+		{
+			if (g.transform.parent == null) Object.Destroy(g);
+		}
+		Engine.Run(60);
+	}
+
 	static void WinStage(int division, int stage, int points)
 	{
 		ChampionshipData champ = ChampionshipData.Instance;
-		Division.Stage s = champ.GetDivision(division)._stages[stage];
-		champ.SetPlayed(division, s, true);
-		champ.UpdateStarState(division, s, points, 0);
-		champ.SetHighScore(division, s, points, 0);
+		Win(() =>
+		{
+			champ.SetupGame(division, champ.GetDivision(division)._stages[stage]);
+			champ.PlayGame();
+		}, points);
 	}
 
 	[Fact]
@@ -121,13 +138,10 @@ public class CampaignTests
 		int reward = campaign.Missions[0].GetComponent<SinglePlayerRewards>().PracticeRewardXp;
 		Assert.True(reward > 0);
 
-		// LevelData's end of a won campaign game: the high score, then the first-win XP while the next mission is shut.
 		System.Func<int> win = () =>
 		{
-			campaign.SetHighScore(campaign.CurrentMissionPrefab(), 100);
-			int xp = !campaign.IsNextMissionUnlocked() || campaign.IsLastMission() ? campaign.GetCurrentMissionRewards().PracticeRewardXp : 0;
-			Engine.Run(1);
-			return xp;
+			Win(campaign.Missions[0].Play, 100);
+			return RewardsManager.Instance.RewardXP;
 		};
 		Assert.Equal(reward, win());
 		Assert.True(campaign.IsNextMissionUnlocked());
@@ -144,17 +158,17 @@ public class CampaignTests
 	public void TheLastStageOfADivisionRaisesTheDivisionUpToGold()
 	{
 		World.Boot();
-		WinStage(0, 0, 0);
-		WinStage(0, 1, 0);
+		WinStage(0, 0, 100);
+		WinStage(0, 1, 100);
 		Assert.Equal(0, ChampionshipData.DivisionsUnlocked());
 		Assert.Equal(0, UnlocksManager.Instance.unlockedDivision);
-		WinStage(0, 2, 0);
+		WinStage(0, 2, 100);
 		Assert.Equal(1, ChampionshipData.DivisionsUnlocked());
 		Assert.Equal(1, UnlocksManager.Instance.unlockedDivision);
 
 		for (int i = 3; i < 9; i++)
 		{
-			WinStage(i / 3, i % 3, 0);
+			WinStage(i / 3, i % 3, 100);
 		}
 		Assert.Equal(2, ChampionshipData.DivisionsUnlocked());
 		Assert.Equal(3, UnlocksManager.Instance.unlockedDivision);

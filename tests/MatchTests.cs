@@ -10,7 +10,7 @@ public class MatchTests
 
 	// What the level's scene holds: the camera, the level with its ground, navigation cells and spawn points, crate
 	// locators, and the managers the level's objects look up.
-	static void Scene()
+	internal static void Scene()
 	{
 		GameObject cam = new GameObject("Main Camera", typeof(Camera), typeof(CameraController));
 		cam.tag = "MainCamera";
@@ -58,7 +58,7 @@ public class MatchTests
 		return LevelData.Instance.GetPlayer();
 	}
 
-	static void Rpc(string method, params object[] args)
+	internal static void Rpc(string method, params object[] args)
 	{
 		Manager.RPC(method, RPCMode.All, args);
 	}

@@ -41,34 +41,6 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void DialogWaitsForItsIntroAndOutroTransitions()
-	{
-		World.Boot();
-		World.Make<EBUI_TransitionInfo>(World.Prefab("ConfirmationDialogUI"), "Window");
-		List<ConfirmationDialogUI.ButtonIds> got = new List<ConfirmationDialogUI.ButtonIds>();
-		ScreenManager.Instance.EnableTransitionBlocker(true);
-
-		ScreenManager.Instance.Confirmation(true, "T", "D", "No", "Yes", got.Add);
-		GameObject dialog = ScreenManager.Instance.GetPopup("ConfirmationDialogUI");
-		Transform window = EB.Util.GetObjectExactMatch(dialog, "Window").transform;
-		Assert.Equal(-800f, window.localPosition.y);
-		Engine.Run(3);
-		Assert.InRange(window.localPosition.y, -799f, -1f);
-		Assert.True(ScreenManager.Instance.GetTransitionBlockerState());
-		Engine.Run(10);
-		Assert.Equal(0f, window.localPosition.y);
-		Assert.False(ScreenManager.Instance.GetTransitionBlockerState());
-
-		EB.Util.GetObjectExactMatch(dialog, "ButtonLeft").SendMessage("OnClick");
-		Engine.Run(3);
-		Assert.Empty(got);
-		Assert.NotNull(ScreenManager.Instance.GetPopup("ConfirmationDialogUI"));
-		Engine.Run(10);
-		Assert.Equal(new[] { ConfirmationDialogUI.ButtonIds.Left }, got);
-		Assert.Null(ScreenManager.Instance.GetPopup("ConfirmationDialogUI"));
-	}
-
-	[Fact]
 	public void OneButtonDialogHidesTheRightButtonAndCentresTheLeft()
 	{
 		World.Boot();

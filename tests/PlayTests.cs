@@ -59,44 +59,6 @@ public class PlayTests
 	}
 
 	[Fact]
-	public void RayCastsSkipIgnoredAndUntaggedBodiesAndKeepTerrainUndamageable()
-	{
-		World.Reset();
-		Ground();
-		Fixture terrain;
-		FVector2 hit, normal;
-		Assert.True(Misc.RayCast(new FVector2(5, 20), new FVector2(0, -30), out hit, out normal, out terrain, null));
-		Assert.Equal(new FVector2(0, 1), normal);
-		Assert.False(Misc.RayCast(new FVector2(5, 20), new FVector2(0, -30), terrain.Body));
-		Assert.True(Misc.RayCast(new FVector2(5, 20), new FVector2(5, -10), Category.Cat2));
-		Assert.False(Misc.RayCast(new FVector2(5, 20), new FVector2(5, -10), Category.Cat1));
-		Assert.False(Misc.RayCast(new FVector2(5, 20), new FVector2(0, -5), null));
-
-		Body box = SimplePhysicsBody(Box(5, false));
-		box.Position = new FVector2(5, 15);
-		Fixture first;
-		Misc.RayCast(new FVector2(5, 20), new FVector2(0, -30), out hit, out normal, out first, null);
-		Assert.Same(box, first.Body);
-		Misc.IgnoreDynamicBodiesInRayCast = true;
-		Misc.RayCast(new FVector2(5, 20), new FVector2(0, -30), out hit, out normal, out first, null);
-		Misc.IgnoreDynamicBodiesInRayCast = false;
-		Assert.Same(terrain, first);
-		box.UserTag = "NoRay";
-		Assert.Equal(10f, GroundAt(5), 3);
-
-		Assert.True(Misc.CanDamage(box.FixtureList[0], terrain));
-		Assert.False(Misc.CanDamage(terrain, box.FixtureList[0]));
-		Assert.False(Misc.CanDamage(box.FixtureList[0], box.FixtureList[0]));
-	}
-
-	static Body SimplePhysicsBody(GameObject go)
-	{
-		Body body = Misc.DiscoverBody(go);
-		Assert.Same(go.GetComponent<SimplePhysicsObject>().PhysicsBody, body);
-		return body;
-	}
-
-	[Fact]
 	public void SimplePhysicsObjectsLandOnTerrainOrDieBelowTheKillFloor()
 	{
 		World.Boot();

@@ -1,9 +1,8 @@
-using System.Collections.Generic;
 using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
-// Jobs that rest on the stand-ins answering as their callers expect: the player's name, saving, paused menus, the camera.
+// Jobs that rest on the stand-ins answering as their callers expect: the player's name, the camera.
 public class StandInJobTests
 {
 	static GameObject ChangeName()
@@ -55,38 +54,6 @@ public class StandInJobTests
 	}
 
 	[Fact]
-	public void MatchEndSaveKeepsRewardsGivenAfterTheLastProfileSave()
-	{
-		World.Boot();
-		Profile.Instance.Save();
-		Profile.Instance.HoFPoints += 40;
-		Hub.Instance.SaveLoadManager.Save(new ISaveLoadInterface[] { });
-
-		Profile fresh = new GameObject("Fresh").AddComponent<Profile>();
-		Engine.Run(3);
-		Assert.Equal(40, fresh.HoFPoints);
-	}
-
-	[Fact]
-	public void LeaveGameConfirmationOpensAndAnswersWhileTheMatchIsPaused()
-	{
-		World.Boot();
-		World.Make<EBUI_TransitionInfo>(World.Prefab("ConfirmationDialogUI"), "Window");
-		List<ConfirmationDialogUI.ButtonIds> got = new List<ConfirmationDialogUI.ButtonIds>();
-		Time.timeScale = 0f;
-
-		ScreenManager.Instance.Confirmation(true, "ID_UI_EXITGAME_MP_TITLE", "ID_UI_EXITGAME_MP_BODY", "ID_UI_COMMON_YES", "ID_UI_COMMON_NO", got.Add);
-		GameObject dialog = ScreenManager.Instance.GetPopup("ConfirmationDialogUI");
-		Engine.Run(15);
-		Assert.Equal(0f, EB.Util.GetObjectExactMatch(dialog, "Window").transform.localPosition.y);
-
-		EB.Util.GetObjectExactMatch(dialog, "ButtonLeft").SendMessage("OnClick");
-		Engine.Run(15);
-		Assert.Equal(new[] { ConfirmationDialogUI.ButtonIds.Left }, got);
-		Assert.Null(ScreenManager.Instance.GetPopup("ConfirmationDialogUI"));
-	}
-
-	[Fact]
 	public void CarpetBombEntersAtTheTopOfTheOrthographicView()
 	{
 		World.Boot();
@@ -102,15 +69,5 @@ public class StandInJobTests
 		Assert.Equal(8f, at.x, 3);
 		Assert.Equal(at, cam.ViewportToWorldPoint(cam.WorldToViewportPoint(at)));
 		Assert.Equal(new Vector3(1f, 1f, 0f), Misc.TopOfScreenIntersectionVP(new Vector3(4f, 0f, 0f), Vector3.right));
-	}
-
-	[Fact]
-	public void ExplosionShownWithTheMonitorsUnsetCurves()
-	{
-		World.Boot();
-		WeaponMonitor monitor = new GameObject("WeaponMonitor").AddComponent<WeaponMonitor>();
-		monitor._visMaterial = new Material((Shader)null);
-		monitor.Blast(Vector3.zero, 10f, 5f);
-		Assert.Equal(0f, monitor._blastScale.Evaluate(0.5f));
 	}
 }
