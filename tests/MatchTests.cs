@@ -176,6 +176,32 @@ public class MatchTests
 		Assert.NotNull(Find(Crate.Type.kVault));
 	}
 
+	// A finger put on the HUD's control, dragged by drag and held for some frames, then lifted, as NGUI's UICamera sends it.
+	static void Touch(string control, Vector2 drag, int frames)
+	{
+		GameObject g = EB.Util.GetObjectExactMatch(GameHUD.Instance.gameObject, control);
+		Vector2 at = UICamera.currentCamera.WorldToScreenPoint(g.transform.position);
+		UICamera.currentTouch = new UICamera.MouseOrTouch { pos = at };
+		g.SendMessage("OnPress", true);
+		UICamera.currentTouch.pos = at + drag;
+		g.SendMessage("OnDrag", drag);
+		Engine.Run(frames);
+		g.SendMessage("OnPress", false);
+	}
+
+	[Fact]
+	public void TheHudsMoveControlWalksTheRobotAndItsSlideJumpsIt()
+	{
+		Player me = Play();
+		Rpc("NextTurn", 0u, 30f);
+		float x = me.transform.position.x;
+		Touch("ButtonMove", new Vector2(100, 0), 20);
+		Assert.True(me.transform.position.x > x + 2);
+		float y = me.transform.position.y;
+		Touch("ButtonJumpMove", new Vector2(0, 100), 8);
+		Assert.True(me.transform.position.y > y + 0.5f);
+	}
+
 	[Fact]
 	public void MatchEndGivesResultsXPAndRivetsSavesTheProfileAndMarksTheStagePlayed()
 	{
