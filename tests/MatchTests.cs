@@ -203,6 +203,16 @@ public class MatchTests
 	}
 
 	[Fact]
+	public void InACampaignMatchTheHudsWeaponButtonOpensTheWeaponSubscreen()
+	{
+		Play();
+		Rpc("NextTurn", 0u, 30f);
+		Rpc("TurnHudVisible");
+		World.Tap("WeaponSelectButton");
+		Assert.True(GameHUD.Instance.GetComponent<HUDSubscreenManager>().weaponUiContainer.activeInHierarchy);
+	}
+
+	[Fact]
 	public void MatchEndGivesResultsXPAndRivetsSavesTheProfileAndMarksTheStagePlayed()
 	{
 		Player me = Play();

@@ -70,6 +70,10 @@ public class StoreTests
 		Engine.Run(420);
 		World.Tap("FindMe", "PlayButton", "NextBtn", "NextBtn");
 		Assert.Equal(2, Profile.Instance.Energy);
+		Hub.Instance.GameManager.LeaveGame();
+		Engine.Run(60);
+		Program.Tap("CampaignButton");
+		Engine.Run(420);
 		World.Tap("EnergyButton", "BuyEnergyButton");
 		Assert.Equal(3, Profile.Instance.Energy);
 		Assert.NotNull(ScreenManager.Instance.GetPopup("EnergyFullUI"));

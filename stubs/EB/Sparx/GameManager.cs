@@ -34,6 +34,7 @@ namespace EB.Sparx
 			if (p.CampaignAttributes != null) Game.SetAttributes(p.CampaignAttributes);
 			Game.AddPlayer(p.PlayerAttributes, Hub.Instance.LoginManager.LocalUser.Id);
 			foreach (Hashtable ai in p.AIPlayers) Game.AddPlayer(ai, new Id(0));
+			if (GameJoined != null) GameJoined(Game);
 			return Game;
 		}
 
