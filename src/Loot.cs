@@ -103,6 +103,7 @@ public class Loot : MonoBehaviour
 		_t = 0.0f;
 		_tstep = 1.0f;
 		Reset();
+		gameObject.SetActive(true);
 	}
 	
 	void Update()

@@ -213,6 +213,17 @@ public class MatchTests
 	}
 
 	[Fact]
+	public void LootFromAShotRobotReachesTheShooterAndPaysAtTheMatchEnd()
+	{
+		Player me = Play();
+		Shoot(me, "Rocket", new Vector3(0.8f, 0.3f, 0));
+		Engine.Run(150);
+		Rpc("EndGame", 1f);
+		Engine.Run(60);
+		Assert.Contains(Engine.Log, l => System.Text.RegularExpressions.Regex.IsMatch(l, "^Profile: session gives [1-9][0-9]* xp, [1-9][0-9]* rivets"));
+	}
+
+	[Fact]
 	public void MatchEndGivesResultsXPAndRivetsSavesTheProfileAndMarksTheStagePlayed()
 	{
 		Player me = Play();
