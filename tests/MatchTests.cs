@@ -224,6 +224,23 @@ public class MatchTests
 	}
 
 	[Fact]
+	public void AnEmotePickedFromTheHudsPanelShowsOverTheRobotUntilItsLifetimeEnds()
+	{
+		Player me = Play();
+		World.Tap("EmoteButton");
+		Program.Tap("Grid/[0]EmoteUiItem " + EmoteManager.Instance.Emotes[0]);
+		Engine.Run(1);
+		Emote emote = (Emote)Object.FindObjectOfType(typeof(Emote));
+		Assert.Equal(EmoteManager.Instance.Emotes[0], emote.GetComponentInChildren<UISprite>().spriteName);
+		Vector3 shown = NGUITools.FindCameraForLayer(emote.gameObject.layer).WorldToViewportPoint(emote.transform.position);
+		Vector3 robot = Camera.main.WorldToViewportPoint(me.transform.position);
+		Assert.InRange(shown.x - robot.x, -0.05f, 0.05f);
+		Assert.InRange(shown.y - robot.y, 0f, 0.2f);
+		Engine.Run((int)(emote.lifetime / Time.Step) + 2);
+		Assert.True(emote == null);
+	}
+
+	[Fact]
 	public void MatchEndGivesResultsXPAndRivetsSavesTheProfileAndMarksTheStagePlayed()
 	{
 		Player me = Play();
