@@ -176,6 +176,70 @@ public class MatchTests
 		Assert.NotNull(Find(Crate.Type.kVault));
 	}
 
+	// A finger put on the HUD's control, dragged by drag and held for some frames, then lifted, as NGUI's UICamera sends it.
+	static void Touch(string control, Vector2 drag, int frames)
+	{
+		GameObject g = EB.Util.GetObjectExactMatch(GameHUD.Instance.gameObject, control);
+		Vector2 at = UICamera.currentCamera.WorldToScreenPoint(g.transform.position);
+		UICamera.currentTouch = new UICamera.MouseOrTouch { pos = at };
+		g.SendMessage("OnPress", true);
+		UICamera.currentTouch.pos = at + drag;
+		g.SendMessage("OnDrag", drag);
+		Engine.Run(frames);
+		g.SendMessage("OnPress", false);
+	}
+
+	[Fact]
+	public void TheHudsMoveControlWalksTheRobotAndItsSlideJumpsIt()
+	{
+		Player me = Play();
+		Rpc("NextTurn", 0u, 30f);
+		float x = me.transform.position.x;
+		Touch("ButtonMove", new Vector2(100, 0), 20);
+		Assert.True(me.transform.position.x > x + 2);
+		float y = me.transform.position.y;
+		Touch("ButtonJumpMove", new Vector2(0, 100), 8);
+		Assert.True(me.transform.position.y > y + 0.5f);
+	}
+
+	[Fact]
+	public void InACampaignMatchTheHudsWeaponButtonOpensTheWeaponSubscreen()
+	{
+		Play();
+		Rpc("NextTurn", 0u, 30f);
+		Rpc("TurnHudVisible");
+		World.Tap("WeaponSelectButton");
+		Assert.True(GameHUD.Instance.GetComponent<HUDSubscreenManager>().weaponUiContainer.activeInHierarchy);
+	}
+
+	[Fact]
+	public void LootFromAShotRobotReachesTheShooterAndPaysAtTheMatchEnd()
+	{
+		Player me = Play();
+		Shoot(me, "Rocket", new Vector3(0.8f, 0.3f, 0));
+		Engine.Run(150);
+		Rpc("EndGame", 1f);
+		Engine.Run(60);
+		Assert.Contains(Engine.Log, l => System.Text.RegularExpressions.Regex.IsMatch(l, "^Profile: session gives [1-9][0-9]* xp, [1-9][0-9]* rivets"));
+	}
+
+	[Fact]
+	public void AnEmotePickedFromTheHudsPanelShowsOverTheRobotUntilItsLifetimeEnds()
+	{
+		Player me = Play();
+		World.Tap("EmoteButton");
+		Program.Tap("Grid/[0]EmoteUiItem " + EmoteManager.Instance.Emotes[0]);
+		Engine.Run(1);
+		Emote emote = (Emote)Object.FindObjectOfType(typeof(Emote));
+		Assert.Equal(EmoteManager.Instance.Emotes[0], emote.GetComponentInChildren<UISprite>().spriteName);
+		Vector3 shown = NGUITools.FindCameraForLayer(emote.gameObject.layer).WorldToViewportPoint(emote.transform.position);
+		Vector3 robot = Camera.main.WorldToViewportPoint(me.transform.position);
+		Assert.InRange(shown.x - robot.x, -0.05f, 0.05f);
+		Assert.InRange(shown.y - robot.y, 0f, 0.2f);
+		Engine.Run((int)(emote.lifetime / Time.Step) + 2);
+		Assert.True(emote == null);
+	}
+
 	[Fact]
 	public void MatchEndGivesResultsXPAndRivetsSavesTheProfileAndMarksTheStagePlayed()
 	{
