@@ -50,7 +50,7 @@ public class FrameworkTests
 		Vector3 at = sexp.transform.localPosition;
 		Engine.Run(1);
 		Assert.Equal(xp + 40, Profile.Instance.XP);
-		Assert.Equal("ID_UI_ATTRIBUTE_PLUS_XP", label.text);
+		Assert.Equal("+40 XP", label.text);
 		Engine.Run(8);
 		Assert.InRange(sexp.transform.localScale.x, 50f, 75f);
 		Assert.False(sexp.GetComponent<TweenScale>().enabled);
