@@ -33,8 +33,10 @@ public class StoreTests
 	{
 		World.Boot();
 		World.Tap("StoreButton", "WeaponButton", "CheckboxCategoryTab3");
+		Hub.Instance.WalletManager.Credit(40, "test");
 		World.Tap(Item("BLOWITUPFISH"), "ButtonHardCurrency");
 		Assert.Equal(5, Inventory.GetCount("Blow-It-Up-Fish"));
+		Assert.Equal(0, Profile.Instance.HardCurrency);
 		World.Tap("ButtonHardCurrency");
 		GameObject insufficient = ScreenManager.Instance.GetPopup("CurrencyInsufficientUI");
 		Assert.Equal("ID_UI_CURRENCY_INSUFFICIENT_TITLE_HARD", EB.UIUtils.GetLabelContents(insufficient, "LabelTitle"));
