@@ -10,7 +10,7 @@ public class MatchTests
 
 	// What the level's scene holds: the camera, the level with its ground, navigation cells and spawn points, crate
 	// locators, and the managers the level's objects look up.
-	static void Scene()
+	internal static void Scene()
 	{
 		GameObject cam = new GameObject("Main Camera", typeof(Camera), typeof(CameraController));
 		cam.tag = "MainCamera";

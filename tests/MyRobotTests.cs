@@ -132,10 +132,13 @@ public class MyRobotTests
 		GameObject core = ScreenManager.Instance.GetPopup("CoreUpgradeUI");
 		GameObject attack = EB.Util.GetObjectExactMatch(core, "Attribute_0");
 		Assert.Equal("5", EB.UIUtils.GetLabelContents(core, "SPCount"));
+		Assert.Equal("+20", EB.UIUtils.GetLabelContents(EB.Util.GetObjectExactMatch(attack, "CurrentLevel"), "AttributeMod"));
 
 		Program.Tap("Attribute_0/statAttack");
 		Assert.Equal("2", EB.UIUtils.GetLabelContents(core, "SPCount"));
 		Assert.Equal("2", EB.UIUtils.GetLabelContents(EB.Util.GetObjectExactMatch(attack, "CurrentLevel"), "AttributeLevel"));
+		Assert.Equal("+40", EB.UIUtils.GetLabelContents(EB.Util.GetObjectExactMatch(attack, "CurrentLevel"), "AttributeMod"));
+		Assert.Equal("+60", EB.UIUtils.GetLabelContents(EB.Util.GetObjectExactMatch(attack, "NextLevel"), "AttributeMod"));
 		Assert.False(EB.Util.GetObjectExactMatch(attack, "Background").collider.enabled);
 	}
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using EB.Replication;
 using EB.Sparx;
 using UnityEngine;
 using Xunit;
@@ -38,6 +39,30 @@ public class OnlineTests
 		Assert.False(game.IsPrivate);
 		Assert.True(game.IsHost);
 		Assert.False(ScreenManager.Instance.PopupOpen);
+	}
+
+	// Alone in a deathmatch the local robot places first: the server's tuning pays 100 XP and rivets for that, and 0.1 of each a point.
+	[Fact]
+	public void OnlineMatchEndPaysTheTuningsRewardForThePlaceAndPoints()
+	{
+		World.Boot();
+		World.Tap("OnlineButton", "GameModeItem_A");
+		Program.Tap("MatchmakingLevelSelectUiItem([1] moonbase)");
+		for (int i = 0; i < 60 && !Engine.Log.Contains("Loading level moonbase"); i++)
+		{
+			Engine.Frame();
+		}
+		MatchTests.Scene();
+		Engine.Run(60);
+		Scoring.Instance.AddScore(0, 200);
+		int xp = Profile.Instance.XP, rivets = Profile.Instance.SoftCurrency;
+
+		Manager.RPC("EndGame", RPCMode.All, 1f);
+		Engine.Run(60);
+		Assert.Equal(100 + 20, RewardsManager.Instance.RewardXP);
+		Assert.Equal(100 + 20, RewardsManager.Instance.RewardRivets);
+		Assert.Equal(rivets + 120, Profile.Instance.SoftCurrency);
+		Assert.Equal(xp + 120, Profile.Instance.XP);
 	}
 
 	[Fact]

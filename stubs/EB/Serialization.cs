@@ -28,7 +28,7 @@ namespace EB
 			return true;
 		}
 
-		static object Read(object data, Type t, object existing)
+		internal static object Read(object data, Type t, object existing)
 		{
 			if (data == null) return t.IsValueType ? Activator.CreateInstance(t) : null;
 			if (t.IsInstanceOfType(data)) return data;

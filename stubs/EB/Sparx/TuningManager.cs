@@ -1,4 +1,4 @@
-// Stand-in for EB Sparx's TuningManager: the server's tuning is plain data beside it (tuning.json, key to value); a field whose key it holds takes that value, the rest keep theirs.
+// Stand-in for EB Sparx's TuningManager: the server's tuning is plain data beside it (tuning.json, key to value); a field whose key it holds takes that value (a table or record read by its tags), the rest keep theirs.
 using System.Collections;
 using System.IO;
 using System.Reflection;
@@ -13,7 +13,7 @@ namespace EB.Sparx
 
 		public void Apply(object target, FieldInfo field, string key)
 		{
-			if (_values.ContainsKey(key)) field.SetValue(target, System.Convert.ChangeType(_values[key], field.FieldType));
+			if (_values.ContainsKey(key)) field.SetValue(target, Serialization.Read(_values[key], field.FieldType, field.GetValue(target)));
 		}
 	}
 }
