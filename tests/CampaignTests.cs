@@ -21,7 +21,7 @@ public class CampaignTests
 	}
 
 	// A single-player game that play starts, won with the points to the match's end (tests/MatchTests.cs); then the
-	// level's objects go, as the front end's level would take them.
+	// level's objects go, as the front end's level would take them, and the results close to the home screen.
 	static void Win(System.Action play, int points)
 	{
 		Object[] frontEnd = Object.FindObjectsOfType(typeof(GameObject));
@@ -34,7 +34,7 @@ public class CampaignTests
 		{
 			if (g.transform.parent == null) Object.Destroy(g);
 		}
-		Engine.Run(60);
+		Engine.Run(400);
 	}
 
 	static void WinStage(int division, int stage, int points)
@@ -89,10 +89,10 @@ public class CampaignTests
 		Assert.True(Active(target, "Star_0"));
 
 		WinStage(0, 0, 3500);
-		Program.Tap("CloseButton");
-		Engine.Run(150);
-		sp.SendMessage("OnStageTouched", stages[0].Stage);
+		OpenChampionship().SendMessage("OnStageTouched", stages[0].Stage);
 		Engine.Run(90);
+		info = Object.FindObjectOfType(typeof(StageInfoPanelUI)) as StageInfoPanelUI;
+		target = info.transform.Find("InfoPanel/TargetHolder").gameObject;
 		Assert.Equal("ID_UI_RESULTS_SCORE", target.transform.Find("LabelTargetScoreTitle").GetComponent<UILabel>().text);
 		Assert.False(Active(target, "Star_0"));
 		Assert.Equal("upgrade_star_full_big", info.Stars[2].spriteName);

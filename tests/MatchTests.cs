@@ -261,6 +261,9 @@ public class MatchTests
 		Profile saved = new GameObject("Saved").AddComponent<Profile>();
 		Engine.Run(3);
 		Assert.Equal(xp, saved.XP);
+		Engine.Run((int)(Tuning.Instance.BackToLobbyTimer / Time.Step) + 60);
+		Assert.Null(ScreenManager.Instance.GetPopup("ResultsUI"));
+		Assert.NotNull(ScreenManager.Instance.GetPopup("HomeUI"));
 	}
 
 	[Fact]
