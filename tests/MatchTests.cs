@@ -14,6 +14,7 @@ public class MatchTests
 	{
 		GameObject cam = new GameObject("Main Camera", typeof(Camera), typeof(CameraController));
 		cam.tag = "MainCamera";
+		cam.GetComponent<Camera>().orthographic = true;
 		GameObject level = new GameObject("Level");
 		level.SetActive(false);
 		LevelData data = level.AddComponent<LevelData>();
@@ -218,5 +219,32 @@ public class MatchTests
 		Assert.Null(ScreenManager.Instance.GetPopup("ConfirmationDialogTransitionlessUI"));
 		Assert.False(LevelData.Instance.PauseGame);
 		Assert.Equal(1f, Time.timeScale);
+	}
+
+	// The gun's bullet; the bombs dropped from the top of the view, aimed as the bot aims an airstrike (they may kill the
+	// bot); the spear's thrust from beside the other bot.
+	[Fact]
+	public void BeamMeleeAndCarpetBombFiredInAMatchLandTheirDamage()
+	{
+		Player me = Play();
+		Player bot = LevelData.Instance.GetPlayer(1), other = LevelData.Instance.GetPlayer(2);
+		string[] weapons = { "Elephant Gun", "40 Bomb", "Spear" };
+		Assert.Equal(new[] { Weapon.Type.kBeam, Weapon.Type.kCarpetBomb, Weapon.Type.kMelee }, System.Array.ConvertAll(weapons, w => Arsenal.WeaponAt(Arsenal.GetWeaponIndex(w))._eType));
+		EB.Sparx.Hub.Instance.InventoryManager.AddItem("40 Bomb", 1);
+		EB.Sparx.Hub.Instance.InventoryManager.AddItem("Spear", 1);
+
+		Shoot(me, "Elephant Gun", bot.transform.position - me.transform.position);
+		float health = bot.HealthPercent, theta;
+		Assert.True(health < 100f);
+
+		AIHelp.AirstrikeSolution(out theta, me.Position(), bot.Position(), me.MyBody);
+		Shoot(me, "40 Bomb", new Vector3(Mathf.Cos(theta), Mathf.Sin(theta), 0));
+		Engine.Run(90);
+		Assert.True(bot.HealthPercent < health || Scoring.Instance.GetKillsByPlayer(me.PlayerId) == 1);
+
+		me.MyBody.Position = other.MyBody.Position - new Microsoft.Xna.Framework.FVector2(5, 0);
+		Shoot(me, "Spear", Vector3.right);
+		Engine.Run(60);
+		Assert.True(other.HealthPercent < 100f);
 	}
 }

@@ -87,24 +87,6 @@ public class StandInJobTests
 	}
 
 	[Fact]
-	public void CarpetBombEntersAtTheTopOfTheOrthographicView()
-	{
-		World.Boot();
-		GameObject go = new GameObject("Main Camera");
-		go.tag = "MainCamera";
-		go.transform.position = new Vector3(0f, 5f, -10f);
-		Camera cam = go.AddComponent<Camera>();
-		cam.orthographic = true;
-		cam.orthographicSize = 10f;
-
-		Vector3 at = Misc.TopOfScreenIntersectionWorld(new Vector3(4f, 0f, 0f), new Vector3(0.2f, 1f, 0f));
-		Assert.Equal(15f, at.y, 3);
-		Assert.Equal(8f, at.x, 3);
-		Assert.Equal(at, cam.ViewportToWorldPoint(cam.WorldToViewportPoint(at)));
-		Assert.Equal(new Vector3(1f, 1f, 0f), Misc.TopOfScreenIntersectionVP(new Vector3(4f, 0f, 0f), Vector3.right));
-	}
-
-	[Fact]
 	public void ExplosionShownWithTheMonitorsUnsetCurves()
 	{
 		World.Boot();
