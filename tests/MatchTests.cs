@@ -109,10 +109,12 @@ public class MatchTests
 	[Fact]
 	public void BotTakesItsTurnPicksAWeaponAndFires()
 	{
-		Play();
+		Player me = Play();
+		AISimple.onlyAttackPlayer = true;
+		Scoring.Instance.AddScore(me.PlayerId, AISimple._AdvancedInventoryThreshold);
 		Rpc("NextTurn", 1u, 30f);
 		Engine.Run(600);
-		Assert.Contains(Engine.Log, l => l.Contains("ApplyHitRPC") && l.Contains("attk:1 "));
+		Assert.True(me.HealthPercent < 100f);
 		Assert.NotEmpty(LevelData.Instance.GetPlayer(1).GetComponent<AISimple>()._myArsenal[(int)Weapon.Type.kProjectile]._weaponIndices);
 	}
 
