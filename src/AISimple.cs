@@ -241,7 +241,7 @@ public class AISimple : AIBase
 
             for (int i = 0; i < wl._weaponIndices.Count; i++)
             {
-                foreach (SinglePlayerPrefab.Loadout l in _sLoadout)
+                foreach (SinglePlayerPrefab.Loadout l in weapons)
                 {
                     if (l.name == Arsenal.WeaponAt(wl._weaponIndices[i]).FriendlyName)
                     {
@@ -478,6 +478,7 @@ public class AISimple : AIBase
 
         foreach (GameObject go in _destructablePhysicsObjects)
         {
+            power = 0;
             for (int i = 0; i < _solutionAttempts; i++)
             {
                 if (ProjectileFiringSolution(_p.CurrentWeapon, power, out theta, _myPositionF2, FSHelper.Vector3ToFVector2(go.transform.position), false))
