@@ -286,6 +286,12 @@ if(_aiScript.BotOnTopOfMe())
 			_aiScript.SetState("StateFire");
 			yield break;
 		}
+		else
+		{
+			_aiScript.SetState("StateAttackMove");
+			_aiScript._aiming=false;
+		}
+		yield break;
 	}
 	
 	public IEnumerator DoDestructableObjectSolution()
@@ -629,6 +635,8 @@ if(_aiScript.BotOnTopOfMe())
 			}
 			else
 			{
+				_aiScript._triedToshakePlayerOff = true;
+				_aiScript.SetState("StateHideMove");
 				yield break;	
 			}	
 		}
