@@ -341,6 +341,9 @@ public class AIBossStates : MonoBehaviour
 			_aiScript.SetState("StateFire");
 			yield break;
 		}
+		
+		_aiScript.SetState("StateAttackMove");
+		_aiScript._aiming = false;
 	}
 	
 	//**********************
