@@ -241,7 +241,7 @@ public class BeamWeapon : MonoBehaviour
 		
 		Vector3 pos;
 		Quaternion rot;
-		TransformToPosRot(_parent, out pos, out rot, Vector2.zero);
+		TransformToPosRot(_parent != null ? _parent : transform, out pos, out rot, Vector2.zero);
 
 		FVector2 fpos = FSHelper.Vector3ToFVector2(pos);
 		FVector2 fdir = FSHelper.Vector3ToFVector2((rot * Vector3.right));
