@@ -100,13 +100,13 @@ public class BeginnerSaleRewardsUI : PopupScript
 		{
 			texHolder.mainTexture = t;
 			texHolder.enabled = true;
-			isTextureLoading = false;
 		}
+		isTextureLoading = false;
 	}
 
 	protected override void OnTransitionOutComplete()
 	{
-		for (int i = 0; i < saleData.ItemsMetadata.Count; i++) {
+		for (int i = 0; i < saleData.ItemsMetadata.Count && i < rewardContainers.Count; i++) {
 			if (!saleData.ItemsMetadata[i].name.Contains ("Boost")) {
 				UITexture texWeapon = EB.Util.GetObjectExactMatch (rewardContainers [i], "ItemTexture").GetComponent<UITexture> ();
 				ReleaseTexture (texWeapon);
