@@ -81,7 +81,7 @@ public class BoostUiItem : MonoBehaviour
         NGUITools.SetActive(this.inventoryCountGroup, !metaData.IsLocked);  
 
         BoostItem boostInventoryItem = EB.Util.FindComponent<BoostItem>(inventoryItemPrefab);
-        texturePath = boostInventoryItem.uiTexturePath;
+        texturePath = boostInventoryItem != null ? boostInventoryItem.uiTexturePath : texturePath;
         if (boostInventoryItem != null && metaData != null)
         {           
             lockLevel.text = metaData.levelRequired.ToString();
