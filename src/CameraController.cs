@@ -418,9 +418,9 @@ public class CameraController : MonoBehaviour
 	
 	public bool IsCameraMoving()
 	{
-		return Mathf.Approximately(_p0.x - _p1.x, 0.1f) &&
-			Mathf.Approximately(_p0.y - _p1.y, 0.1f) &&
-			Mathf.Approximately(_orthoFrac0 - _orthoFrac1, 0.001f);
+		return Mathf.Abs(_p0.x - _p1.x) > 0.1f ||
+			Mathf.Abs(_p0.y - _p1.y) > 0.1f ||
+			Mathf.Abs(_orthoFrac0 - _orthoFrac1) > 0.001f;
 	}
 
 	/* Converts the camera position into a position normalised against the level limits.
