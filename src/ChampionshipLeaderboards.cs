@@ -148,7 +148,7 @@ public class ChampionshipLeaderboards : MonoBehaviour
 
     private void InternalGetScoresAroundPosition(int divisionIndex, int stageIndex, int countAbove, int countBelow, int startIndex, Id[] userIds, OnLeaderboardReadDelegate callback)
     {
-        int startPlace = startIndex;
+        int startPlace = Mathf.Max(0, startIndex - countAbove);
         int count = countAbove + countBelow + 1;
         string context = GetContextString(divisionIndex, stageIndex);
 
@@ -237,10 +237,6 @@ public class ChampionshipLeaderboards : MonoBehaviour
             if (t == 0)
             {
                 t = p1.altScore.CompareTo(p2.altScore);
-                if (t == 0)
-                {
-                    t = -1;
-                }
             }
             return t * -1;
         });
