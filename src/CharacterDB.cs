@@ -358,9 +358,9 @@ public static class CharacterDB
 			Instantiate(recipe, track, callback);
 			return;
 		}
-		foreach (int part in recipe.parts)
+		for (int i = 0; i < kNumParts; ++i)
 		{
-			GetContent(part).Apply(instance);
+			GetPartContent(recipe, i).Apply(instance);
 		}
 		if (track)
 		{
@@ -382,20 +382,25 @@ public static class CharacterDB
 		_pool.Add(robot);
 	}
 
+	static ContentInfo GetPartContent(Recipe recipe, int i)
+	{
+		return GetContent(GetMetaDataOrDefault(recipe.parts[i], (Category)i).hash);
+	}
+
 	static void IncRefCount(Recipe recipe)
 	{
-		foreach (int part in recipe.parts)
+		for (int i = 0; i < kNumParts; ++i)
 		{
-			GetContent(part).refCount++;
+			GetPartContent(recipe, i).refCount++;
 		}
 	}
 
 	// Releases the recipe's hold on its parts' art; art no robot holds any more is unloaded.
 	public static void DecRefCount(Recipe recipe)
 	{
-		foreach (int part in recipe.parts)
+		for (int i = 0; i < kNumParts; ++i)
 		{
-			ContentInfo content = GetContent(part);
+			ContentInfo content = GetPartContent(recipe, i);
 			if (--content.refCount == 0 && content.prefab != null)
 			{
 				EB.Assets.Unload(content.prefab);
