@@ -83,7 +83,9 @@ public class ConfirmationDialogUI : PopupScript {
 		EB.UIUtils.SetLabelContents(leftButtonObj, "LabelLeft", leftButtonText);
 		EB.UIUtils.SetLabelContents(rightButtonObj, "LabelRight", rightButtonText);
 	
+		EB.Util.FindComponent<ButtonScript>(leftButtonObj).onButtonClick -= OnLeft;
 		EB.Util.FindComponent<ButtonScript>(leftButtonObj).onButtonClick += OnLeft;
+		EB.Util.FindComponent<ButtonScript>(rightButtonObj).onButtonClick -= OnRight;
 		EB.Util.FindComponent<ButtonScript>(rightButtonObj).onButtonClick += OnRight;
 	}
 
