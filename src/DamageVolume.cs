@@ -70,6 +70,13 @@ public class DamageVolume : MonoBehaviour
 	void OnTriggerStay(Collider other)
 	{
 		Player p = other.GetComponent<Player>();
+        int idx = p != null ? _occupants.FindIndex(pe => pe._p == p) : -1;
+        if (idx >= 0)
+        {
+            PlayerEntry entry = _occupants[idx];
+            entry._lastSeenTime = Time.realtimeSinceStartup;
+            _occupants[idx] = entry;
+        }
         if (p != null && !_occupants.Exists(pe => pe._p == p))
         {
             BeginEffect(p);
@@ -146,6 +153,7 @@ public class DamageVolume : MonoBehaviour
                 {
                     hitInfo._attackerID = pe._attacker;
                     pe._lastSeenTime = timeNow;
+                    _occupants[i] = pe;
                     // send apply hit to all
                     view.RPC("ApplyHit", RPCMode.AllBuffered, hitInfo);
                 }
