@@ -47,7 +47,11 @@ public class DebrisBot : MonoBehaviour
             }
             else
             {
-                _expressionAnim.Play("dead");
+                Transform tform = transform.FindChild(_expressionObjectName);
+                _expressionAnim = tform.GetComponent<BoneAnimation>();
+
+                _idleAnim = "dead";
+                _expressionAnim.Play(_idleAnim);
             }
         }
 	}
