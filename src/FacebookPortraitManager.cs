@@ -45,8 +45,8 @@ public static class FacebookPortraitManager
             {
                 if (loadedTexture == null)
                 {
-                    GameObject vrrrroooomm = null;
-                    vrrrroooomm.SetActive(true);
+                    cb(unknownPortraitTexture);
+                    return;
                 }
 
                 if (IsValidPortrait(loadedTexture))
