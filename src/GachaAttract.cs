@@ -194,6 +194,8 @@ public class GachaAttract : MonoBehaviour
                 uiWidget.alpha = 0;
         }
         dataReady = false;
+        currentItemIndex = 0;
+        currentItemState = State.Idle;
     }
 
     private enum State
