@@ -138,7 +138,7 @@ public class GachaTableItem : MonoBehaviour
 			bgOverlayLerp.animationDuration = Tuning.Instance.Gacha_Table_ColorBlendTime;
 			bgOverlayLerp.BeginAnimation();
 
-			if (starburstColorLerps != null)
+			if (starburstColorLerps != null && Box != null)
 			{
 				foreach (LerpColorAnimation lerp in starburstColorLerps)
 				{
@@ -434,7 +434,7 @@ public class GachaTableItem : MonoBehaviour
 				UILabel btnText = Util.FindComponent<UILabel>(softCurrencyBtn);
 				if (btnText != null)
 				{
-					UIUtils.AssignTextAndResize(btnText, Box.SoftCurrency.ToString(), btnText.transform.localScale);
+					UIUtils.AssignTextAndResize(btnText, Box.SoftCurrency.Cost.ToString(), btnText.transform.localScale);
 				}
 
 				ButtonScript btnScript = Util.FindComponent<ButtonScript>(softCurrencyBtn);

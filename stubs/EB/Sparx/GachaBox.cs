@@ -9,7 +9,6 @@ namespace EB.Sparx
 		public class Price
 		{
 			public int Cost;
-			public override string ToString() { return Cost.ToString(); }
 		}
 
 		public string Name, Token, DisplayName, BannerText;
