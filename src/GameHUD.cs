@@ -1422,7 +1422,7 @@ public class GameHUD : MonoBehaviour
 		while (remaining > 0)
 		{
 			float timeElapsed = Time.realtimeSinceStartup - timeStart;
-			remaining -= (int)((timeElapsed/totalCountdownDuration) * totalRemaining);
+			remaining = totalRemaining - (int)((timeElapsed/totalCountdownDuration) * totalRemaining);
 			remaining = Mathf.Clamp(remaining, 0, remaining);
 			string minutes = (remaining / 60).ToString();
 			if(minutes.Length == 1)
