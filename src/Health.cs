@@ -99,7 +99,11 @@ public class Health : MonoBehaviour
 		float effectiveArmorPercentage = _constantRecipe == null ? 0 : PartManager.Instance.GetTotalAttributeValue(_constantRecipe, RobotAttribute.RobotAttributeType.Armor);
 		hitInfo._damage *= (1 - effectiveArmorPercentage * 0.01f);
 
-		bool isSelfDamage = _view.instantiatorId == hitInfo._attackerID;
+		if(_view == null)
+		{
+			_view = GetComponent<ReplicationView>();
+		}
+		bool isSelfDamage = _view != null && _view.instantiatorId == hitInfo._attackerID;
 		
 		Misc.DamageInfo di;
 		di.attackerID = hitInfo._attackerID;
