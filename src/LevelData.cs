@@ -235,6 +235,8 @@ public class LevelData : MonoBehaviour
                 {
                     EB.Debug.LogError("Failed to created render texture, falling back to cpu");
                     _subtraction = null;
+                    Destroy(_rt);
+                    _rt = null;
                 }
                 else
                 {
@@ -1893,7 +1895,7 @@ public class LevelData : MonoBehaviour
 
         foreach (Player p in _playerMap.Values)
         {
-            p.QueryFixture.GetAABB(ref playerAABB, 0);
+            p.QueryFixture.GetAABB(out playerAABB, 0);
             FVector2 playerPos = FSHelper.Vector3ToFVector2(p.transform.position);
             playerAABB.LowerBound += playerPos;
             playerAABB.UpperBound += playerPos;

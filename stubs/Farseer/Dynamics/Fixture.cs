@@ -73,13 +73,4 @@ namespace FarseerPhysics.Dynamics
 			return false;
 		}
 	}
-
-	public static class FixtureExtensions
-	{
-		// Some callers pass the box by ref: the same query as Fixture.GetAABB.
-		public static void GetAABB(this Fixture f, ref AABB aabb, int childIndex)
-		{
-			f.GetAABB(out aabb, childIndex);
-		}
-	}
 }
