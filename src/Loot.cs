@@ -98,11 +98,11 @@ public class Loot : MonoBehaviour
 	AudioEmitter _audioEmitter;
 	void StartSuck()
 	{	
+		Reset();
 		_ePhase = Phase.kSucking;
 		_start = transform.position;
 		_t = 0.0f;
 		_tstep = 1.0f;
-		Reset();
 		gameObject.SetActive(true);
 	}
 	
@@ -143,6 +143,8 @@ public class Loot : MonoBehaviour
 
 	public void Reset()
 	{
+		_ePhase = Phase.kEmission;
+		_t = 0.0f;
 		_body.ResetDynamics();
 		_body.Enabled = false;
 		SimplePhysicsObject spo = GetComponent<SimplePhysicsObject>();
