@@ -122,7 +122,7 @@ public class MatchmakingLevelSelectUI : MonoBehaviour
             }
         }
 
-        if (pickRandomLevel == true)
+        if (pickRandomLevel == true || itemIndex < 0)
         {
             string randomLevel = allLevels [UnityEngine.Random.Range (0, allLevels.Count)];
             GameAttributes.SetAttribute (GameAttributes.AttributeType.Level, randomLevel, retval.ResetAttributes);
@@ -188,6 +188,10 @@ public class MatchmakingLevelSelectUI : MonoBehaviour
 	
 	public int GetSelectedIndex ()
 	{
+		if (levelSelectUiItems == null)
+		{
+			return -1;
+		}
 		for (int i = 0; i < levelSelectUiItems.Length; ++i)
 		{
 			if (selectedItem == levelSelectUiItems[i])
