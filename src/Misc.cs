@@ -177,6 +177,8 @@ public static class Misc
 			if (isHost && last != value_index)
 			{
 				game.SetAttributes(new Hashtable() { { entry.Key, values[value_index] } });
+				GUI.enabled = true;
+				GUILayout.EndHorizontal();
 				break;
 			}
 			
@@ -234,7 +236,7 @@ public static class Misc
 		int i;
 		for( i = 0; i < segs; i++ ) {
 			verts[i] = new Vector3(x*radius,y*radius,0);
-			uvs[i] = new Vector2(x*radius + 0.5f, y*radius + 0.5f);
+			uvs[i] = new Vector2(x*0.5f + 0.5f, y*0.5f + 0.5f);
 			
 			float t = x*sn - y*cs;
 			y = x*cs + y*sn;
