@@ -30,7 +30,7 @@ public static class Navigation {
 		public override int GetHashCode() { return _x ^ _y; }
 		public override string ToString() { return string.Format("({0},{1}) {2}+{3}={4}", _x,_y, _g,_h,Cost); }
 		public bool Contains(FVector2 p) {
-			FVector2 min = new FVector2((float)_x * CellSize - CellSize * 0.5f,(float)_y * CellSize - CellSize * 0.5f);
+			FVector2 min = new FVector2((float)_x * CellSize,(float)_y * CellSize);
 			FVector2 max = min + new FVector2(CellSize,CellSize);
 
             return new AABB(min, max).Contains(ref p);
@@ -185,9 +185,9 @@ public static class Navigation {
 
 						_open.Add(succNode);
 						_open.Sort(delegate(Node a, Node b) { return a.Cost.CompareTo(b.Cost); });
-					} else if(g < succNode._g) {
-						succNode._parent = p;
-						succNode._g = g;
+					} else if(g < openNode._g) {
+						openNode._parent = p;
+						openNode._g = g;
 						_open.Sort(delegate(Node a, Node b) { return a.Cost.CompareTo(b.Cost); });
 					}
 				}
