@@ -171,7 +171,7 @@ public class PartManager : MonoBehaviour
 				var curve = bracket.upgradeValueCurve;
 				if (curve != null && curve.keys.Length > 0)
 				{
-					addition = curve.keys[curve.length-1].value;
+					addition = curve.keys[curve.length-1].value * 10;
 				}
 			}
 			else if (bracket.dataType == PartAttributes.UpgradeDataType.Table)
