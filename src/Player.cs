@@ -213,7 +213,7 @@ public class Player : MonoBehaviour
 	[ RPC ]
 	public void RemoveVisualEffectRPC(string type)
 	{
-		_playerEffects.RemoveEffect((PlayerEffects.Type)System.Enum.Parse(typeof(PlayerEffects.Type), type));
+		RemoveVisualEffect((PlayerEffects.Type)System.Enum.Parse(typeof(PlayerEffects.Type), type));
 	}
 	
 	public void RemoveVisualEffect(PlayerEffects.Type eVisualType)
@@ -1399,7 +1399,8 @@ public class Player : MonoBehaviour
 		if (_dying || burning || puking || dying || drowning)
 			return;
 		
-		CurrentIdle = "bot_idle";
+		if (IsPlayingSpecialIdleAnim())
+			return;
 		
 		Health h = GetComponent<Health>();
 		if (h.FractionalHealth <= 0)
@@ -1632,7 +1633,7 @@ public class Player : MonoBehaviour
 				GameHUD.Instance.SendMessage("OnWeaponFired", this);
 		}
 
-		if (w._endsTurn && !isExtraShot)
+		if (w._endsTurn && extraShots <= 0)
 		{
 			EB.Sequence.Component.Activate(gameObject, _view.viewId.p, typeof(SequenceEvent_PlayerFired));
 		}
@@ -2912,6 +2913,7 @@ public class Player : MonoBehaviour
 			Modifier_Gravity = 0f;
 			break;
 		case JetpackMode.kNone:
+			_body.IgnoreGravity = false;
 			Modifier_Gravity = 1f;
 			Flying = false;
 			break;
