@@ -369,7 +369,7 @@ public class RangeWeapon : MonoBehaviour {
 		if ( _blast ) {
 			_blast = false;
 
-			if ( _view.isMine && _owner.PlayerId == _view.instantiatorId ) { // make certain the missile is only triggering effects from its creator's POV
+			if ( _view.isMine && ( _owner == null || _owner.PlayerId == _view.instantiatorId ) ) { // make certain the missile is only triggering effects from its creator's POV
 				FVector2 blastPt = _collisionContact;
 				if ( !!_stick || !!_crawl || _stickToPlayer ) {
                     blastPt = _body.Position;
