@@ -218,7 +218,7 @@ public class Scoring : UnityEngine.MonoBehaviour
                 _scores.TryGetValue(attackerTeamId, out attackersTeamScore);
                 int bonusPoints = points;
                 bonusPoints *= GetAndUpdateMultiplier(attackerId, wasSuicide);
-                attackersTeamScore.kills += (EB.SafeInt)Mathf.Abs(killCount);
+                attackersTeamScore.kills += (EB.SafeInt)killCount;
                 attackersTeamScore.points = (EB.SafeInt)Mathf.Max(0, (int)(attackersTeamScore.points + (EB.SafeInt)bonusPoints));
                 _scores[attackerTeamId] = attackersTeamScore;
 
