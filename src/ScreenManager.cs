@@ -630,6 +630,10 @@ public class ScreenManager : MonoBehaviour
 		{
 			EnableBgFade(_popups.Peek().fader);
 		}
+		else
+		{
+			EnableBgFade(false);
+		}
 	}
 	
 	public void PopTo(string name)
