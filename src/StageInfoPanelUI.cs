@@ -784,7 +784,7 @@ public class StageInfoPanelUI : MonoBehaviour
 		
 		if (playersNearMe != null)
 		{
-			int count = topPlayersLenght - playersNearMe.Length;
+			int count = Mathf.Min(topPlayersLenght, size - playersNearMe.Length);
 			for (int i=0; i < count; i++)
 			{
 				playerData[i] = topPlayers[i];
