@@ -66,7 +66,7 @@ public class UITutorialArrow : MonoBehaviour
     public void DoHideArrow()
     {
         GameObject.Destroy(arrow);
-        
+        arrow = null;
     }
 
 
