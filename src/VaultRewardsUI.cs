@@ -311,6 +311,16 @@ public class VaultRewardsUI : MonoBehaviour
 					vaultItemAnimStates.Add (0);
 				}
 					break;
+				case LootinatorSpawnTable.LootEntry.LootEntryType.CAC:
+				{
+					vaultObj = Instantiate(cacRewardPrefab) as GameObject;
+					VaultRewardCAC reward = Util.FindComponent<VaultRewardCAC>(vaultObj);
+					CharacterDB.MetaData md = CharacterDB.GetMetaData (Hash.StringHash (entry.name));
+					reward.SetData (i, md, entry.quantity);
+					vaultRewards.Add (reward);
+					vaultItemAnimStates.Add (0);
+				}
+					break;
 				default:
 				{
 					EB.Debug.LogError("Missing type implementation.");
