@@ -98,6 +98,8 @@ public class WeaponUiItemInGame : MonoBehaviour
       }
       else if (itemCount == 1)
       {
+        NGUITools.SetActive(inventoryCountGroup, true);
+        image.alpha = 1;
         SetLowAmmoCount();
         noAmmoGroup.SetActive(false);
       }
@@ -316,7 +318,10 @@ public class WeaponUiItemInGame : MonoBehaviour
     else
     {
       title.enabled = true;
-      itemNameLevel.enabled = false;
+      if (itemNameLevel != null)
+      {
+        itemNameLevel.enabled = false;
+      }
       UIUtils.AssignTextAndResize(title, s, title.transform.localScale);
     }
   }
