@@ -60,6 +60,10 @@ public class WebViewDialogUI : PopupScript
 	private void OnDestroy()
 	{
 		CloseWebView();
+		if (this._callbacks != null)
+		{
+			Destroy(this._callbacks);
+		}
 	}
 
 	//  Not really hover, but used to click close button on WebView
