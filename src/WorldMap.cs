@@ -62,7 +62,7 @@ public class WorldMap : MonoBehaviour
 	{
 		while (true)
 		{
-			yield return new WaitForSeconds(UnityEngine.Random.Range(0, 1));
+			yield return new WaitForSeconds(UnityEngine.Random.Range(0f, 1f));
 			if (_free > 0)
 				SpawnNext();
 		}
