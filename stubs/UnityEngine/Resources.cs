@@ -15,17 +15,17 @@ namespace UnityEngine
 		public static Object Load(string path, Type type)
 		{
 			string name = path.Substring(path.LastIndexOf('/') + 1);
+			string f = Locate(path);
 			if (type.IsAssignableFrom(typeof(TextAsset)))
 			{
-				string f = Path.Combine(AppContext.BaseDirectory, "Resources", path);
 				foreach (string ext in new string[] { ".txt", ".json", ".bytes", ".xml", "" })
 					if (File.Exists(f + ext)) return new TextAsset { name = name, data = File.ReadAllBytes(f + ext) };
 				if (type == typeof(TextAsset)) return null;
 			}
 			Object o;
-			string key = (type.IsAssignableFrom(typeof(GameObject)) ? "" : type.FullName) + ":" + path;
+			string key = (type.IsAssignableFrom(typeof(GameObject)) ? "" : type.FullName) + ":" + f;
 			if (cache.TryGetValue(key, out o) && o != null) return o;
-			string prefab = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".prefab");
+			string prefab = f + ".prefab";
 			if (File.Exists(prefab) && typeof(Component).IsAssignableFrom(type)) return ((GameObject)Load(path, typeof(GameObject))).components.Find(type.IsInstanceOfType);
 			if (File.Exists(prefab) && type.IsAssignableFrom(typeof(GameObject))) o = Prefab.Build(prefab);
 			else if (File.Exists(Path.ChangeExtension(prefab, ".mat")) && type.IsAssignableFrom(typeof(Material))) o = new Material((Shader)null);
@@ -36,6 +36,18 @@ namespace UnityEngine
 			else o = (Object)Activator.CreateInstance(type, true);
 			o.name = name;
 			return cache[key] = o;
+		}
+		// As in Unity, a path finds its folders whatever the case of their names.
+		static string Locate(string path)
+		{
+			string d = Path.Combine(AppContext.BaseDirectory, "Resources");
+			string[] parts = path.Split('/');
+			for (int i = 0; i < parts.Length - 1; i++)
+			{
+				string sub = Directory.Exists(d) ? Directory.GetDirectories(d).FirstOrDefault(s => string.Equals(Path.GetFileName(s), parts[i], StringComparison.OrdinalIgnoreCase)) : null;
+				d = sub ?? Path.Combine(d, parts[i]);
+			}
+			return Path.Combine(d, parts[parts.Length - 1]);
 		}
 		public static Object[] LoadAll(string path, Type type)
 		{
