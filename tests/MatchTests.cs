@@ -290,6 +290,17 @@ public class MatchTests
 		Assert.Equal(1f, Time.timeScale);
 	}
 
+	[Fact]
+	public void AJetpackLiftsTheRobotOffGravityUntilItRunsOut()
+	{
+		Player me = Play();
+		Rpc("NextTurn", 0u, 60f);
+		me.SetBoost(0, "Jetpack");
+		Assert.True(me.MyBody.IgnoreGravity);
+		Engine.Run(1000);
+		Assert.False(me.MyBody.IgnoreGravity);
+	}
+
 	// The gun's bullet; the bombs dropped from the top of the view, aimed as the bot aims an airstrike (they may kill the
 	// bot); the spear's thrust from beside the other bot.
 	[Fact]

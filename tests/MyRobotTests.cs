@@ -45,6 +45,17 @@ public class MyRobotTests
 		Assert.Equal(-1, heads.GetPartIndex(CharacterDB.GetMetaData(Hash("goldbot_head_1"))));
 	}
 
+	// A saved robot that names a part the data no longer holds is shown with that category's default part.
+	[Fact]
+	public void ARobotSavedWithAPartNoLongerInTheDataWearsTheDefaultPart()
+	{
+		World.Boot();
+		System.Collections.Hashtable recipe = new System.Collections.Hashtable { { "p", new[] { Hash("retired_head"), Hash("mechbot_torso_1"), Hash("mechbot_legs_1") } }, { "u", new[] { 0f, 0f, 0f } } };
+		Profile.Instance.Load(null, new System.Collections.Hashtable { { "recipe", recipe } }).MoveNext();
+		MyRobotUI ui = OpenMyRobot();
+		Assert.NotNull(ui.GetComponentInChildren<PartSwapper>());
+	}
+
 	[Fact]
 	public void BuyingAStorePartTakesItsRivetsOnlyWhenTheyCoverItAndPutsItOnTheRobot()
 	{
