@@ -77,7 +77,7 @@ public class DamageVolume : MonoBehaviour
             entry._lastSeenTime = Time.realtimeSinceStartup;
             _occupants[idx] = entry;
         }
-        if (p != null && !_occupants.Exists(pe => pe._p == p))
+        if (p != null && idx < 0)
         {
             BeginEffect(p);
             _occupants.Add(new PlayerEntry()
