@@ -141,11 +141,6 @@ public class Health : MonoBehaviour
 				_healthBar.SendMessage("OnDamage", di);
 			}
 		
-			if(_view == null)
-			{
-				_view = GetComponent<ReplicationView>();
-			}
-			
 			if(hitInfo._attackerID != uint.MaxValue && !isSelfDamage)
 			{
 				LootManager.Instance.SpawnLoot(FSHelper.Vector3ToFVector2( transform.position), ref hitInfo);
