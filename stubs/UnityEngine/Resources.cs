@@ -44,8 +44,10 @@ namespace UnityEngine
 			string[] parts = path.Split('/');
 			for (int i = 0; i < parts.Length - 1; i++)
 			{
-				string sub = Directory.Exists(d) ? Directory.GetDirectories(d).FirstOrDefault(s => string.Equals(Path.GetFileName(s), parts[i], StringComparison.OrdinalIgnoreCase)) : null;
-				d = sub ?? Path.Combine(d, parts[i]);
+				string next = Path.Combine(d, parts[i]);
+				if (!Directory.Exists(next) && Directory.Exists(d))
+					next = Directory.GetDirectories(d).FirstOrDefault(s => string.Equals(Path.GetFileName(s), parts[i], StringComparison.OrdinalIgnoreCase)) ?? next;
+				d = next;
 			}
 			return Path.Combine(d, parts[parts.Length - 1]);
 		}
