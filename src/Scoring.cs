@@ -14,6 +14,7 @@ public class Scoring : UnityEngine.MonoBehaviour
     private List<DeadPlayer> _deadPlayers;
     private List<EB.Sparx.Player> endGamePlayerList;
     private ScoringMode _mode;
+    private uint _tieBreakSeed;
     
     public ScoringMode Mode { get { return _mode; } }
 
@@ -34,6 +35,7 @@ public class Scoring : UnityEngine.MonoBehaviour
         _ranks = new List<int>(4);
         _multipliers = new List<BonusMultiplier>(4);
         _deadPlayers = new List<DeadPlayer>();
+        _tieBreakSeed = (uint)UnityEngine.Random.Range(0, int.MaxValue);
         
 
         Game game = Hub.Instance.GameManager.Game;
@@ -544,9 +546,7 @@ public class Scoring : UnityEngine.MonoBehaviour
                 if (aScore == bScore)
                 {
 					// No Ties. Players are given an equal chance to win.
-					int r = UnityEngine.Random.Range(0, 2);
-					if(r > 0) return 1;
-					return -1;
+					return (a.PlayerId ^ _tieBreakSeed) > (b.PlayerId ^ _tieBreakSeed) ? 1 : -1;
                 }
                 else
                     return bScore - aScore;
@@ -606,8 +606,7 @@ public class Scoring : UnityEngine.MonoBehaviour
 				// No ties. Players are given an equal chance to win.
 				if(rank == 0) 
 				{
-					if(UnityEngine.Random.Range(0, 2) > 0) return 1;
-					return -1;
+					return (a.PlayerId ^ _tieBreakSeed) > (b.PlayerId ^ _tieBreakSeed) ? 1 : -1;
 				}
 				return rank;
             }

@@ -253,6 +253,13 @@ public class MatchTests
 		Stage.GetAwards(Scoring.Instance.GetScoreByPlayer(0), 0, out awardRivets, out awardXp);
 
 		Rpc("EndGame", 1f);
+		// The bots are tied on score: sorted again, as the celebration and the results each sort it, the order holds.
+		string ranked = string.Join(",", Scoring.Instance.GetEndGamePlayers().ConvertAll(p => p.PlayerId));
+		for (int i = 0; i < 20; i++)
+		{
+			Scoring.Instance.SortEndGamePlayers();
+			Assert.Equal(ranked, string.Join(",", Scoring.Instance.GetEndGamePlayers().ConvertAll(p => p.PlayerId)));
+		}
 		Engine.Run(60);
 		Assert.NotNull(ScreenManager.Instance.GetPopup("ResultsUI"));
 		Assert.False(ChampionshipData.Instance.IsFirstTime(0, Stage));
